@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using MelviRix.Test.Base;
+using MelviRix.Log;
+
+namespace MelviRix.Test.Logic {
+    public class HighSpeedOfflineManualTestSetting : TrendWaveStatisticTestSetting {
+        public HighSpeedOfflineManualTestSetting() {
+        }
+
+        public HighSpeedOfflineManualTestSetting(TestSetting setting)
+            : base(setting) {
+        }
+
+        public HighSpeedOfflineManualTestSetting(JToken initData, byte[] ext)
+            : base(initData, ext) {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using MelviRix.Test.Base;
+using MelviRix.Log;
+
+namespace MelviRix.Test.Logic {
+    public class MultiIntervalTestSetting : TrendWaveStatisticTestSetting {
+        public MultiIntervalTestSetting() {
+        }
+
+        public MultiIntervalTestSetting(TestSetting setting)
+            : base(setting) {
+        }
+
+        public MultiIntervalTestSetting(JToken initData, byte[] ext)
+            : base(initData, ext) {
+        }
+    }
+}

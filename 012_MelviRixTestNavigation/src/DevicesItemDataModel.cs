@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Xaml;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Threading;
+using MelviRix.Test.Base;
+using MelviRix.TestServer;
+
+namespace MelviRix.Test.Navigation
+{
+    /// <summary>
+    /// Directory node that first loads its ordinary directory children, then appends every device
+    /// from the server.
+    /// </summary>
+    public class DevicesItemDataModel : DirectoryItemDataModel
+    {
+        public DevicesItemDataModel(Node node = null, NavigationItemDataModel parent = null, bool lazyLoadChildren = true
+            , long lcid = 2052)
+            : base(node, parent, lazyLoadChildren, lcid)
+        {
+        }
+
+        protected override void LoadChildren()
+        {
+            base.LoadChildren();
+
+            ObservableCollection<DeviceSetting> deviceList = null;
+
+            // The device list does not depend on this node, and the result code is not checked. A
+            // null or empty list adds nothing.
+            TestServiceExecutor.Execute(delegate(TestServiceClient client)
+            {
+                client.GetDeviceList(out deviceList);
+            });
+
+            if ((deviceList != null) && (deviceList.Count > 0))
+            {
+                this.childNodes.AddRange(deviceList);
+
+                foreach (Node device in deviceList)
+                {
+                    this.children.Add(new DeviceItemDataModel(device, this));
+                }
+            }
+        }
+    }
+}
