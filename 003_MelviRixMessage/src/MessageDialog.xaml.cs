@@ -243,7 +243,7 @@ namespace MelviRix.Message
             {
                 ImageSource ret;
 
-                if (message.Type == InstantMessageType.Application)
+                if (message.Type == InstantMessageType.System)
                 {
                     ret = (Application.Current.Resources.MergedDictionaries[0]["computer_16"] as ImageBrush).ImageSource;
                 }

@@ -13,7 +13,7 @@ namespace FirewallTool
             string serverPath = Path.Combine(codeBase, "DAQTestServer.exe");
             string fileServerPath = Path.Combine(codeBase, "DAQTestFileServer.exe");
             string webServerPath = Path.Combine(codeBase, "DAQTestWebServer.exe");
-            string proxyPath = Path.Combine(codeBase, @"Drivers\Proxy", "ProxyProcess.exe");
+            string proxyPath = Path.Combine(codeBase, "Drivers", "Proxy", "ProxyProcess.exe");
 
             // Only a single argument equal to "/u" uninstalls. Any other argument list, including
             // none, adds the rules.
