@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using MelviRix.Data.Core;
-using MelviRix.Data.Provider;
 using MelviRix.Log;
 
 namespace MelviRix.Test.Condition
@@ -93,7 +92,7 @@ namespace MelviRix.Test.Condition
             // meetTime is that sample's time.
             for (long dataNo = lastDataNo + 1; dataNo < provider.NextNo && !result && fileDataProvider != null; dataNo++) {
                 this.ResetSampleData();
-                provider.GetTime(dataNo, ref meetTime);
+                provider.GetTime(dataNo, out meetTime);
                 for (var i = 0; i < spCondition.SampleDataNum; i++) {
                     // Walks backwards; for example, with an interval of 4 and SampleDataNum 3 at
                     // dataNo 20, samples 20, 16 and 12 are read.

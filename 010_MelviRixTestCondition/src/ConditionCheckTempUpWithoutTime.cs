@@ -1,5 +1,4 @@
 using System;
-using MelviRix.Data.Core;
 
 namespace MelviRix.Test.Condition
 {

@@ -18,7 +18,7 @@ namespace MelviRix.Test.Condition
             DateTime time = default(DateTime);
             // Stops at the first data number that reaches RunTime and returns its time.
             for (long dataNo = lastDataNo + 1; dataNo < provider.NextNo && !result; dataNo++) {
-                provider.GetTime(dataNo, ref time);
+                provider.GetTime(dataNo, out time);
                 if (time - originTime >= spCondition.RunTime) {
                     meetTime = time;
                     result = true;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using MelviRix.Data.Core;
 
 namespace MelviRix.Test.Condition
 {

@@ -34,6 +34,7 @@ namespace MelviRix.Data.Provider
         protected List<byte[]> records;
 
         private int[] offsets;
+        private List<TagInfo> offsetsTags;
 
         protected MemDataProvider()
             : this(new List<TagInfo>(), 0, DateTime.MinValue, 1, 1000, true)
@@ -246,7 +247,7 @@ namespace MelviRix.Data.Provider
         /// </summary>
         private int[] GetOffsets()
         {
-            if (offsets == null || offsets.Length != tags.Count + 1)
+            if (offsets == null || offsetsTags != tags || offsets.Length != tags.Count + 1)
             {
                 int[] o = new int[tags.Count + 1];
                 for (int i = 0; i < tags.Count; i++)
@@ -254,6 +255,7 @@ namespace MelviRix.Data.Provider
                     o[i + 1] = o[i] + sizeof(UInt16) + (tags[i].channelInfo.type & 0xFF);
                 }
                 offsets = o;
+                offsetsTags = tags;
             }
             return offsets;
         }
