@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using MelviRix.Data.Core;
 using MelviRix.Data.Provider;
 using Xunit;
@@ -195,6 +196,26 @@ namespace MelviRix.Tests
             reader.GetData(1, 105, out value, out status);
             Assert.Equal(6.5, value);
             Assert.Equal(new[] { "101/1/door opened", "105/2/restart" }, ReadMarks(path, 14));
+        }
+
+        [Fact]
+        public void MemoryDataTravelsAsADataContract()
+        {
+            var data = new MemDataProvider(MakeTags(), 100, T0, 0.5, 1000, true, false);
+            data.AppendData(100, Concat(Record(0, 123, 0, 1.5), Record(0, -7, 0x0001, 2.5)));
+            var serializer = new DataContractSerializer(typeof(MemDataProvider));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, data);
+            stream.Position = 0;
+            var copy = (MemDataProvider)serializer.ReadObject(stream);
+
+            double value;
+            ushort status;
+            copy.GetData(1, 101, out value, out status);
+            Assert.Equal(2.5, value);
+            Assert.Equal(1, status);
+            Assert.Equal(102, copy.NextNo);
+            Assert.Equal(T0, copy.OriginTime);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace MelviRix.Data.Core
         public short[] alarmTypes = new short[4];
         public double[] alarmValues = new double[4];
 
-        public ChannelInfo Clone()
+        internal ChannelInfo Clone()
         {
             ChannelInfo info = (ChannelInfo)MemberwiseClone();
             info.alarmTypes = (short[])alarmTypes.Clone();
