@@ -217,7 +217,11 @@ namespace MelviRix.Data.Provider
             string markPath = MarkFilePath(path);
             // a mark file left by a crash is merged first, and the record count set from the file
             bool result = !File.Exists(markPath) || RecoverFile(path, markPath);
-            if (result && (result = OpenReader(path)))
+            if (result)
+            {
+                result = OpenReader(path);
+            }
+            if (result)
             {
                 result = ReadMainInfo(true, 1);
                 CloseReader();
