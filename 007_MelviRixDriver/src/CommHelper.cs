@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MelviRix.Data.Core;
 
 namespace MelviRix.Driver
 {

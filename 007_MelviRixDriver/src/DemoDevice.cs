@@ -7,7 +7,7 @@ namespace MelviRix.Driver
     /// <summary>
     /// 模擬測試裝置
     /// </summary>
-    public class DemoDevice
+    public class DemoDevice : DeviceCommBase
     {
         protected long dataNo = -1;
         protected List<WaveType> waveTypes = new List<WaveType>();
@@ -21,8 +21,9 @@ namespace MelviRix.Driver
         /// </summary>
         /// <param name="comm">通訊類別實例</param>
         /// <param name="reconnect">是否是重新連線</param>
+        /// <param name="configRecipe">設定檔</param>
         /// <returns>連線是否成功</returns>
-        public bool Connect(IComm comm, bool reconnect)
+        public override bool Connect(IComm comm, bool reconnect, byte[] configRecipe = null)
         {
             return true;
         }
@@ -32,8 +33,41 @@ namespace MelviRix.Driver
         /// </summary>
         /// <param name="comm">通訊類別實例</param>
         /// <returns>中斷連線是否成功</returns>
-        public bool Disconnect(IComm comm)
+        public override bool Disconnect(IComm comm)
         {
+            return true;
+        }
+
+        /// <summary>
+        /// 模擬裝置不是驅動程式外掛,沒有支援的裝置型號
+        /// </summary>
+        public override bool GetDriverInfo(out string[] devTypes, out ushort[] portNos, out string configUrl, out int id)
+        {
+            devTypes = new string[0];
+            portNos = new ushort[0];
+            configUrl = "";
+            id = 0;
+            return false;
+        }
+
+        /// <summary>
+        /// 讀取裝置的基本資訊(每次讀取一筆,以電腦時間為時戳)
+        /// </summary>
+        public override bool ReadBasicInfo(IComm comm, out string serialNo, out TimeSpan interval, out bool fifoMode, out bool timeCalib)
+        {
+            serialNo = "DEMO";
+            interval = new TimeSpan(0, 0, 1);
+            fifoMode = false;
+            timeCalib = false;
+            return true;
+        }
+
+        /// <summary>
+        /// 讀取設定為DEMO的頻道
+        /// </summary>
+        public override bool ReadChannelInfo(IComm comm, out List<ChannelInfo> channels)
+        {
+            channels = this.channels;
             return true;
         }
 
@@ -67,7 +101,7 @@ namespace MelviRix.Driver
         /// <param name="configChanged">Config參數是否被改變(不需要值)</param>
         /// <param name="sessionChanged">Session參數是否被改變(不需要值)</param>
         /// <returns>讀取資料是否成功</returns>
-        public bool ReadData(IComm comm, out DateTime dataTime, out Dictionary<int, List<double>> dataDict, out bool configChanged, out bool sessionChanged)
+        public override bool ReadData(IComm comm, out DateTime dataTime, out Dictionary<int, List<double>> dataDict, out bool configChanged, out bool sessionChanged)
         {
             configChanged = false;
             sessionChanged = false;
@@ -92,7 +126,7 @@ namespace MelviRix.Driver
         /// <param name="comm">通訊類別實例</param>
         /// <param name="dataDict">欲寫入的資料</param>
         /// <returns>寫入的項目個數</returns>
-        public int WriteData(IComm comm, Dictionary<int, double> dataDict)
+        public override int WriteData(IComm comm, Dictionary<int, double> dataDict)
         {
             foreach (KeyValuePair<int, double> kvp in dataDict)
             {

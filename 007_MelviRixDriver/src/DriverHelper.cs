@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using MelviRix.Data.Core;
 using MelviRix.Log;
 
 namespace MelviRix.Driver

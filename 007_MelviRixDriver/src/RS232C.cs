@@ -1,5 +1,4 @@
 using System.IO.Ports;
-using MelviRix.Data.Core;
 
 namespace MelviRix.Driver
 {

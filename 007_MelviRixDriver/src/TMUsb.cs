@@ -1,5 +1,3 @@
-using MelviRix.Data.Core;
-
 namespace MelviRix.Driver
 {
     /// <summary>

@@ -194,8 +194,6 @@ namespace MelviRix.Driver
 
             if (_modbus != null)
             {
-                // If ReadChInfos fails and leaves blocks null, the Count check in the loop below
-                // throws.
                 result = _modbus.ReadChInfos(out blocks);
 
                 // At most 8 channels are used, matching the fixed 8-channel layout of DataBlock.
@@ -337,10 +335,8 @@ namespace MelviRix.Driver
                             for (int num = 0; num < dataBlocks.Length; num++)
                             {
                                 // Each row's time is the first row's time plus the interval times
-                                // the row index. Only the Milliseconds part of _interval is used,
-                                // not TotalMilliseconds. With a 1-second interval that part is 0,
-                                // so every row gets the same time.
-                                DateTime convertTime = devDataTime_.AddMilliseconds(_interval.Milliseconds * num);
+                                // the row index.
+                                DateTime convertTime = devDataTime_.AddMilliseconds(_interval.TotalMilliseconds * num);
                                 // Rows stamped before _nextDataTime have already been delivered,
                                 // so they are skipped. This stops overlap between one read and the
                                 // next.
@@ -369,7 +365,7 @@ namespace MelviRix.Driver
 
                             // The next expected time is the first row's time plus the interval for
                             // each row kept, not for each row received.
-                            _nextDataTime = devDataTime_.AddMilliseconds(_interval.Milliseconds * LINecnt);
+                            _nextDataTime = devDataTime_.AddMilliseconds(_interval.TotalMilliseconds * LINecnt);
                         }
                         else
                         {

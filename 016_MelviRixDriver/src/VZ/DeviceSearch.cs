@@ -48,6 +48,8 @@ namespace MelviRix.Driver.VZ
                     //ブロードキャスト
                     using (UdpClient send = new UdpClient(new IPEndPoint(IPAddress.Any, recvPort)))
                     {
+                        // a subnet broadcast address is refused without this
+                        send.EnableBroadcast = true;
                         byte[] sendData = System.Text.Encoding.ASCII.GetBytes("VZero");
                         foreach (IPAddress address in GetBroadcastAddress())
                         {
