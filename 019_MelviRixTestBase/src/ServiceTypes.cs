@@ -1,0 +1,40 @@
+namespace MelviRix.Test.Base
+{
+    /// <summary>
+    /// ProductInfo holds the licensed limits: [0] clients, [1] running tests.
+    /// </summary>
+    public class ServerInfo
+    {
+        public int[] ProductInfo { get; set; }
+        public int OnlineClientNum { get; set; }
+        public int RunningTestNum { get; set; }
+    }
+
+    public class ServerStatus
+    {
+    }
+
+    public class SystemSetting
+    {
+    }
+
+    public class BackupSetting
+    {
+    }
+
+    public class SearchSetting
+    {
+    }
+
+    public class StringRes
+    {
+    }
+
+    public class ModbusDeviceInfo
+    {
+    }
+
+    public class Permit
+    {
+    }
+}
