@@ -21,5 +21,6 @@ namespace MelviRix.Test.Base
         public DateTime ValidTime { get; set; }
         public string Comment { get; set; }
         public int Status { get; set; }
+        public ObservableCollection<DeviceChannelSetting> Channels { get; set; }
     }
 }

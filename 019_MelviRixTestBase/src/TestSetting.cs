@@ -1,7 +1,10 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
+using MelviRix.Data.Core;
 
 namespace MelviRix.Test.Base
 {
@@ -46,6 +49,7 @@ namespace MelviRix.Test.Base
         public string Tester { get; set; }
         public string Confirmor { get; set; }
         public string Comment { get; set; }
+        public ObservableCollection<TestGroupSetting> Groups { get; set; } = new ObservableCollection<TestGroupSetting>();
         #endregion
 
         #region File names
@@ -94,6 +98,28 @@ namespace MelviRix.Test.Base
             return "test_" + ID.ToString() + "_" + kind;
         }
         #endregion
+
+        /// <summary>
+        /// True when any channel has an alarm set on one of its levels.
+        /// </summary>
+        public bool IsAlarmSetted()
+        {
+            if (Groups != null)
+            {
+                foreach (TestGroupSetting group in Groups)
+                {
+                    foreach (TestChannelSetting ch in group.Channels)
+                    {
+                        DeviceChannelSetting dc = ch.Channel ?? (ch.Terminal != null ? ch.Terminal.Channel : null);
+                        if (dc != null && dc.Channel != null && dc.Channel.alarmTypes.Any(t => t != (short)AlarmType.Null))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
 
         /// <summary>
         /// Deep copy through the data contract, so the copy shares no list with this one.
