@@ -5,7 +5,6 @@ using System.ServiceModel;
 using MelviRix.Data.Core;
 using MelviRix.Data.Provider;
 using MelviRix.LibMailSender;
-using MelviRix.LogAux;
 using MelviRix.Message;
 using MelviRix.Test.Base;
 using System.Collections.ObjectModel;
@@ -55,7 +54,7 @@ namespace MelviRix.TestServer
             : base("TestService", uri)
         {
             this.sessionID = Guid.Empty;
-            this.LastErrorCode = ErrorCode.Success;
+            this.LastErrorCode = ErrorCode.None;
         }
 
         /// <summary>
@@ -70,7 +69,7 @@ namespace MelviRix.TestServer
             // calling Login. Whether the ID is still valid is known only when the first call
             // returns.
             this.sessionID = sessionID;
-            this.LastErrorCode = ErrorCode.Success;
+            this.LastErrorCode = ErrorCode.None;
         }
 
         /// <summary>
@@ -93,7 +92,7 @@ namespace MelviRix.TestServer
             // Only a successful login replaces the session. A failed login keeps any previous
             // session ID, so a client that was built with a session stays usable after a failed
             // retry.
-            if (LastErrorCode == ErrorCode.Success)
+            if (LastErrorCode == ErrorCode.None)
             {
                 sessionID = newSessionID;
             }
@@ -389,7 +388,7 @@ namespace MelviRix.TestServer
         public void GetDeviceList(out ObservableCollection<DeviceSetting> devices)
         {
             Channel.GetDeviceList(sessionID, out devices);
-            LastErrorCode = ErrorCode.Success;
+            LastErrorCode = ErrorCode.None;
         }
 
         /// <summary>
@@ -537,7 +536,7 @@ namespace MelviRix.TestServer
         public void GetBenchList(out ObservableCollection<BenchSetting> benchs)
         {
             Channel.GetBenchList(sessionID, out benchs);
-            LastErrorCode = ErrorCode.Success;
+            LastErrorCode = ErrorCode.None;
         }
 
         /// <summary>
@@ -610,7 +609,7 @@ namespace MelviRix.TestServer
         public void GetDirectoryList(Int64 parentID, out List<TestDirectory> dirs, Int64 lcid = 2052L)
         {
             Channel.GetDirectoryList(sessionID, parentID, out dirs, lcid);
-            LastErrorCode = ErrorCode.Success;
+            LastErrorCode = ErrorCode.None;
         }
 
         /// <summary>

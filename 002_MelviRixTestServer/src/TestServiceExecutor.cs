@@ -1,12 +1,7 @@
 using System;
 using System.ServiceModel;
-using MelviRix.Data.Core;
-using MelviRix.Data.Provider;
-using MelviRix.LibMailSender;
 using MelviRix.Log;
 using MelviRix.Message;
-using MelviRix.Test.Base;
-using MelviRix.Test.Condition;
 
 namespace MelviRix.TestServer
 {
@@ -18,7 +13,7 @@ namespace MelviRix.TestServer
     {
         /// <summary>
         /// Builds a new client only when none exists or the address changed; returns false when
-        /// construction throws, leaving client null so the next Execute reports NullRefException or
+        /// construction throws, leaving client null so the next Execute reports CannotConnectServer or
         /// reopens.
         /// </summary>
         public static bool Open(string uri)
@@ -61,7 +56,7 @@ namespace MelviRix.TestServer
         /// </summary>
         public static ErrorCode Execute(Action<TestServiceClient> act)
         {
-            ErrorCode retCode = ErrorCode.Success;
+            ErrorCode retCode = ErrorCode.None;
 
             try
             {
@@ -76,11 +71,11 @@ namespace MelviRix.TestServer
                     }
                     else
                     {
-                        retCode = ErrorCode.NullRefException;
+                        retCode = ErrorCode.CannotConnectServer;
                     }
                 }
 
-                if (retCode == ErrorCode.Success)
+                if (retCode == ErrorCode.None)
                 {
                     act(client);
                     // The action's own result is read back from the client; a call that returns
@@ -88,7 +83,7 @@ namespace MelviRix.TestServer
                     retCode = client.LastErrorCode;
                 }
 
-                if (retCode == ErrorCode.Success)
+                if (retCode == ErrorCode.None)
                 {
                     retryNum = 0;
                 }
@@ -103,7 +98,7 @@ namespace MelviRix.TestServer
                 }
 
                 client = null;
-                retCode = ErrorCode.ServerErr;
+                retCode = ErrorCode.CommunicationWithServerError;
                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error,
                     String.Format("WCF communication error happened. Retry num is {0}", retryNum));
                 OnFatalError(act.Method.Name);
@@ -117,7 +112,7 @@ namespace MelviRix.TestServer
                 }
 
                 client = null;
-                retCode = ErrorCode.ServerErr;
+                retCode = ErrorCode.CommunicationWithServerError;
                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error,
                     String.Format("WCF timeout happened. Retry num is {0}", retryNum));
                 OnFatalError(act.Method.Name);
@@ -131,7 +126,7 @@ namespace MelviRix.TestServer
                 }
 
                 client = null;
-                retCode = ErrorCode.ServerErr;
+                retCode = ErrorCode.CommunicationWithServerError;
                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error,
                     String.Format("{0}. Retry num is {1}", e.Message, retryNum));
                 OnFatalError(act.Method.Name);
