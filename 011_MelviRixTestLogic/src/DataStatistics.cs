@@ -280,7 +280,7 @@ namespace MelviRix.Test.Logic
             if (setting.StopCondition.Type == ConditionType.SteadyState
                 || setting.StopCondition.Type == ConditionType.AbortCondition)  // 終了条件に定常状態条件が含まれる場合
             {
-                if ((setting.Setting.Status & TestStatus.StateMask) == TestStatus.CompletedStop)   // 終了条件を満たした場合
+                if ((setting.Setting.Status & TestRunStatus.MASK_STOPMODE) == TestRunStatus.STOP_COND_MATCHED)   // 終了条件を満たした場合
                 {
                     DateTime stopTime = GetConditionMatchedTime(provider, setting);
                     TimeSpan span = stopTime - setting.Setting.StartTime;   // Stop時刻ー試験開始時刻

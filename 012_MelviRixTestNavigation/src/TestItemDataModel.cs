@@ -29,22 +29,22 @@ namespace MelviRix.Test.Navigation
                 // The node must be a TestNode here. Any other type leaves this null.
                 var testNode = node as TestNode;
 
-                if ((testNode.Status & TestStatus.MAIN_STATUS_MASK) == TestStatus.RUNNING)
+                if ((testNode.Status & TestRunStatus.MASK_BASEMODE) == TestRunStatus.RUNNING)
                 {
                     // Icons are read from the first merged dictionary of the application
                     // resources, so that dictionary must hold these keys.
                     return ((ImageBrush)Application.Current.Resources.MergedDictionaries[0]["test_run_16_100"]).ImageSource;
                 }
-                else if ((testNode.Status & TestStatus.MAIN_STATUS_MASK) == TestStatus.INACTION &&
-                    (testNode.Status & TestStatus.SUB_STATUS_MASK) == TestStatus.PAUSE)
+                else if ((testNode.Status & TestRunStatus.MASK_BASEMODE) == TestRunStatus.FINISHED &&
+                    (testNode.Status & TestRunStatus.MASK_STOPMODE) == TestRunStatus.PAUSING)
                 {
                     return ((ImageBrush)Application.Current.Resources.MergedDictionaries[0]["test_pause_16_100"]).ImageSource;
                 }
-                else if ((testNode.Status & TestStatus.MAIN_STATUS_MASK) == TestStatus.INACTION)
+                else if ((testNode.Status & TestRunStatus.MASK_BASEMODE) == TestRunStatus.FINISHED)
                 {
                     return ((ImageBrush)Application.Current.Resources.MergedDictionaries[0]["test_done_16_100"]).ImageSource;
                 }
-                else if ((testNode.Status & TestStatus.MAIN_STATUS_MASK) == TestStatus.ABNORMAL)
+                else if ((testNode.Status & TestRunStatus.MASK_BASEMODE) == TestRunStatus.CANCELED)
                 {
                     return ((ImageBrush)Application.Current.Resources.MergedDictionaries[0]["test_abnormal_16_100"]).ImageSource;
                 }
