@@ -18,11 +18,11 @@ namespace ProTESTFileRecovery
             DataHelper.NUM_WavePerGroup = 100;
             ConfigdataEntities dbContext = new ConfigdataEntities();
             LogWriter.SetSoftwareName(@"DAQTestFileRecovery");
-            LogWriter.SetPath(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + @"\log\", "Log.txt");
+            LogWriter.SetPath(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"/log/", "Log.txt");
 
             // Files are scanned in the "temp" subfolder, while work folders are built under
             // args[0] itself. A missing args[0] throws before logging starts.
-            string workPath = args[0] + @"\temp";
+            string workPath = args[0] + @"/temp";
 
             LogWriter.Instance.WriteToLog(EventLogEntryType.Information, @"Start DAQTestFileRecovery");
 
@@ -178,7 +178,9 @@ namespace ProTESTFileRecovery
                     FileDataProvider dualDataProvider = new FileDataProvider();
                     dualDataProvider.RecoverFile(dualFilePath, dualMarkTempFilePath);
 
-                    File.Move(dualFilePath, workFolder + Path.GetFileName(dualFilePath));
+                    string dualDestPath = workFolder + Path.GetFileName(dualFilePath);
+                    if (File.Exists(dualDestPath)) File.Delete(dualDestPath);
+                    File.Move(dualFilePath, dualDestPath);
 
                     // This overwrites testID, so the reported ID is the new follow-up test, not
                     // the original one.
@@ -209,7 +211,7 @@ namespace ProTESTFileRecovery
 
                 // The status update uses the end time set just above and the test's stored start
                 // time.
-                DBTest.UpdateTestStatus(dbContext, test.ID, TestRunStatus.Aborted, test.StartTime, test.EndTime);
+                DBTest.UpdateTestStatus(dbContext, test.ID, TestRunStatus.CANCELED, test.StartTime, test.EndTime);
             }
 
             relativePath = test.MakeRelativeFilePath();
@@ -232,7 +234,7 @@ namespace ProTESTFileRecovery
                 test.Name = test.Name + "_recover";
                 test.StartTime = DateTime.MinValue;
                 test.EndTime = DateTime.MinValue;
-                test.Status = TestRunStatus.Created;
+                test.Status = TestRunStatus.CREATED;
 
                 //  Insert new test
                 result = DBTest.Add(dbContext, test, ref testID);                
