@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using MelviRix.Data.Core;
-using MelviRix.Test.Base;
 
 
 namespace MelviRix.Test.Logic

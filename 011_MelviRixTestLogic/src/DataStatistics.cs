@@ -92,7 +92,7 @@ namespace MelviRix.Test.Logic
                     // maxTemper stays Double.MinValue.
                     statisticResult.statisticGroups[i].statisticChannels[j].minTemper = minTemper;
                     statisticResult.statisticGroups[i].statisticChannels[j].maxTemper = maxTemper;
-                    statisticResult.statisticGroups[i].statisticChannels[j].deciPos = provider.Tags[chNo].decimalPoint;
+                    statisticResult.statisticGroups[i].statisticChannels[j].deciPos = provider.Tags[chNo].channelInfo.decimalPoint;
 
                     // maxTemperIndex and minTemperIndex are still -1 when the range holds no
                     // Normal sample, and GetTime is then called with -1.
@@ -277,10 +277,10 @@ namespace MelviRix.Test.Logic
             DateTime testBeginTime;
             provider.GetTime(this.cursorA, out testBeginTime);      // 試験開始時間
 
-            if (setting.StopCondition.Type == ConditionType.SteadyState
-                || setting.StopCondition.Type == ConditionType.AbortCondition)  // 終了条件に定常状態条件が含まれる場合
+            if (setting.StopCondition.Type == ConditionType.TempUpWithTime
+                || setting.StopCondition.Type == ConditionType.TempUpWithoutTime)  // 終了条件に定常状態条件が含まれる場合
             {
-                if ((setting.Setting.Status & TestStatus.StateMask) == TestStatus.CompletedStop)   // 終了条件を満たした場合
+                if ((setting.Setting.Status & (TestRunStatus.MASK_BASEMODE | TestRunStatus.MASK_STOPMODE)) == (TestRunStatus.FINISHED | TestRunStatus.STOP_COND_MATCHED))   // 終了条件を満たした場合
                 {
                     DateTime stopTime = GetConditionMatchedTime(provider, setting);
                     TimeSpan span = stopTime - setting.Setting.StartTime;   // Stop時刻ー試験開始時刻
@@ -297,7 +297,7 @@ namespace MelviRix.Test.Logic
                         for (int i = 0; i < n; i++)
                         {
                             DateTime steadyPointTime = stopTime;
-                            if (setting.StopCondition.Type == ConditionType.SteadyState)
+                            if (setting.StopCondition.Type == ConditionType.TempUpWithTime)
                             {
                                 // With n = 3 and a 10 s interval, the points fall at stopTime - 20
                                 // s, stopTime - 10 s and stopTime.

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using MelviRix.Test.Base;
-using MelviRix.Log;
 
 namespace MelviRix.Test.Logic {
     public class DualIntervalTestSetting : TrendStatisticTestSetting {
@@ -62,7 +61,7 @@ namespace MelviRix.Test.Logic {
         }
 
         public override void ResetStatusInfo() {
-            Setting.Status = TestRunStatus.eItemWaiting;
+            Setting.Status = TestRunStatus.CREATED;
             Setting.Confirmor = "";
             Setting.CreateTime = DateTime.Now;
             Setting.UpdateTime = DateTime.Now;

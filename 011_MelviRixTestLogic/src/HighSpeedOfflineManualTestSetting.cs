@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using MelviRix.Test.Base;
-using MelviRix.Log;
 
 namespace MelviRix.Test.Logic {
     public class HighSpeedOfflineManualTestSetting : TrendWaveStatisticTestSetting {

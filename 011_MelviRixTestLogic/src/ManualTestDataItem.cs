@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using MelviRix.Test.Base;
 
 namespace MelviRix.Test.Logic {
     public class ManualTestDataItem : INotifyPropertyChanged {

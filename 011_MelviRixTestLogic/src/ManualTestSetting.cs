@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using MelviRix.Test.Base;
-using MelviRix.Log;
 
 namespace MelviRix.Test.Logic {
     public class ManualTestSetting : ITestExtendable {
@@ -84,7 +83,7 @@ namespace MelviRix.Test.Logic {
         }
 
         public void ResetStatusInfo() {
-            Setting.Status = TestRunStatus.eItemWaiting;
+            Setting.Status = TestRunStatus.CREATED;
             Setting.Confirmor = "";
             Setting.CreateTime = DateTime.Now;
             Setting.UpdateTime = DateTime.Now;

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using MelviRix.Log;
 using System.Collections.ObjectModel;
-using MelviRix.Test.Base;
 
 namespace MelviRix.Test.Logic {
 	public static class SerializerHelper {

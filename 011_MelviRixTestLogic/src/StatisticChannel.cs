@@ -1,5 +1,4 @@
 using System;
-using MelviRix.Test.Base;
 using MelviRix.Data.Core;
 using System.Linq;
 

@@ -90,7 +90,7 @@ namespace MelviRix.Test.Logic
                 StopCondition = new Condition.ConditionSetting()
                 {
                     ID = -1,
-                    Type = Condition.ConditionType.TEMP_UP,
+                    Type = Condition.ConditionType.TempUpWithTime,
                     Name = "",
                     ReferCriterion = "",
                     Description = "",
@@ -221,7 +221,7 @@ namespace MelviRix.Test.Logic
         /// </summary>
         public void ResetStatusInfo()
         {
-            Setting.Status = TestRunStatus.INITIAL;
+            Setting.Status = TestRunStatus.CREATED;
             Setting.Confirmor = "";
             Setting.CreateTime = DateTime.Now;
             Setting.UpdateTime = DateTime.Now;

@@ -1,6 +1,5 @@
 using MelviRix.Log;
 using MelviRix.Test.Base;
-using MelviRix.Test.Logic.CustomFormula;
 using System;
 using System.IO;
 using System.Reflection;

@@ -142,7 +142,7 @@ namespace MelviRix.Test.Logic
 
         public virtual void ResetStatusInfo()
         {
-            this.Setting.Status = TestRunStatus.INITIAL;
+            this.Setting.Status = TestRunStatus.CREATED;
             this.Setting.Confirmor = "";
             this.Setting.CreateTime = DateTime.Now;
             this.Setting.UpdateTime = DateTime.Now;

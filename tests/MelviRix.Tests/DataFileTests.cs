@@ -49,7 +49,7 @@ namespace MelviRix.Tests
             var engineData = new MemDataProvider(MakeTags(), 100, T0, 0.5, 1000, true, false);
             engineData.AppendData(100, Concat(Record(0, 123, 0, 1.5), Record(0, -7, 0x0001, 2.5)));
             var provider = new FileDataProvider(engineData.Tags, engineData.OriginNo, engineData.OriginTime, engineData.Interval,
-                DataProviderHelper.CalcMaxDataNum(engineData.Interval, 10), true, false, true, new DisplaySetting());
+                DataProviderHelper.CalcMaxDataNum(engineData.Interval, 10), true, false, true, new DisplaySetting(50, DataHelper.NUM_WavePerGroup));
             provider.StartGuid = Guid.NewGuid();
             provider.FileGuid = Guid.NewGuid();
             provider.FileHeaderStr = "Test A";
