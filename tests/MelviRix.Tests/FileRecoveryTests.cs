@@ -51,7 +51,7 @@ namespace MelviRix.Tests
         private static void WriteCrashedFile(string path, DateTime origin, int records)
         {
             var tags = new List<TagInfo> { new TagInfo { index = 0, channelInfo = new ChannelInfo { no = 1, type = 1032, unit = "V" } } };
-            var writer = new FileDataProvider(tags, 0, origin, 1.0, 1000, true, false, true, new DisplaySetting());
+            var writer = new FileDataProvider(tags, 0, origin, 1.0, 1000, true, false, true, new DisplaySetting(50, DataHelper.NUM_WavePerGroup));
             File.Create(path).Close();
             Assert.True(writer.OpenWriter(path) && writer.WriteInfo());
             for (int i = 0; i < records; i++)
