@@ -396,11 +396,12 @@ namespace MelviRix.Test.Logic
 
             DateTime conditionMatchedTime = DateTime.MinValue;
 
-            if (this.setting.Setting.Ext02 != null)
+            if (!String.IsNullOrEmpty(this.setting.Setting.Ext02))
             {
                 // Ext02 carries the condition-matched time as text. DateTime.Parse uses the
                 // current culture and throws FormatException on text it cannot read. When Ext02 is
-                // null the time stays DateTime.MinValue, and the caller then adds no points.
+                // null or empty (a reset test) the time stays DateTime.MinValue, and the caller
+                // then adds no points.
                 conditionMatchedTime = DateTime.Parse(this.setting.Setting.Ext02);
             }
 

@@ -11,10 +11,9 @@ namespace MelviRix.Test.Logic {
         public double DualInterval {
             get;
             set;
-        }
+        } = 1L;
 
         public DualIntervalTestSetting() {
-            DualInterval = 1L;
         }
         public DualIntervalTestSetting(TestSetting setting)
             : base(setting) {

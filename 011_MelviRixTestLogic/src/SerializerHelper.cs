@@ -43,8 +43,8 @@ namespace MelviRix.Test.Logic {
 		}
 
 		static public void StoreImage(BinaryWriter writer, Image image) {
-			if (image != null) {
-				byte[] imageBuf = MakeBinaryFromImage(image);
+			byte[] imageBuf = (image != null) ? MakeBinaryFromImage(image) : null;
+			if (imageBuf != null) {
 				writer.Write(imageBuf.Length);
 				writer.Write(imageBuf);
 			} else {

@@ -34,10 +34,8 @@ namespace MelviRix.Test.Logic {
 			RestoreExtData();
 		}
 
-		public StatisticProjectSetting(JToken initData) {
-			//测试参数初始化
-			Setting = new TestSetting();
-			SampleLevel = 1;
+		public StatisticProjectSetting(JToken initData, byte[] ext)
+			: this() {
 		}
 
 		public TestSetting GetCompleteSetting() {

@@ -298,7 +298,7 @@ namespace MelviRix.Test.Logic
                     JArray groupHeader = new JArray();
                     tableData.Add(groupHeader);
                     groupHeader.Add("-");
-                    groupHeader.Add(String.Format(Resource.IDS_FmtGroup, (gi + 1)));
+                    groupHeader.Add(String.Format(Resource.IDS_FmtGroup, (gi + 1), " ", group.Name));
                     groupHeader.Add("-");
                     groupHeader.Add("-");
                     groupHeader.Add("-");

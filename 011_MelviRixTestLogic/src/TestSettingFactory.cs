@@ -60,7 +60,7 @@ namespace MelviRix.Test.Logic
             ITestExtendable ret = null;
             // Plug-ins are looked for in the Panels folder beside the running executable, not the
             // working directory.
-            string pluginFolder = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)+ "\\Panels";
+            string pluginFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Panels");
             // Any failure while loading or scanning is logged and yields null, so a broken DLL
             // stops the whole search.
             try
@@ -101,7 +101,7 @@ namespace MelviRix.Test.Logic
         private static ITestExtendable CreatePluginTestSetting(string className, Newtonsoft.Json.Linq.JToken initData, byte[] ext)
         {
             ITestExtendable ret = null;
-            string pluginFolder = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + "\\Panels";
+            string pluginFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Panels");
             try
             {
                 if (Directory.Exists(pluginFolder))

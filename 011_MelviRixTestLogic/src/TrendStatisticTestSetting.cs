@@ -33,6 +33,7 @@ namespace MelviRix.Test.Logic
         }
 
         public TrendStatisticTestSetting(TestSetting setting)
+            : this()
         {
             this.Setting = setting;
 
