@@ -2,9 +2,7 @@ using MelviRix.Test.DBAccess;
 using System.Threading;
 using System.Linq;
 using MelviRix.Test.Base;
-using System;
 using System.Collections.Generic;
-using MelviRix.Server.Test;
 namespace MelviRix.Server.Base
 {
     /// <summary>

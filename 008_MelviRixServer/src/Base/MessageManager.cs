@@ -6,8 +6,6 @@ using System.Linq;
 using MelviRix.Test.Base;
 using System;
 using System.IO;
-using System.Diagnostics;
-using MelviRix.Log;
 
 namespace MelviRix.Server.Base
 {
@@ -148,7 +146,7 @@ namespace MelviRix.Server.Base
         {
             try
             {
-                string path = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + @"\log\";
+                string path = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "/log/";
 
                 foreach (InstantMessage msg in msgs)
                 {

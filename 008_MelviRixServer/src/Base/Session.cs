@@ -28,7 +28,7 @@ namespace MelviRix.Server.Base
         /// <summary>
         /// User class
         /// </summary>
-        public Test.Base.User User { get; set; }
+        public MelviRix.Test.Base.User User { get; set; }
 
         /// <summary>
         /// DataBase Context
@@ -66,7 +66,7 @@ namespace MelviRix.Server.Base
         /// <param name="user"></param>
         /// <param name="clientAddress"></param>
         /// <param name="clientVersion"></param>
-        public Session(Test.Base.User user, string clientAddress, Version clientVersion)
+        public Session(MelviRix.Test.Base.User user, string clientAddress, Version clientVersion)
         {
             // create session id
             ID = Guid.NewGuid();

@@ -69,11 +69,11 @@ namespace MelviRix.Server.Test
 
             if (alarmOn)
             {
-                MessageManager.Manager.AppendMessage(testID, InstantMessageCode.AlarmChannel, testName, setting.Name, GetLevelString(level), GetAlarmType(type));
+                MessageManager.Manager.AppendMessage(testID, InstantMessageCode.IMTestAlarmOn, testName, setting.Name, GetLevelString(level), GetAlarmType(type));
             }
             else
             {
-                MessageManager.Manager.AppendMessage(testID, InstantMessageCode.AlarmReset, testName, setting.Name, GetLevelString(level), GetAlarmType(type));
+                MessageManager.Manager.AppendMessage(testID, InstantMessageCode.IMTestAlarmOff, testName, setting.Name, GetLevelString(level), GetAlarmType(type));
             }
         }
 

@@ -13,7 +13,6 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using ErrorCode = MelviRix.Message.ErrorCode;
 using EventLogEntryType = MelviRix.Log.EventLogEntryType;
@@ -144,7 +143,7 @@ namespace MelviRix.Server.Test
 				// check external process exists
 				if (postExecuteFile != null && postExecuteFile.Length > 0 && postExecuteParam != null && postExecuteParam.Length > 0)
 				{
-					string currentProcPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+					string currentProcPath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
 					// A file name that does not exist as given is resolved relative to the folder
 					// of the running executable.
 					if (!File.Exists(postExecuteFile))
@@ -305,7 +304,7 @@ namespace MelviRix.Server.Test
 					endNo = -1;
 					if (fullDataProvider != null)
 					{
-						fullDataProvider.GetDataRange(ref startNo, ref endNo);
+						fullDataProvider.GetDataRange(out startNo, out endNo);
 					}
 				}
 				else
@@ -546,7 +545,7 @@ namespace MelviRix.Server.Test
 			get
 			{
 				// File path is not a test absolute position. This path is depend on the current application absolute position.
-				string realPath = DataFolder + @"\temp\";
+				string realPath = DataFolder + "/temp/";
 				if (Setting != null)
 				{
 					realPath += Setting.ID.ToString();
@@ -579,7 +578,7 @@ namespace MelviRix.Server.Test
 		/// </summary>
 		public virtual ErrorCode Open(Session session, ConfigdataEntities context, long testID, out TestSetting testSetting)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				testSetting = null;
@@ -587,11 +586,11 @@ namespace MelviRix.Server.Test
 				//check session
 				if (sessions.ContainsKey(session.ID))
 				{
-					error = ErrorCode.ERR_TEST_SESSION_BUSY;
+					error = ErrorCode.AlreadyOpen;
 				}
 
 				//Setup setting info (load from DB).
-				if (error == ErrorCode.NONE)
+				if (error == ErrorCode.None)
 				{
 					// load from DB if not loaded.
 					if (Setting == null)
@@ -600,7 +599,7 @@ namespace MelviRix.Server.Test
 					}
 
 					// copy to return value
-					if (error == ErrorCode.NONE && Setting != null)
+					if (error == ErrorCode.None && Setting != null)
 					{
 						// The session is registered only when a setting was obtained.
 						testSetting = Setting.CloneTest();
@@ -615,18 +614,18 @@ namespace MelviRix.Server.Test
 		/// </summary>
 		public virtual ErrorCode Close(Guid sessionID)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				//check session
 				if (!sessions.ContainsKey(sessionID))
 				{
-					error = ErrorCode.ERR_TEST_SESSION_NOTFOUND;
+					error = ErrorCode.NotOpen;
 				}
 
 				// remove the mapping
-				if (error == ErrorCode.NONE)
+				if (error == ErrorCode.None)
 				{
 					sessions.Remove(sessionID);
 				}
@@ -638,7 +637,7 @@ namespace MelviRix.Server.Test
 		/// </summary>
 		public virtual ErrorCode UpdateSetting(Session session, ConfigdataEntities context, TestSetting ts)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				Setting = ts;
@@ -650,7 +649,7 @@ namespace MelviRix.Server.Test
 				}
 				if (!DBTest.Update(context, ts))
 				{
-					error = ErrorCode.ERR_TEST_UPDATE_DB_FAILED;
+					error = ErrorCode.DatabaseError;
 				}
 			}
 			return error;
@@ -673,7 +672,7 @@ namespace MelviRix.Server.Test
 		/// </summary>
 		public virtual ErrorCode Start(ConfigdataEntities context)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				// Start test with test setting.
@@ -688,7 +687,7 @@ namespace MelviRix.Server.Test
 					// was reached.
 					if (newTaskID == -1)
 					{
-						error = ErrorCode.ERR_TEST_REACH_MAX_PARALLEL;
+						error = ErrorCode.RunningTestCountToMax;
 						LogWriter.Instance.WriteToLog(EventLogEntryType.Information, string.Format("Failed to test because reach max test number."));
 					}
 					else
@@ -699,12 +698,12 @@ namespace MelviRix.Server.Test
 							taskID = newTaskID;
 							ret = engine.Start(ID);
 						}
-						error = ret ? ErrorCode.NONE : ErrorCode.ERR_TEST_START_FAILED;
+						error = ret ? ErrorCode.None : ErrorCode.CannotStartRecord;
 					}
 
 					// Order matters here. The math validity and the RUNNING status must be set
 					// before the scan thread starts, because its first scan reads both.
-					if (error == ErrorCode.NONE)
+					if (error == ErrorCode.None)
 					{
 						// update test run status
 						CheckMathConfigValid();
@@ -741,7 +740,7 @@ namespace MelviRix.Server.Test
 		public virtual ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.FINISHED)
 		{
 			// STOP background thread
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			
 			// check test status
 			if (TestRunnerStatusHelper.IsTestRunning(Status))
@@ -777,7 +776,7 @@ namespace MelviRix.Server.Test
 							// writer.
 							if( StopRecord(true) )
 							{
-								MessageManager.Manager.AppendMessage(ID, InstantMessageCode.MessageRecordCompleted, Name);
+								MessageManager.Manager.AppendMessage(ID, InstantMessageCode.IMDataFileCreated, Name);
 							}
 						}
 						else
@@ -839,7 +838,7 @@ namespace MelviRix.Server.Test
 		/// </summary>
 		public virtual ErrorCode Cancel(ConfigdataEntities context)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 
 			// check test status
 			if (TestRunnerStatusHelper.IsTestRunning(Status))
@@ -862,7 +861,7 @@ namespace MelviRix.Server.Test
 				using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 				{
 					// delete file
-					StopRecord(true);
+					StopRecord(false);
 
 					StopMathEngine();
 
@@ -906,7 +905,7 @@ namespace MelviRix.Server.Test
 
 		public virtual ErrorCode Reset(ConfigdataEntities context, TestSetting ts)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 
 			// check test status
 			if (TestRunnerStatusHelper.IsTestFinished(Status))
@@ -930,7 +929,7 @@ namespace MelviRix.Server.Test
 					Setting = ts;
 					if (!DBTest.Update(context, ts))
 					{
-						error = ErrorCode.ERR_TEST_UPDATE_DB_FAILED;
+						error = ErrorCode.DatabaseError;
 					}
 				}
 			}
@@ -941,7 +940,7 @@ namespace MelviRix.Server.Test
 		public virtual ErrorCode TriggerTest(ConfigdataEntities context, int triggerType, object param, out bool testChanged)
 		{
 			testChanged = false;
-			return ErrorCode.NONE;
+			return ErrorCode.None;
 		}
 
 		public void AckAlarm()
@@ -971,7 +970,7 @@ namespace MelviRix.Server.Test
 
 		public virtual ErrorCode WriteData(int tagIndex, double value)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				engine.WriteData(ID, tagIndex, value);
@@ -983,7 +982,7 @@ namespace MelviRix.Server.Test
 		public virtual ErrorCode ExecuteOnDevice(int tagIndex, String command, out String recvMessage)
 		{
 			recvMessage = "";
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				engine.ExecuteOnDevice(ID, tagIndex, command, ref recvMessage);
@@ -995,7 +994,7 @@ namespace MelviRix.Server.Test
 		public virtual ErrorCode ExecuteOnDevice(String devName, String command, out String recvMessage)
 		{
 			recvMessage = "";
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				engine.ExecuteOnDevice(ID, devName, command, ref recvMessage);
@@ -1375,11 +1374,11 @@ namespace MelviRix.Server.Test
 							// or FAILED reports a failure, and a change from NG or FAILED to OK
 							// reports recovery. Only indexes present in both lists are compared,
 							// and devices is assumed to be in the same order.
-							MessageManager.Manager.AppendMessage(ID, InstantMessageCode.MessageDeviceCommFailed, Name, devices[i].Name);
+							MessageManager.Manager.AppendMessage(ID, InstantMessageCode.IMDeviceCommError, Name, devices[i].Name);
 						}
 						else if ((lastStatuses[i] == DeviceCommStatus.NG || lastStatuses[i] == DeviceCommStatus.FAILED) && deviceStatuses[i] == DeviceCommStatus.OK)
 						{
-							MessageManager.Manager.AppendMessage(ID, InstantMessageCode.MessageDeviceCommRecover, Name, devices[i].Name);
+							MessageManager.Manager.AppendMessage(ID, InstantMessageCode.IMDeviceCommRecovery, Name, devices[i].Name);
 						}
 					}
 				}
@@ -1401,7 +1400,7 @@ namespace MelviRix.Server.Test
 					{
 						double value = 0;
 						UInt16 status = 0;
-						data.GetData(tag, dataNo, ref value, ref status);
+						data.GetData(tag, dataNo, out value, out status);
 						channelAlarms[tag].UpdateData(status);
 					}
 				}
@@ -1513,7 +1512,7 @@ namespace MelviRix.Server.Test
 		/// </summary>
 		private ErrorCode LoadSetting(ConfigdataEntities context, long testID)
 		{
-			ErrorCode error = ErrorCode.NONE;
+			ErrorCode error = ErrorCode.None;
 
 			// Set Running status for checking TB port.
 			TestSetting tempTestSetting;
@@ -1524,7 +1523,7 @@ namespace MelviRix.Server.Test
 			}
 			else
 			{
-				error = ErrorCode.ERR_TEST_NOT_FOUND;
+				error = ErrorCode.NotExist;
 			}
 
 			return error;

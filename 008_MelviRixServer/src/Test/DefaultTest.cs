@@ -1,11 +1,5 @@
-using System.Data.Entity;
 using MelviRix.Data.Engine;
-using MelviRix.Data.Core;
 using MelviRix.Test.Base;
-using MelviRix.Test.DBAccess;
-using MelviRix.Message;
-using MelviRix.Server.Base;
-using MelviRix.Log;
 
 namespace MelviRix.Server.Test
 {
@@ -22,7 +16,7 @@ namespace MelviRix.Server.Test
         {
             // The trend data file is written under the temp subfolder of the data folder; the
             // final location is decided elsewhere.
-            get { return DataFolder + @"\temp\" + Setting.MakeTrendDataFileName(); }
+            get { return DataFolder + "/temp/" + Setting.MakeTrendDataFileName(); }
         }
         #endregion
         #region コンストラクタ

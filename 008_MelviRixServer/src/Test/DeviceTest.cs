@@ -1,14 +1,7 @@
 using System;
-using System.Data.Entity;
 using MelviRix.Data.Core;
 using MelviRix.Data.Engine;
-using MelviRix.Data.Provider;
-using MelviRix.Log;
-using MelviRix.Math;
-using MelviRix.Message;
-using MelviRix.Server.Base;
 using MelviRix.Test.Base;
-using MelviRix.Test.DBAccess;
 
 namespace MelviRix.Server.Test
 {

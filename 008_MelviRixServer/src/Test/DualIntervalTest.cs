@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Data.Entity;
 using MelviRix.Data.Core;
 using MelviRix.Data.Engine;
 using MelviRix.Data.Provider;
@@ -42,7 +41,7 @@ namespace MelviRix.Server.Test
         {
             // The main file is written under temp first; StopRecord in the base moves it when the
             // test is formalized.
-            get { return DataFolder + @"\temp\" + Setting.MakeTrendDataFileName(); }
+            get { return DataFolder + "/temp/" + Setting.MakeTrendDataFileName(); }
         }
         /// <summary>
         /// 2重周期用のフルパスのファイル名
@@ -51,7 +50,7 @@ namespace MelviRix.Server.Test
         {
             // The dual file uses its own name from the setting so it can sit beside the main file
             // in the same temp folder.
-            get { return DataFolder + @"\temp\" + Setting.MakeDualTrendDataFileName(); }
+            get { return DataFolder + "/temp/" + Setting.MakeDualTrendDataFileName(); }
         }
         /// <summary>
         /// アラーム状態を取得する
@@ -176,7 +175,7 @@ namespace MelviRix.Server.Test
             {
                 // The display setting is only loaded or built for the first session; later
                 // sessions reuse the layout already in memory.
-                if (ret == ErrorCode.OK && this.Setting != null && this.sessions.Count == 1)
+                if (ret == ErrorCode.None && this.Setting != null && this.sessions.Count == 1)
                 {
                     // When no saved layout can be loaded, one is built from the test's groups and
                     // channels.
@@ -223,7 +222,7 @@ namespace MelviRix.Server.Test
 
             // The non-short-circuit & still gives the logical AND here, since both sides are plain
             // booleans.
-            if (ret == ErrorCode.OK & chChanged)
+            if (ret == ErrorCode.None & chChanged)
             {
                 this.ConstructDisplaySetting();
                 this.SaveDisplaySetting();
@@ -238,11 +237,12 @@ namespace MelviRix.Server.Test
         /// <returns>エラーコード</returns>
         public override ErrorCode Cancel(ConfigdataEntities context)
         {
+            // The status is read before base.Cancel, which sets it back to created; the dual file
+            // of a running test is deleted.
+            bool isRunning = TestRunnerStatusHelper.IsTestRunning(this.Status);
             ErrorCode ret = base.Cancel(context);
 
-            // The status is read after base.Cancel, so the dual file is only deleted if the test
-            // still counts as running at that point.
-            if (ret == ErrorCode.OK && TestRunnerStatusHelper.IsTestRunning(this.Status))
+            if (ret == ErrorCode.None && isRunning)
             {
                 this.DeleteDualDataFile();
             }
@@ -258,7 +258,7 @@ namespace MelviRix.Server.Test
         {
             ErrorCode ret = base.Reset(context, ts);
 
-            if (ret == ErrorCode.OK && TestRunnerStatusHelper.IsTestFinished(this.Status))
+            if (ret == ErrorCode.None && TestRunnerStatusHelper.IsTestFinished(this.Status))
             {
                 this.DeleteDualDataFile();
             }
@@ -355,7 +355,7 @@ namespace MelviRix.Server.Test
                 // Stop runs after the writer lock is released, because it takes the lock again.
                 if (!yield1)
                 {
-                    this.Stop(null, TestRunStatus.NoStartError);
+                    this.Stop(null, TestRunStatus.CANCELED);
                     this.NotifyTBTestChanged();
                 }
             }
@@ -447,8 +447,8 @@ namespace MelviRix.Server.Test
                 TestSetting mainSetting, subSetting;
                 DualIntervalTest.MakeDualTestSetting(this.Setting, out mainSetting, out subSetting);
 
-                ret = this.engine.CreateTask(TaskType.TEST, mainSetting, this.devices);
-                this.dualTaskID = this.engine.CreateTask(TaskType.TEST, subSetting, this.devices);
+                ret = this.engine.CreateTask(TaskType.DAQTask, mainSetting, this.devices);
+                this.dualTaskID = this.engine.CreateTask(TaskType.DAQTask, subSetting, this.devices);
 
                 // The dual task is started only when the engine accepted the ID that was asked
                 // for. The main task is not started here.
@@ -765,6 +765,14 @@ namespace MelviRix.Server.Test
             // For example, main task 5 gives dual task 1005. IDs that are 1000 apart would
             // collide.
             return id + 1000;
+        }
+        /// <summary>
+        /// The main task measures group 0 only (group 1 goes to the dual task), so math tags are
+        /// numbered after group 0's channels and the dual channels after them.
+        /// </summary>
+        protected override int GetMeasChNum()
+        {
+            return this.Setting.Groups[0].Channels.Count;
         }
 
         protected IDataProvider ConvertToDualDataProvider(IDataProvider data)

@@ -84,7 +84,7 @@ namespace MelviRix.Server.Test
         /// <param name="context">dbcontext</param>
         /// <param name="status">testend status</param>
         /// <returns></returns>
-        ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.Stopped);
+        ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.FINISHED);
 
         /// <summary>
         /// cancel test

@@ -1,9 +1,4 @@
-using System.Data.Entity;
 using MelviRix.Data.Engine;
-using MelviRix.Data.Core;
-using MelviRix.Data.Provider;
-using MelviRix.Log;
-using MelviRix.Math;
 using MelviRix.Test.Base;
 using MelviRix.Test.DBAccess;
 using MelviRix.Message;
@@ -42,13 +37,15 @@ namespace MelviRix.Server.Test
         /// <param name="context">DBH</param>
         /// <param name="status">次のステータス</param>
         /// <returns>エラーコード</returns>
-        public override ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.Stoped)
+        public override ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.FINISHED)
         {
-            ErrorCode ret = ErrorCode.OK;
-            // After a trigger, the recording and engine are already stopped, so only the status is
-            // updated and the base stop is skipped.
+            ErrorCode ret = ErrorCode.None;
+            // After a trigger, the recording and engine are already stopped, so the scan thread and
+            // the DAQ task are released, the status is updated and the base stop is skipped.
             if (this.isTriggered)
             {
+                this.scanThread.Stop(context != null);
+                this.DeleteDAQTask();
                 using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
                 {
                     if (context != null)
@@ -95,7 +92,7 @@ namespace MelviRix.Server.Test
         /// <returns>エラーコード</returns>
         public override ErrorCode TriggerTest(ConfigdataEntities context, int triggerType, object param, out bool testChanged)
         {
-            ErrorCode ret = ErrorCode.OK;
+            ErrorCode ret = ErrorCode.None;
 
             // With a file open, the trigger ends the recording and halts the engine task. With
             // nothing recorded yet, the test is cancelled instead.
@@ -105,7 +102,7 @@ namespace MelviRix.Server.Test
                 {
                     if (StopRecord(true))
                     {
-                        MessageManager.Manager.AppendMessage(this.ID, InstantMessageCode.TEST_DATAFILE_WRITED, this.Name);
+                        MessageManager.Manager.AppendMessage(this.ID, InstantMessageCode.IMDataFileCreated, this.Name);
                     }
 
                     //エンジンも緊急停止

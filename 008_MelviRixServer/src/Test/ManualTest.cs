@@ -1,5 +1,4 @@
 using System;
-using System.Data.Entity;
 using MelviRix.Data.Engine;
 using MelviRix.Data.Core;
 using MelviRix.Log;
@@ -44,7 +43,7 @@ namespace MelviRix.Server.Test
         /// <returns>エラーコード</returns>
         public override ErrorCode Start(ConfigdataEntities context)
         {
-            ErrorCode ret = ErrorCode.OK;
+            ErrorCode ret = ErrorCode.None;
             using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
             {
                 // A start is ignored when the status low bits already show 2, and OK is still
@@ -52,9 +51,9 @@ namespace MelviRix.Server.Test
                 if (this.Setting != null && ((int)this.Status & 0x0F) != 2)
                 {
                     LogWriter.Instance.WriteToLog(EventLogEntryType.Information, "Start to test.");
-                    ret = ErrorCode.OK;
+                    ret = ErrorCode.None;
 
-                    SetTestStatus(context, TestRunStatus.Started);
+                    SetTestStatus(context, TestRunStatus.RUNNING);
 
                     // OnStart gets -1 because no DAQ task is created for a manual test.
                     this.OnStart(-1);
@@ -68,17 +67,17 @@ namespace MelviRix.Server.Test
         /// <param name="context">DBH</param>
         /// <param name="status">次のステータス</param>
         /// <returns>エラーコード</returns>
-        public override ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.Stoped)
+        public override ErrorCode Stop(ConfigdataEntities context, TestRunStatus status = TestRunStatus.FINISHED)
         {
             using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
             {
-                // The requested status parameter is ignored; the test is always marked Stoped.
-                this.SetTestStatus(context, TestRunStatus.Stoped);
+                // The requested status parameter is ignored; the test is always marked finished.
+                this.SetTestStatus(context, TestRunStatus.FINISHED);
 
                 //エンジンは継続計測する
             }
             // The engine task is left running, so the stop only changes the database status.
-            return ErrorCode.OK;
+            return ErrorCode.None;
         }
         /// <summary>
         /// テストの収録データの破棄をする。
@@ -87,14 +86,14 @@ namespace MelviRix.Server.Test
         /// <returns>エラーコード</returns>
         public override ErrorCode Cancel(ConfigdataEntities context)
         {
-            ErrorCode ret = ErrorCode.OK;
+            ErrorCode ret = ErrorCode.None;
 
             using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
             {
                 // Without a context, Cancel changes nothing but still returns OK.
                 if (context != null)
                 {
-                    this.SetTestStatus(context, TestRunStatus.DataMissing);
+                    this.SetTestStatus(context, TestRunStatus.CREATED);
                 }
             }
 

@@ -6,8 +6,6 @@ using MelviRix.Data.Provider;
 using MelviRix.Test.Base;
 using MelviRix.Test.DBAccess;
 using MelviRix.Message;
-using MelviRix.Data.CSVFile;
-using MelviRix.Data.MathCalc;
 using MelviRix.Log;
 using MelviRix.Server.Base;
 using System.IO;
@@ -30,7 +28,8 @@ namespace MelviRix.Server.Test
         protected bool isRecoverTest;
 
         /// <summary>
-        /// Reported as the end number by GetRawData while recovering; -1 until set elsewhere.
+        /// Reported as the end number by GetRawData while recovering: the last number in the
+        /// reopened file, -1 before.
         /// </summary>
         protected long fileEndDataNo = -1;
         
@@ -55,14 +54,14 @@ namespace MelviRix.Server.Test
         public virtual ErrorCode Recover(ConfigdataEntities context)
         {
             Initialize();
-            ErrorCode result = ErrorCode.Success;
+            ErrorCode result = ErrorCode.None;
             using (new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
             {
                 if (Setting != null && TestRunnerStatusHelper.IsTestRunning(this.Status))
                 {
                     bool startResult = false;
 
-                    LogWriter.Instance.WriteToLog(EventLogEntryType.Info,
+                    LogWriter.Instance.WriteToLog(EventLogEntryType.Information,
                     string.Format("Recover to test[{0}].", Setting.Name));
 
                     long createdNo = CreateDAQTask();
@@ -70,17 +69,17 @@ namespace MelviRix.Server.Test
                     // global DB lock.
                     if (createdNo == -1) 
                     {
-                        result = ErrorCode.FailedToCreateDAQTask;
+                        result = ErrorCode.RunningTestCountToMax;
                         GlobalDBContext.Context.AcquireLock();
                         try
                         { 
-                            SetTestStatus(GlobalDBContext.Context.DBContext, TestRunStatus.Abnormal);
+                            SetTestStatus(GlobalDBContext.Context.DBContext, TestRunStatus.CANCELED);
                         }
                         finally
                         {
                             GlobalDBContext.Context.ReleaseLock();
                         }
-                        LogWriter.Instance.WriteToLog(EventLogEntryType.Info, "Failed to recover test because reach max test number. Set test to abnormal.");
+                        LogWriter.Instance.WriteToLog(EventLogEntryType.Information, "Failed to recover test because reach max test number. Set test to abnormal.");
                     }
                     else
                     {
@@ -92,11 +91,11 @@ namespace MelviRix.Server.Test
                             startResult = engine.Start(ID);
                         }
 
-                        result = startResult ? ErrorCode.Success : ErrorCode.FailedToStart;
+                        result = startResult ? ErrorCode.None : ErrorCode.CannotStartRecord;
                     }
 
                     
-                    if (result == ErrorCode.Success)
+                    if (result == ErrorCode.None)
                     {
                         CheckMathConfigValid();
                         CreateChannelAlarmStatusList();
@@ -120,7 +119,7 @@ namespace MelviRix.Server.Test
                         else
                         {
                             DeleteDAQTask();
-                            result = ErrorCode.NoRecoverData;
+                            result = ErrorCode.OpenDataFileFailed;
                         }
                     }
                     else
@@ -138,7 +137,7 @@ namespace MelviRix.Server.Test
         /// </summary>
         public virtual ErrorCode Pause(ConfigdataEntities context)
         {
-            return this.Stop(context, TestRunStatus.Pausing);
+            return this.Stop(context, TestRunStatus.FINISHED | TestRunStatus.PAUSING);
         }
 
         /// <summary>
@@ -148,7 +147,7 @@ namespace MelviRix.Server.Test
         public virtual ErrorCode Resume(ConfigdataEntities context)
         {
             Initialize();
-            ErrorCode result = ErrorCode.Success;
+            ErrorCode result = ErrorCode.None;
             using (new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
             {
                 if (Setting != null && TestRunnerStatusHelper.IsTestPausing(this.Status))
@@ -156,25 +155,25 @@ namespace MelviRix.Server.Test
                     bool startResult = false;
 
 
-                    LogWriter.Instance.WriteToLog(EventLogEntryType.Info,
+                    LogWriter.Instance.WriteToLog(EventLogEntryType.Information,
                     string.Format("Resume to test[{0}].", Setting.Name));
 
                     long createdNo = CreateDAQTask();
                     if (createdNo == -1)
                     {
-                        result = ErrorCode.FailedToCreateDAQTask;
+                        result = ErrorCode.RunningTestCountToMax;
                         GlobalDBContext.Context.AcquireLock();
                         try
                         { 
                             // Unlike Recover, this writes through the caller's context, though it
                             // still holds the global lock.
-                            this.SetTestStatus(context, TestRunStatus.Abnormal);
+                            this.SetTestStatus(context, TestRunStatus.CANCELED);
                         }
                         finally
                         {
                             GlobalDBContext.Context.ReleaseLock();
                         }
-                        LogWriter.Instance.WriteToLog(EventLogEntryType.Info, "Failed to resume test because reach max test number. Set test to abnormal.");
+                        LogWriter.Instance.WriteToLog(EventLogEntryType.Information, "Failed to resume test because reach max test number. Set test to abnormal.");
                     }
                     else
                     {
@@ -184,13 +183,13 @@ namespace MelviRix.Server.Test
                             startResult = engine.Start(ID);
                         }
 
-                        result = startResult ? ErrorCode.Success : ErrorCode.FailedToStart;
+                        result = startResult ? ErrorCode.None : ErrorCode.CannotStartRecord;
                     }
 
-                    if (result == ErrorCode.Success)
+                    if (result == ErrorCode.None)
                     {
                         CheckMathConfigValid();
-                        this.SetTestStatus(context, global::MelviRix.Test.Base.TestRunStatus.Running);
+                        this.SetTestStatus(context, global::MelviRix.Test.Base.TestRunStatus.RUNNING);
                         CreateChannelAlarmStatusList();
 
                         IsAlarmSetted = Setting.IsAlarmSetted();
@@ -207,7 +206,7 @@ namespace MelviRix.Server.Test
                         else
                         {
                             DeleteDAQTask();
-                            result = ErrorCode.NoRecoverData;
+                            result = ErrorCode.OpenDataFileFailed;
                         }
                     }
                     else
@@ -233,7 +232,7 @@ namespace MelviRix.Server.Test
             } 
             else
             {
-                if ((Status & TestRunStatus.StatusMask) == TestRunStatus.Running)
+                if ((Status & TestRunStatus.MASK_BASEMODE) == TestRunStatus.RUNNING)
                 {
                     bool finishResult = true;
                     using (new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
@@ -345,7 +344,7 @@ namespace MelviRix.Server.Test
 
                     if (!finishResult)
                     {
-                        this.Stop(null, TestRunStatus.Abnormal);
+                        this.Stop(null, TestRunStatus.CANCELED);
                         NotifyTBTestChanged();
                     }
                 }
@@ -386,6 +385,14 @@ namespace MelviRix.Server.Test
             }
             IDataProvider temp = null;
 
+            // Caller numbers are in file numbering; the base reads in engine numbering. An endNo
+            // of -1 is passed through unchanged.
+            long c = this.IsRecovering() ? 0 : this.GetRecoveredDataNo();
+            startNo = startNo - c;
+            if (endNo != -1)
+            {
+                endNo = endNo - c;
+            }
             base.GetData(ref startNo, ref endNo, out temp);
 
             if (temp != null)
@@ -542,18 +549,19 @@ namespace MelviRix.Server.Test
             catch(Exception e)
             {
                 // A failed move is only logged; opening is still tried at FileFullPath.
-                LogWriter.Instance.WriteToLog(EventLogEntryType.Info, "Failed to move data file to FileFullPath:" + e.Message);
+                LogWriter.Instance.WriteToLog(EventLogEntryType.Information, "Failed to move data file to FileFullPath:" + e.Message);
             }
 
             int newMaxDataNum = DataProviderHelper.CalcMaxDataNum(Setting.Interval, 10);
             bool isOpen = fileData.OpenContinueWriter(this.FileFullPath, newMaxDataNum);
+            fileEndDataNo = isOpen ? fileData.NextNo - 1 : -1;
 
             if (!isOpen)
             {
                 fileData = null;
             }
 
-            LogWriter.Instance.WriteToLog(EventLogEntryType.Info, string.Format("RecoverableTest.RecoverData(), recoverFilePath:{0}, result:{1}", recoverFilePath, isOpen));
+            LogWriter.Instance.WriteToLog(EventLogEntryType.Information, string.Format("RecoverableTest.RecoverData(), recoverFilePath:{0}, result:{1}", recoverFilePath, isOpen));
 
             return fileData;
         }

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using MelviRix.Data.Core;
-using MelviRix.Data.CSVFile;
 using MelviRix.Data.Engine;
-using MelviRix.Data.MathCalc;
-using MelviRix.Data.Provider;
 using MelviRix.Log;
 using MelviRix.Message;
 using MelviRix.Server.Base;
@@ -65,7 +60,7 @@ namespace MelviRix.Server.Test
 
             using (new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
             {
-                if (result == ErrorCode.Success && Setting != null)
+                if (result == ErrorCode.None && Setting != null)
                 {
                     // Display settings are loaded or built only when the first session opens.
                     if (this.sessions.Count == 1)
@@ -103,7 +98,7 @@ namespace MelviRix.Server.Test
 
             ErrorCode result = base.UpdateSetting(session, context, ts);
 
-            if (result == ErrorCode.Success && isCreated && isChannelChanged)
+            if (result == ErrorCode.None && isCreated && isChannelChanged)
             {
                 this.ConstructDisplaySetting();
                 this.SaveDisplaySetting();
@@ -121,19 +116,19 @@ namespace MelviRix.Server.Test
                 // startCheckNo; an unknown condition type leaves the previous checker.
                 switch (this.setting.StopCondition.Type)
                 {
-                    case ConditionType.TimeSpace:
+                    case ConditionType.TimeSpecified:
                         {
                             this.conditionChecker = new ConditionCheckTimeSpecified();
                             this.conditionChecker.Setup(noneAmbientChannels, this.setting.StopCondition, this.FileFullPath, startCheckNo);
                         }
                         break;
-                    case ConditionType.TemperatuerWT:
+                    case ConditionType.TempUpWithTime:
                         {
                             this.conditionChecker = new ConditionCheckTempUpWithTime();
                             this.conditionChecker.Setup(noneAmbientChannels, this.setting.StopCondition, this.FileFullPath, startCheckNo);
                         }
                         break;
-                    case ConditionType.TemperaturenWT:
+                    case ConditionType.TempUpWithoutTime:
                         {
                             this.conditionChecker = new ConditionCheckTempUpWithoutTime();
                             this.conditionChecker.Setup(noneAmbientChannels, this.setting.StopCondition, this.FileFullPath, startCheckNo);
@@ -153,21 +148,21 @@ namespace MelviRix.Server.Test
         {
             // Skipped while cancelling or when no stop condition is set; conditionChecker must
             // exist for any other type.
-            if (((this.setting.Setting.Status & TestRunStatus.OperationMask) != TestRunStatus.Cancelling)
-                && this.setting.StopCondition.Type != ConditionType.None)
+            if (((this.setting.Setting.Status & TestRunStatus.MASK_BASEMODE) != TestRunStatus.CANCELED)
+                && this.setting.StopCondition.Type != ConditionType.Manual)
             {
                 DateTime timestamp;
                 if (this.conditionChecker.MeetCondition(this.fileDataProvider, out timestamp))
                 {
                     this.SetConditionMatched(timestamp);
 
-                    MessageManager.Manager.AppendMessage(setting.Setting.ID, InstantMessageCode.StopConditionMeeted, this.Name);
-                    LogWriter.Instance.WriteToLog(EventLogEntryType.Info, string.Format("Test: {0}, Stop condition meeted", this.Name));
+                    MessageManager.Manager.AppendMessage(setting.Setting.ID, InstantMessageCode.IMTempUpMeetCondition, this.Name);
+                    LogWriter.Instance.WriteToLog(EventLogEntryType.Information, string.Format("Test: {0}, Stop condition meeted", this.Name));
 
                     // OnlyNotified conditions send a message and keep the test running.
                     if (!this.setting.StopCondition.OnlyNotified)
                     {
-                        this.Stop(null, TestRunStatus.Completing);
+                        this.Stop(null, TestRunStatus.FINISHED);
                     }
                     NotifyTBTestChanged();
                     
@@ -232,7 +227,7 @@ namespace MelviRix.Server.Test
         {
             get
             {
-                return DataFolder + @"\temp\" + Setting.MakeTrendDataFileName();
+                return DataFolder + "/temp/" + Setting.MakeTrendDataFileName();
             }
         }
     }
