@@ -190,7 +190,7 @@ namespace MelviRix.Test.DBAccess
             }
             if (type == typeof(double))
             {
-                return "REAL";
+                return "DOUBLE";     // Mono.Data.Sqlite reads a REAL column as a float
             }
             if (type == typeof(string) || type == typeof(Guid))
             {
