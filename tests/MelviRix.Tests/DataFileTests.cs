@@ -68,7 +68,7 @@ namespace MelviRix.Tests
             return provider;
         }
 
-        private static FileDataProvider ReadFile(string path)
+        internal static FileDataProvider ReadFile(string path)
         {
             var reader = new FileDataProvider();
             Assert.True(reader.OpenReader(path));
