@@ -7,6 +7,7 @@ using MelviRix.Data.Core;
 using MelviRix.Data.CSVFile;
 using MelviRix.Data.Provider;
 using MelviRix.Osci;
+using MelviRix.Server.Test;
 using MelviRix.Test.Base;
 using MelviRix.Test.Logic;
 using mathlib::MelviRix.Math;
@@ -147,13 +148,13 @@ namespace MelviRix.Tests
         }
     }
 
-    public class CSVWriterTests
+    public class ResampleCSVFileTests
     {
         /// <summary>
-        /// Called as ResampleCSVFile calls it: the head once, then one line per chosen data number.
+        /// The head once, then one line per resampled data number from the first whole minute.
         /// </summary>
         [Fact]
-        public void WritesTheHeadAndOneLinePerDataNumber()
+        public void WritesTheHeadAndOneLinePerResampledDataNumber()
         {
             List<TagInfo> tags = new List<TagInfo>()
             {
@@ -173,14 +174,10 @@ namespace MelviRix.Tests
             provider.AppendData(0, stream.ToArray());
 
             string path = Path.Combine(TestHelper.NewTempDir(), "resample.csv");
-            CSVWriter writer = new CSVWriter(new CSVFileSetting() { StartUser = "", StopUser = "", StartTime = new DateTime(2024, 5, 1, 10, 1, 0) });
-            Assert.True(writer.Open(path));
-            writer.WriteHeader(provider, null);
-            for (long no = 30; no < provider.NextNo; no += 4)
-            {
-                writer.AppendOneData(provider, no, null);
-            }
-            writer.Close();
+            ResampleCSVFile resampler = new ResampleCSVFile();
+            resampler.OpenResampler(provider, 2, path);
+            resampler.UpdateResampler(provider);
+            resampler.CloseResampler();
 
             Assert.Equal(new[]
             {
