@@ -14,8 +14,10 @@ namespace MelviRix.TestServer
     /// <summary>
     /// WCF contract for the test server. Apart from Login, CheckDirExistance and
     /// GetSupportedModbusDevList, every operation takes the session ID returned by Login.
+    /// The .config files name the contract by this assembly-qualified name, which Mono resolves
+    /// without searching every loaded assembly (MelviRix.Message's WPF types cannot load here).
     /// </summary>
-    [ServiceContract]
+    [ServiceContract(ConfigurationName = "MelviRix.TestServer.ITestService, MelviRix.TestServer")]
     public interface ITestService
     {
         // 登入
