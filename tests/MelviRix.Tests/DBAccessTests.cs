@@ -35,7 +35,7 @@ namespace MelviRix.Tests
 
         private static void ExecuteSql(string folder, string sql)
         {
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "ConfigData.db")))
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "ConfigData.db") + ";Enlist=False"))
             {
                 connection.Open();
                 using (var cmd = connection.CreateCommand())
