@@ -34,12 +34,20 @@ namespace MelviRix.Tests
             Folder = TestHelper.NewTempDir();
             DataFolder = Path.Combine(Folder, "data");
             AppDomain.CurrentDomain.SetData("DataDirectory", Folder + "/");
-            // the process-wide shared context opens the store of this folder (an earlier server's stays open)
-            typeof(GlobalDBContext).GetField("globalDBContext", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            DropGlobalDBContext();
             int port = FreePort();
             Service = new TestService(DataFolder);
             Service.Open("127.0.0.1", port);
             Uri = String.Format("net.tcp://127.0.0.1:{0}/TestService", port);
+        }
+
+        /// <summary>
+        /// The process-wide shared context is made again, over the store |DataDirectory| names,
+        /// at its next use: each server and the tests after it have their own.
+        /// </summary>
+        private static void DropGlobalDBContext()
+        {
+            typeof(GlobalDBContext).GetField("globalDBContext", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public static int FreePort()
@@ -75,6 +83,7 @@ namespace MelviRix.Tests
         {
             TestServiceExecutor.Close();
             Service.Close();
+            DropGlobalDBContext();
         }
     }
 }
