@@ -758,7 +758,7 @@ namespace ProTESTApp
             Int64 id = -1;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
-                client.PutProject(setting, out id);
+                client.AddTest(setting, out id);
             });
             if (result == ErrorCode.Success)
             {

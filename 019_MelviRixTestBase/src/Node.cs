@@ -35,6 +35,7 @@ namespace MelviRix.Test.Base
     {
         Root = 1,
         TestFolder = 2,
+        Project = 4,
         TestNode = 5,
     }
 

@@ -24,6 +24,10 @@ namespace MelviRix.Test.Base
 
     public class SearchSetting
     {
+        /// <summary>
+        /// SearchTest finds the tests whose name contains it (all tests when it is empty).
+        /// </summary>
+        public string Name { get; set; }
     }
 
     public class StringRes

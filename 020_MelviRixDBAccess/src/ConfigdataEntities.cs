@@ -52,11 +52,14 @@ namespace MelviRix.Test.DBAccess
                 {
                     DBTable.Execute(this, table.CreateSql());
                 }
+                // the names a node has in a language (lcid) other than its own
+                DBTable.Execute(this, "CREATE TABLE IF NOT EXISTS TBNodeName (ID INTEGER REFERENCES TBNode(ID), LCID INTEGER, Name TEXT, PRIMARY KEY (ID, LCID))");
 
                 if (DBTable.Select<Node>(this, "SELECT ID FROM TBNode").Count == 0)
                 {
                     long rootID = DBTable.Node.Insert(this, new Node { Type = (long)NodeType.Root, Name = "Root", DisplayName = "", CreateTime = DateTime.Now, UpdateTime = DateTime.Now }, false);
-                    DBTable.Node.Insert(this, new Node { Type = (long)NodeType.TestFolder, ParentID = rootID, ParentType = (long)NodeType.Root, Name = "Test", DisplayName = "", CreateTime = DateTime.Now, UpdateTime = DateTime.Now }, false);
+                    long testID = DBTable.Node.Insert(this, new Node { Type = (long)NodeType.TestFolder, ParentID = rootID, ParentType = (long)NodeType.Root, Name = "Test", DisplayName = "", CreateTime = DateTime.Now, UpdateTime = DateTime.Now }, false);
+                    DBTable.Execute(this, "INSERT INTO TBNodeName (ID, LCID, Name) VALUES (@0, 2052, @1)", testID, "测试");
                 }
 
                 if (DBTable.Select<TBUser>(this, "SELECT ID FROM TBUser").Count == 0)
