@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace MelviRix.Test.Base
@@ -48,6 +49,10 @@ namespace MelviRix.Test.Base
 
     public class Role : Node
     {
+        /// <summary>
+        /// IDs of the role's permits.
+        /// </summary>
+        public List<long> Permissions { get; set; } = new List<long>();
     }
 
     /// <summary>

@@ -34,7 +34,13 @@ namespace MelviRix.Test.Base
     {
     }
 
+    /// <summary>
+    /// A permission the system knows: ID is the PermissionType number, or another for a permit
+    /// the system added (a PermissionType travels only as one of its names).
+    /// </summary>
     public class Permit
     {
+        public long ID { get; set; }
+        public string Name { get; set; }
     }
 }

@@ -33,7 +33,14 @@ namespace MelviRix.Test.DBAccess
 
         public static readonly DBTable User = new DBTable("TBUser", typeof(TBUser), typeof(Node), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
 
-        public static readonly DBTable[] All = { Node, Test, Device, User };
+        public static readonly DBTable Role = new DBTable("TBRole", typeof(Role), typeof(Node), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
+
+        /// <summary>
+        /// The permissions the system knows, by their PermissionType number.
+        /// </summary>
+        public static readonly DBTable Permit = new DBTable("TBPermit", typeof(Permit), typeof(Permit), "ID INTEGER PRIMARY KEY");
+
+        public static readonly DBTable[] All = { Node, Test, Device, User, Role, Permit };
         #endregion
 
         private string name;
@@ -47,9 +54,21 @@ namespace MelviRix.Test.DBAccess
             columns = rowType.GetProperties().Where(p => p.GetSetMethod() != null && p.Name != "ID" && p.Name != "RefID" && from.IsAssignableFrom(p.DeclaringType)).ToList();
         }
 
-        public string CreateSql()
+        public string CreateSql(string schema = "main")
         {
-            return string.Format("CREATE TABLE IF NOT EXISTS {0} ({1}{2})", name, idColumn, string.Concat(columns.Select(p => ", " + p.Name + " " + SqlType(p.PropertyType))));
+            return string.Format("CREATE TABLE IF NOT EXISTS {0}.{1} ({2}{3})", schema, name, idColumn, string.Concat(columns.Select(p => ", " + p.Name + " " + SqlType(p.PropertyType))));
+        }
+
+        /// <summary>
+        /// Replaces the rows of the table in the store 'to' by those in the store 'from' (one of
+        /// them attached), making the table in 'to' when it is not there.
+        /// </summary>
+        public void CopyRows(ConfigdataEntities context, string from, string to)
+        {
+            string names = string.Join(", ", new[] { "ID" }.Concat(columns.Select(p => p.Name)));
+            Execute(context, CreateSql(to));
+            Execute(context, string.Format("DELETE FROM {0}.{1}", to, name));
+            Execute(context, string.Format("INSERT INTO {0}.{1} ({2}) SELECT {2} FROM {3}.{1}", to, name, names, from));
         }
 
         /// <summary>

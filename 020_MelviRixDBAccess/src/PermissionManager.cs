@@ -6,7 +6,8 @@ namespace MelviRix.Test.DBAccess
     public static class PermissionManager
     {
         /// <summary>
-        /// Finds the user of this name and password among the loaded TBUser rows.
+        /// Finds the user of this name and password among the loaded TBUser rows; its permissions
+        /// are those of its roles.
         /// </summary>
         public static bool Authenticate(ConfigdataEntities context, string userName, byte[] password, ref User user)
         {
@@ -14,6 +15,7 @@ namespace MelviRix.Test.DBAccess
             if (row != null)
             {
                 user = DBTable.Copy<User>(row);
+                DBUser.SetPermissions(context, new[] { user });
             }
             return row != null;
         }

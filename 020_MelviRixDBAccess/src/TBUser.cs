@@ -3,11 +3,9 @@ using MelviRix.Test.Base;
 namespace MelviRix.Test.DBAccess
 {
     /// <summary>
-    /// A user row of the store: the user and the password bytes the client sends (SHA-256 of the
-    /// UTF-8 text).
+    /// A user row of the store, with the password bytes the client sent.
     /// </summary>
     public class TBUser : User
     {
-        public byte[] Password { get; set; }
     }
 }
