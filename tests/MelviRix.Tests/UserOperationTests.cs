@@ -96,5 +96,46 @@ namespace MelviRix.Tests
             Assert.Equal(new[] { ManageAccess }, PermitsOf("ann", "a"));
             Assert.Equal(new[] { RunTests }, PermitsOf("bob", "b2"));
         }
+
+        [Fact]
+        public void UserAndRoleNamesAreUniqueAndAnUpdateKeepsThePassword()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            long cleaners = AddRole("cleaners");
+            long guards = AddRole("guards");
+            long cy = AddUser("cy", "c", cleaners);
+            AddUser("dan", "d");
+            long id = 0;
+            Assert.Equal(ErrorCode.UserNameAlreadyExists, TestServiceExecutor.Execute(c => c.AddUser(new User { Name = "dan" }, out id)));
+            Assert.Equal(ErrorCode.RoleNameAlreadyExists, TestServiceExecutor.Execute(c => c.AddRole(new Role { Name = "guards" }, out id)));
+            Assert.Equal(ErrorCode.UserNameAlreadyExists, TestServiceExecutor.Execute(c => c.UpdateUser(new User { ID = cy, Name = "dan" })));
+            Assert.Equal(ErrorCode.RoleNameAlreadyExists, TestServiceExecutor.Execute(c => c.UpdateRole(new Role { ID = cleaners, Name = "guards" })));
+
+            // the same name under its own ID; no password sent
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.UpdateUser(new User { ID = cy, Name = "cy", Roles = { guards } })));
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.UpdateRole(new Role { ID = guards, Name = "guards", Permissions = { ManageAccess } })));
+            Assert.Equal(ErrorCode.None, server.Login("cy", "c"));
+            User user;
+            Assert.True(GlobalDBContext.Context.AuthenticateUser("cy", ServerFixture.Hash("c"), out user));
+            Assert.True(user.IsPermitted(PermissionType.MANAGE_ACCESS));
+
+            Assert.Equal(ErrorCode.NotExist, TestServiceExecutor.Execute(c => c.UpdateUser(new User { ID = 999, Name = "eve" })));
+            Assert.Equal(ErrorCode.NotExist, TestServiceExecutor.Execute(c => c.ChangePassword(new User { ID = 999 })));
+            Assert.Equal(ErrorCode.NotExist, TestServiceExecutor.Execute(c => c.DeleteRole(999)));
+            ObservableCollection<Permit> permits = null;
+            Assert.Equal(ErrorCode.NotExist, TestServiceExecutor.Execute(c => c.GetRolePermission("nobody", out permits)));
+        }
+
+        [Fact]
+        public void AnImportOfAMissingOrForeignFileLeavesTheUsers()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            AddUser("fay", "f");
+            Assert.Equal(ErrorCode.SpecifiedFileNotExists, TestServiceExecutor.Execute(c => c.ImportPermits(Path.Combine(server.Folder, "none.db"))));
+            string foreign = Path.Combine(server.Folder, "foreign.db");
+            File.WriteAllBytes(foreign, new byte[0]);
+            Assert.Equal(ErrorCode.DatabaseError, TestServiceExecutor.Execute(c => c.ImportPermits(foreign)));
+            Assert.Equal(ErrorCode.None, server.Login("fay", "f"));
+        }
     }
 }
