@@ -24,6 +24,7 @@ namespace MelviRix.Test.Base
         /// IDs of the user's roles; its permissions are those of these roles.
         /// </summary>
         public List<long> Roles { get; set; } = new List<long>();
+
         /// <summary>
         /// IDs of the permits the user holds (a PermissionType or a permit the system added).
         /// </summary>

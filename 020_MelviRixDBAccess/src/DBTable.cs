@@ -36,7 +36,7 @@ namespace MelviRix.Test.DBAccess
         public static readonly DBTable Role = new DBTable("TBRole", typeof(Role), typeof(Node), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
 
         /// <summary>
-        /// The permissions the system knows, by their PermissionType number.
+        /// The permits the system knows, by their ID (the PermissionType number or another).
         /// </summary>
         public static readonly DBTable Permit = new DBTable("TBPermit", typeof(Permit), typeof(Permit), "ID INTEGER PRIMARY KEY");
 
