@@ -14,12 +14,26 @@ namespace MelviRix.Test.Base
     {
     }
 
+    /// <summary>
+    /// The settings the server keeps for the whole system.
+    /// </summary>
     public class SystemSetting
     {
+        public SystemLanguage Language { get; set; }
     }
 
+    public enum SystemLanguage
+    {
+        Chinese,
+        English,
+    }
+
+    /// <summary>
+    /// BackupDir: the folder on the server the backups are copied to.
+    /// </summary>
     public class BackupSetting
     {
+        public string BackupDir { get; set; }
     }
 
     public class SearchSetting

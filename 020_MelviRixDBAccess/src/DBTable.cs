@@ -33,7 +33,12 @@ namespace MelviRix.Test.DBAccess
 
         public static readonly DBTable User = new DBTable("TBUser", typeof(TBUser), typeof(Node), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
 
-        public static readonly DBTable[] All = { Node, Test, Device, User };
+        /// <summary>
+        /// The server's settings: one row, ID 1.
+        /// </summary>
+        public static readonly DBTable Setting = new DBTable("TBSetting", typeof(TBSetting), typeof(TBSetting), "ID INTEGER PRIMARY KEY");
+
+        public static readonly DBTable[] All = { Node, Test, Device, User, Setting };
         #endregion
 
         private string name;
@@ -47,9 +52,12 @@ namespace MelviRix.Test.DBAccess
             columns = rowType.GetProperties().Where(p => p.GetSetMethod() != null && p.Name != "ID" && p.Name != "RefID" && from.IsAssignableFrom(p.DeclaringType)).ToList();
         }
 
-        public string CreateSql()
+        /// <summary>
+        /// The table in the store, or in the database attached under that name.
+        /// </summary>
+        public string CreateSql(string database = "main")
         {
-            return string.Format("CREATE TABLE IF NOT EXISTS {0} ({1}{2})", name, idColumn, string.Concat(columns.Select(p => ", " + p.Name + " " + SqlType(p.PropertyType))));
+            return string.Format("CREATE TABLE IF NOT EXISTS {0}.{1} ({2}{3})", database, name, idColumn, string.Concat(columns.Select(p => ", " + p.Name + " " + SqlType(p.PropertyType))));
         }
 
         /// <summary>
