@@ -16,11 +16,6 @@ namespace MelviRix.Test.DBAccess
     public static class DBProject
     {
         /// <summary>
-        /// Node type of a project; its tests are the nodes under it.
-        /// </summary>
-        private const long ProjectType = 4;
-
-        /// <summary>
         /// Writes the projects and their tests, with their IDs, to a new file at path.
         /// </summary>
         public static bool Export(ConfigdataEntities context, List<long> projectIds, string path)
@@ -37,7 +32,7 @@ namespace MelviRix.Test.DBAccess
                         DBTable.Execute(context, DBTable.Test.CreateSql("projects"));
                         foreach (long id in projectIds)
                         {
-                            DBTable.Execute(context, "INSERT INTO projects.TBNode SELECT * FROM main.TBNode WHERE ID = @0 AND Type = @1 OR ParentID = @0 AND ParentType = @1", id, ProjectType);
+                            DBTable.Execute(context, "INSERT INTO projects.TBNode SELECT * FROM main.TBNode WHERE ID = @0 AND Type = @1 OR ParentID = @0 AND ParentType = @1", id, NodeType.Project);
                         }
                         DBTable.Execute(context, "INSERT INTO projects.TBTest SELECT * FROM main.TBTest WHERE ID IN (SELECT ID FROM projects.TBNode)");
                         transaction.Commit();
@@ -57,47 +52,56 @@ namespace MelviRix.Test.DBAccess
         }
 
         /// <summary>
-        /// Adds the projects of the file at path with their tests under the folder parent, as new
-        /// items of ownerID that have not run; projectIds gets their new IDs. With overwrite a
-        /// project of the folder with the same name is deleted first, its tests with it.
+        /// The projects and tests of the file at path, in the order they were added.
         /// </summary>
-        public static bool Import(ConfigdataEntities context, string path, Node parent, long ownerID, List<long> projectIds, bool overwrite)
+        public static bool GetItems(ConfigdataEntities context, string path, out List<TestSetting> items)
         {
+            items = null;
             try
             {
                 DBTable.Execute(context, "ATTACH DATABASE @0 AS projects", path);
                 try
                 {
-                    List<TestSetting> items = DBTable.Select<TestSetting>(context, "SELECT * FROM projects.TBNode JOIN projects.TBTest USING (ID) ORDER BY ID");
-                    using (SqliteTransaction transaction = context.Connection.BeginTransaction())
-                    {
-                        foreach (TestSetting project in items.Where(i => i.Type == ProjectType).ToList())
-                        {
-                            if (overwrite)
-                            {
-                                foreach (Node old in DBTable.Select<Node>(context, "SELECT ID FROM TBNode WHERE ParentID = @0 AND Type = @1 AND Name = @2", parent.ID, ProjectType, project.Name))
-                                {
-                                    DBTable.Execute(context, "DELETE FROM TBTest WHERE ID IN (SELECT ID FROM TBNode WHERE ID = @0 OR ParentID = @0)", old.ID);
-                                    DBTable.Execute(context, "DELETE FROM TBNode WHERE ID = @0 OR ParentID = @0", old.ID);
-                                }
-                            }
-                            long fileID = project.ID;
-                            project.ParentID = parent.ID;
-                            project.ParentType = parent.Type;
-                            Add(context, project, ownerID);
-                            projectIds.Add(project.ID);
-                            foreach (TestSetting test in items.Where(i => i.ParentID == fileID && i.ParentType == ProjectType))
-                            {
-                                test.ParentID = project.ID;
-                                Add(context, test, ownerID);
-                            }
-                        }
-                        transaction.Commit();
-                    }
+                    items = DBTable.Select<TestSetting>(context, "SELECT * FROM projects.TBNode JOIN projects.TBTest USING (ID) ORDER BY ID");
                 }
                 finally
                 {
                     DBTable.Execute(context, "DETACH DATABASE projects");
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Instance.WriteToLog(ex);
+            }
+            return items != null;
+        }
+
+        /// <summary>
+        /// Adds the projects of items with their tests to the folder parent, as new items of
+        /// ownerID that have not run; each gets its new ID, projectIds the projects'.
+        /// </summary>
+        public static bool Import(ConfigdataEntities context, List<TestSetting> items, Node parent, long ownerID, List<long> projectIds)
+        {
+            try
+            {
+                // the tests by the project's ID in the file, before any gets a new one
+                ILookup<long, TestSetting> tests = items.Where(i => i.ParentType == (long)NodeType.Project).ToLookup(i => i.ParentID);
+                using (SqliteTransaction transaction = context.Connection.BeginTransaction())
+                {
+                    foreach (TestSetting project in items.Where(i => i.Type == (long)NodeType.Project).ToList())
+                    {
+                        long fileID = project.ID;
+                        project.ParentID = parent.ID;
+                        project.ParentType = parent.Type;
+                        Add(context, project, ownerID);
+                        projectIds.Add(project.ID);
+                        foreach (TestSetting test in tests[fileID])
+                        {
+                            test.ParentID = project.ID;
+                            Add(context, test, ownerID);
+                        }
+                    }
+                    transaction.Commit();
                 }
                 return true;
             }

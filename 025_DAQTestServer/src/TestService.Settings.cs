@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using MelviRix.LibMailSender;
 using MelviRix.Log;
@@ -217,7 +218,7 @@ namespace DAQTestServer
             }
             foreach (long id in projectIds)
             {
-                if (!DBTest.GetItem(session.DBContext, id, out node))
+                if (!DBTest.GetItem(session.DBContext, id, out node) || node.Type != (long)NodeType.Project)
                 {
                     return ErrorCode.NotExist;
                 }
@@ -228,12 +229,15 @@ namespace DAQTestServer
         /// <summary>
         /// Adds the projects of the database file at the path on the server, with their tests,
         /// to the folder parentID as the session's user's; projectIds comes back with their new
-        /// IDs. With overwrite a project of the folder with the same name is replaced.
+        /// IDs. With overwrite the folder's projects of the same names are deleted first, as
+        /// DeleteProject deletes them.
         /// </summary>
         public ErrorCode ImportProjects(Guid sessionID, string dbFilePathInServer, long parentID, ref List<long> projectIds, bool overwrite)
         {
             Session session;
             Node parent = new Node();
+            List<TestSetting> items;
+            List<TestNode> present;
             ErrorCode result = GetSession(sessionID, out session);
             if (result != ErrorCode.None)
             {
@@ -247,8 +251,29 @@ namespace DAQTestServer
             {
                 return ErrorCode.NotExist;
             }
+            if (!DBProject.GetItems(session.DBContext, dbFilePathInServer, out items) || !DBTestNode.GetItems(session.DBContext, parentID, out present))
+            {
+                return ErrorCode.DatabaseError;
+            }
+            List<TestSetting> projects = items.Where(i => i.Type == (long)NodeType.Project).ToList();
+            foreach (TestNode old in present.Where(p => overwrite && p.Type == (long)NodeType.Project && projects.Any(i => i.Name == p.Name)))
+            {
+                result = DeleteProject(sessionID, old.ID);
+                if (result != ErrorCode.None)
+                {
+                    return result;
+                }
+            }
             projectIds = new List<long>();
-            return DBProject.Import(session.DBContext, dbFilePathInServer, parent, session.User.ID, projectIds, overwrite) ? ErrorCode.None : ErrorCode.DatabaseError;
+            if (!DBProject.Import(session.DBContext, items, parent, session.User.ID, projectIds))
+            {
+                return ErrorCode.DatabaseError;
+            }
+            foreach (TestSetting project in projects)
+            {
+                MessageManager.Manager.AppendMessage(project.ID, InstantMessageCode.IMCreateProject, project.Name);
+            }
+            return result;
         }
 
         #endregion Export/Import

@@ -150,5 +150,67 @@ namespace MelviRix.Tests
                 }
             }
         }
+
+        private static long AddTest(long parentID, NodeType parentType, NodeType type, string name)
+        {
+            long id = -1;
+            var test = new TestSetting { ID = -1, Type = (long)type, ParentID = parentID, ParentType = (long)parentType, Name = name, DisplayName = "", ClassName = "DefaultTest", Interval = 0.5 };
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.AddTest(test, out id)));
+            return id;
+        }
+
+        private static List<TestNode> List(long parentID)
+        {
+            List<TestNode> list = null;
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.GetProjectList(parentID, out list)));
+            return list;
+        }
+
+        [Fact]
+        public void TwoProjectsExportedAndDeletedComeBackWithTheirTestsByImport()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            List<TestDirectory> dirs = null;
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.GetDirectoryList(1, out dirs, 2052)));
+            TestDirectory top = dirs.Single(d => d.Type == (long)NodeType.TestFolder);
+            long folder = -1;
+            var dir = new TestDirectory { ID = -1, Type = (long)NodeType.TestFolder, ParentID = top.RefID, ParentType = top.Type, Name = "export", DisplayName = "" };
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.AddDirectory(dir, out folder)));
+            long p1 = AddTest(folder, NodeType.TestFolder, NodeType.Project, "P1");
+            long p2 = AddTest(folder, NodeType.TestFolder, NodeType.Project, "P2");
+            long t1 = AddTest(p1, NodeType.Project, NodeType.TestNode, "P1-a");
+            AddTest(p1, NodeType.Project, NodeType.TestNode, "P1-b");
+            AddTest(p2, NodeType.Project, NodeType.TestNode, "P2-a");
+
+            string file = Path.Combine(TestHelper.NewTempDir(), "projects.db");
+            Assert.Equal(ErrorCode.NotExist, TestServiceExecutor.Execute(c => c.ExportProjects(new List<long> { p1, t1 }, file)));
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.ExportProjects(new List<long> { p1, p2 }, file)));
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.DeleteProject(p1)));
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.DeleteProject(p2)));
+            Assert.Empty(List(folder));
+
+            List<long> ids = new List<long>();
+            Assert.Equal(ErrorCode.SpecifiedFileNotExists, TestServiceExecutor.Execute(c => c.ImportProjects(file + ".no", folder, ref ids, false)));
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.ImportProjects(file, folder, ref ids, false)));
+            List<TestNode> projects = List(folder);
+            Assert.Equal(new[] { "P1", "P2" }, projects.Select(p => p.Name));
+            Assert.Equal(ids, projects.Select(p => p.ID));
+            Assert.Equal(new[] { "P1-a", "P1-b" }, List(ids[0]).Select(t => t.Name));
+            Assert.Equal(new[] { "P2-a" }, List(ids[1]).Select(t => t.Name));
+            TestSetting test = null;
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.GetProject(List(ids[0])[0].ID, out test)));
+            Assert.Equal(0.5, test.Interval);
+            Assert.Equal("DefaultTest", test.ClassName);
+
+            // again, replacing them; without overwrite they come twice
+            List<long> replaced = new List<long>();
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.ImportProjects(file, folder, ref replaced, true)));
+            Assert.Equal(replaced, List(folder).Select(p => p.ID));
+            Assert.Equal(new[] { "P1-a", "P1-b" }, List(replaced[0]).Select(t => t.Name));
+            Assert.Equal(ErrorCode.NotExist, TestServiceExecutor.Execute(c => c.GetProject(ids[0], out test)));
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.ImportProjects(file, folder, ref ids, false)));
+            Assert.Equal(4, List(folder).Count);
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.Logout()));
+        }
     }
 }
