@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
 using MelviRix.LibMailSender;
 using MelviRix.Message;
 using MelviRix.Test.Base;
@@ -67,7 +68,8 @@ namespace MelviRix.Tests
             }
             finally
             {
-                File.WriteAllText(fifo, "");
+                // opening it blocks until the backup reads it
+                new Thread(() => File.WriteAllText(fifo, "")) { IsBackground = true }.Start();
             }
             List<InstantMessage> messages = null;
             Assert.True(TestHelper.WaitFor(() => TestServiceExecutor.Execute(c => c.GetInstantMessageByTime(start, out messages)) == ErrorCode.None
