@@ -40,7 +40,12 @@ namespace MelviRix.Test.DBAccess
         /// </summary>
         public static readonly DBTable Permit = new DBTable("TBPermit", typeof(Permit), typeof(Permit), "ID INTEGER PRIMARY KEY");
 
-        public static readonly DBTable[] All = { Node, Test, Device, User, Role, Permit };
+        /// <summary>
+        /// The server's settings: one row, ID 1.
+        /// </summary>
+        public static readonly DBTable Setting = new DBTable("TBSetting", typeof(TBSetting), typeof(TBSetting), "ID INTEGER PRIMARY KEY");
+
+        public static readonly DBTable[] All = { Node, Test, Device, User, Role, Permit, Setting };
         #endregion
 
         private string name;
@@ -54,9 +59,9 @@ namespace MelviRix.Test.DBAccess
             columns = rowType.GetProperties().Where(p => p.GetSetMethod() != null && p.Name != "ID" && p.Name != "RefID" && from.IsAssignableFrom(p.DeclaringType)).ToList();
         }
 
-        public string CreateSql(string schema = "main")
+        public string CreateSql(string database = "main")
         {
-            return string.Format("CREATE TABLE IF NOT EXISTS {0}.{1} ({2}{3})", schema, name, idColumn, string.Concat(columns.Select(p => ", " + p.Name + " " + SqlType(p.PropertyType))));
+            return string.Format("CREATE TABLE IF NOT EXISTS {0}.{1} ({2}{3})", database, name, idColumn, string.Concat(columns.Select(p => ", " + p.Name + " " + SqlType(p.PropertyType))));
         }
 
         /// <summary>
