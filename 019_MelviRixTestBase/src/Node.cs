@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 
 namespace MelviRix.Test.Base
@@ -42,8 +43,12 @@ namespace MelviRix.Test.Base
     {
     }
 
+    /// <summary>
+    /// A test bench: its terminals, each wired to a device channel.
+    /// </summary>
     public class BenchSetting : Node
     {
+        public ObservableCollection<TerminalSetting> Terminals { get; set; } = new ObservableCollection<TerminalSetting>();
     }
 
     public class Role : Node

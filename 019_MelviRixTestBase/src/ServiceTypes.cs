@@ -30,8 +30,14 @@ namespace MelviRix.Test.Base
     {
     }
 
+    /// <summary>
+    /// A device type a loaded driver supports: its name, TCP port and set-up tool or page.
+    /// </summary>
     public class ModbusDeviceInfo
     {
+        public string DevName { get; set; }
+        public int PortNo { get; set; }
+        public string Url { get; set; }
     }
 
     public class Permit

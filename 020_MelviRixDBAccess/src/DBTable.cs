@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Xml;
 using Mono.Data.Sqlite;
 using MelviRix.Test.Base;
+using MelviRix.Test.Condition;
 
 namespace MelviRix.Test.DBAccess
 {
@@ -33,7 +34,14 @@ namespace MelviRix.Test.DBAccess
 
         public static readonly DBTable User = new DBTable("TBUser", typeof(TBUser), typeof(Node), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
 
-        public static readonly DBTable[] All = { Node, Test, Device, User };
+        public static readonly DBTable Bench = new DBTable("TBBench", typeof(BenchSetting), typeof(Node), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
+
+        /// <summary>
+        /// The stop conditions; a condition is no node, its ID is its own.
+        /// </summary>
+        public static readonly DBTable Condition = new DBTable("TBCondition", typeof(ConditionSetting), typeof(ConditionSetting), "ID INTEGER PRIMARY KEY AUTOINCREMENT");
+
+        public static readonly DBTable[] All = { Node, Test, Device, User, Bench, Condition };
         #endregion
 
         private string name;
@@ -55,7 +63,7 @@ namespace MelviRix.Test.DBAccess
         /// <summary>
         /// Inserts the row, with its own ID when withID, else with the next one of the store; returns the row's ID.
         /// </summary>
-        public long Insert(ConfigdataEntities context, Node row, bool withID)
+        public long Insert(ConfigdataEntities context, object row, bool withID)
         {
             List<string> names = columns.Select(p => p.Name).ToList();
             if (withID)
@@ -73,7 +81,7 @@ namespace MelviRix.Test.DBAccess
         /// <summary>
         /// Writes every column of the row with the row's ID; true when the row was there.
         /// </summary>
-        public bool Update(ConfigdataEntities context, Node row)
+        public bool Update(ConfigdataEntities context, object row)
         {
             using (SqliteCommand cmd = Command(context, string.Format("UPDATE {0} SET {1} WHERE ID = @ID",
                 name, string.Join(", ", columns.Select(p => p.Name + " = @" + p.Name)))))
@@ -83,9 +91,9 @@ namespace MelviRix.Test.DBAccess
             }
         }
 
-        private void Bind(SqliteCommand cmd, Node row)
+        private void Bind(SqliteCommand cmd, object row)
         {
-            cmd.Parameters.AddWithValue("@ID", row.ID);
+            cmd.Parameters.AddWithValue("@ID", row.GetType().GetProperty("ID").GetValue(row, null));
             foreach (PropertyInfo p in columns)
             {
                 cmd.Parameters.AddWithValue("@" + p.Name, ToStore(p.PropertyType, p.GetValue(row, null)));

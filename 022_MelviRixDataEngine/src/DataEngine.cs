@@ -89,6 +89,31 @@ namespace MelviRix.Data.Engine
             }
         }
 
+        /// <summary>
+        /// True while a task reads the device.
+        /// </summary>
+        public bool IsMounted(long deviceID)
+        {
+            lock (sync)
+            {
+                return devices.ContainsKey(deviceID);
+            }
+        }
+
+        /// <summary>
+        /// Connects the device as a mount does (through its driver, or a DemoDevice in DemoMode),
+        /// reads its serial number and channels and disconnects it; false when it cannot be read.
+        /// </summary>
+        public bool ReadDeviceInfo(DeviceSetting device, out string serialNo, out List<ChannelInfo> channels)
+        {
+            MountedDevice mounted = new MountedDevice(device, demoMode);
+            serialNo = mounted.SerialNo;
+            channels = null;
+            bool result = mounted.Connected && mounted.Device.ReadChannelInfo(out channels);
+            mounted.Device.Disconnect();
+            return result;
+        }
+
         #endregion Devices
 
         #region Tasks
@@ -499,6 +524,7 @@ namespace MelviRix.Data.Engine
             /// <summary>The device keeps its rows until read (else it is read for each row).</summary>
             public bool FifoMode;
             public DeviceCommStatus Status = DeviceCommStatus.UNKNOWN;
+            public string SerialNo;
             private TimeSpan interval;
             private DateTime nextConnectTime = DateTime.MinValue;
 
@@ -573,9 +599,8 @@ namespace MelviRix.Data.Engine
 
             private void Connect(bool reconnect)
             {
-                string serialNo;
                 bool timeCalib;
-                Connected = Device.Connect(reconnect) && Device.ReadBasicInfo(out serialNo, out interval, out FifoMode, out timeCalib);
+                Connected = Device.Connect(reconnect) && Device.ReadBasicInfo(out SerialNo, out interval, out FifoMode, out timeCalib);
                 if (!Connected)
                 {
                     Status = DeviceCommStatus.FAILED;

@@ -43,7 +43,16 @@ namespace MelviRix.Tests
         [NetnsFact]
         public void SearchFindsTheLoggerInsideANetworkNamespace()
         {
-            string suffix = Process.GetCurrentProcess().Id.ToString();
+            RunJobInNetns("DriverJobs", "Search");
+        }
+
+        /// <summary>
+        /// Runs the job in a network namespace (10.201.0.1, its loopback up) joined by a veth pair
+        /// to another where the stand-in answers the search (10.201.0.2).
+        /// </summary>
+        internal static void RunJobInNetns(string type, string job)
+        {
+            string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
             string pc = "mrxpc" + suffix;
             string vz = "mrxvz" + suffix;
             try
@@ -56,9 +65,10 @@ namespace MelviRix.Tests
                 Ip("-n " + pc + " link set vzpc up");
                 Ip("-n " + vz + " link set vzlog up");
                 Ip("-n " + vz + " link set lo up");
+                Ip("-n " + pc + " link set lo up");
                 using (new LoggerProcess("--search", NetnsFactAttribute.Ip, "netns exec " + vz + " "))
                 {
-                    RunJob("Search", NetnsFactAttribute.Ip, "netns exec " + pc + " ");
+                    RunJob(job, NetnsFactAttribute.Ip, "netns exec " + pc + " ", type);
                 }
             }
             finally
@@ -78,10 +88,10 @@ namespace MelviRix.Tests
             }
         }
 
-        static void RunJob(string job, string command = "mono", string prefix = "")
+        internal static void RunJob(string job, string command = "mono", string prefix = "", string type = "DriverJobs")
         {
             string host = Path.Combine(TestHelper.BinDir, "ProgramHost.exe");
-            string args = prefix + (command == "mono" ? "" : "mono ") + "\"" + host + "\" MelviRix.Tests.DriverJobs " + job;
+            string args = prefix + (command == "mono" ? "" : "mono ") + "\"" + host + "\" MelviRix.Tests." + type + " " + job;
             using (Process p = Process.Start(new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 string output = p.StandardOutput.ReadToEndAsync().Result;
