@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MelviRix.Log;
 using MelviRix.Message;
+using MelviRix.Server.Base;
 using Xunit;
 
 namespace MelviRix.Tests
@@ -32,7 +34,7 @@ namespace MelviRix.Tests
 
             string[] lines = File.ReadAllLines(Path.Combine(folder, "Log.txt"));
             Assert.Contains(lines, l => l.Contains("hello log") && l.Contains("LogTest") && l.Contains("Information"));
-            Assert.Equal(2, lines.Length);
+            Assert.Contains(lines, l => l.Contains("[Error]") && l.Contains("null exception"));
             Assert.Equal(EventLogEntryType.Error, appended.Type);
         }
     }
@@ -60,8 +62,15 @@ namespace MelviRix.Tests
         [Fact]
         public void InstantMessageTakesItsTextAndTypeFromTheCode()
         {
-            InstantMessage first = InstantMessage.Alloc(InstantMessageCode.IMLogin, "admin");
-            InstantMessage second = InstantMessage.Alloc(7, InstantMessageCode.IMStopTest);
+            // Through the server's message store, the caller of Alloc: its numbers must stay
+            // contiguous for the server tests that read it in the same process.
+            DateTime start = DateTime.Now;
+            MessageManager.Manager.AppendMessage(InstantMessageCode.IMLogin, "admin");
+            MessageManager.Manager.AppendMessage(7, InstantMessageCode.IMStopTest);
+            List<InstantMessage> messages;
+            MessageManager.Manager.GetMessage(start, out messages);
+            InstantMessage first = messages.Single(m => m.Code == InstantMessageCode.IMLogin && m.ObjectID == -1);
+            InstantMessage second = messages.Single(m => m.Code == InstantMessageCode.IMStopTest && m.ObjectID == 7);
 
             Assert.Equal("IDS_IMLogin", first.Message);
             Assert.Equal(InstantMessageType.System, first.Type);
