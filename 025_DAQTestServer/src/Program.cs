@@ -32,6 +32,7 @@ namespace DAQTestServer
             string dataFolder = Path.Combine(exeFolder, ConfigurationManager.AppSettings["DataFolder"] ?? "data");
 
             TestService service = new TestService(dataFolder);
+            service.RecoverTests();
             service.Open(hostName, port);
             LogWriter.Instance.WriteToLog(EventLogEntryType.Information, String.Format("Start DAQTestServer on net.tcp://{0}:{1}/TestService, data in {2}", hostName, port, dataFolder));
             Console.WriteLine("DAQTestServer listens on net.tcp://{0}:{1}/TestService. Press Enter to stop.", hostName, port);

@@ -48,7 +48,7 @@ namespace MelviRix.Tests
         /// A data file as the server leaves it when it dies while recording: records and a mark in
         /// the .mrk file, never merged.
         /// </summary>
-        private static void WriteCrashedFile(string path, DateTime origin, int records)
+        internal static void WriteCrashedFile(string path, DateTime origin, int records)
         {
             var tags = new List<TagInfo> { new TagInfo { index = 0, channelInfo = new ChannelInfo { no = 1, type = 1032, unit = "V" } } };
             var writer = new FileDataProvider(tags, 0, origin, 1.0, 1000, true, false, true, new DisplaySetting(50, DataHelper.NUM_WavePerGroup));

@@ -37,6 +37,11 @@ namespace MelviRix.Tests
         }
     }
 
+    /// <summary>
+    /// InstantMessage.Alloc takes a number of the process-wide count, which the servers' message
+    /// lists run on without a gap: so these run in turn with the server tests.
+    /// </summary>
+    [Collection("ConfigData")]
     public class ResourceHelperTests
     {
         [Fact]

@@ -35,6 +35,7 @@ namespace MelviRix.Tests
             DataFolder = Path.Combine(Folder, "data");
             AppDomain.CurrentDomain.SetData("DataDirectory", Folder + "/");
             DropGlobalDBContext();
+            DropMessageManager();
             int port = FreePort();
             Service = new TestService(DataFolder);
             Service.Open("127.0.0.1", port);
@@ -48,6 +49,15 @@ namespace MelviRix.Tests
         private static void DropGlobalDBContext()
         {
             typeof(GlobalDBContext).GetField("globalDBContext", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>
+        /// A server process has messages of its own, numbered without a gap from its first: the
+        /// in-process ones of the tests before are dropped.
+        /// </summary>
+        private static void DropMessageManager()
+        {
+            typeof(MessageManager).GetField("messageManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public static int FreePort()

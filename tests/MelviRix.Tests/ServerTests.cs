@@ -260,7 +260,7 @@ namespace MelviRix.Tests
             {
                 host.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
                 host.BeginOutputReadLine();
-                string temp = dataRoot + "/temp/" + id + ".ptf";
+                string temp = dataRoot + "/temp/" + new TestSetting() { ID = id }.MakeTrendDataFileName();
                 bool recorded = TestHelper.WaitFor(() => RecordsIn(temp) >= 20 || host.HasExited, 30000) && !host.HasExited;
                 host.Kill();
                 host.WaitForExit();

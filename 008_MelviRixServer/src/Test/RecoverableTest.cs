@@ -38,6 +38,15 @@ namespace MelviRix.Server.Test
         { }
 
         /// <summary>
+        /// The trend file under temp, named as ProTESTFileRecovery pairs it with its marks after a
+        /// crash.
+        /// </summary>
+        public override string FileFullPath
+        {
+            get { return DataFolder + "/temp/" + Setting.MakeTrendDataFileName(); }
+        }
+
+        /// <summary>
         /// Initialize clears recovery state so a plain start never applies an offset left over from
         /// an earlier recover.
         /// </summary>

@@ -1,0 +1,437 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using DAQTestServer;
+using MelviRix.Data.Core;
+using MelviRix.Data.Provider;
+using MelviRix.Message;
+using MelviRix.Test.Base;
+using MelviRix.Test.Condition;
+using MelviRix.Test.DBAccess;
+using MelviRix.Test.Logic;
+using MelviRix.TestServer;
+using Xunit;
+
+namespace MelviRix.Tests
+{
+    /// <summary>
+    /// Running tests through the real client against the started server in DemoMode: tests on two
+    /// demo devices (A: 6 channels, channel 3 a slope 9 + n, channel 6 manual; B: 3 channels).
+    /// </summary>
+    [Collection("ConfigData")]
+    public class TestRunOperationTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture server;
+        private readonly ConfigdataEntities store = new ConfigdataEntities();
+        private readonly DeviceSetting a;
+        private readonly DeviceSetting b;
+
+        public TestRunOperationTests(ServerFixture server)
+        {
+            this.server = server;
+            a = AddDevice(store, "DemoA", 6);
+            b = AddDevice(store, "DemoB", 3);
+        }
+
+        /// <summary>A device row, its channels named by its new ID.</summary>
+        internal static DeviceSetting AddDevice(ConfigdataEntities context, string name, int channels)
+        {
+            Type table = typeof(DBTest).Assembly.GetType("MelviRix.Test.DBAccess.DBTable");
+            object devices = table.GetField("Device").GetValue(null);
+            DeviceSetting device = EngineTests.Device(0, name + Guid.NewGuid().ToString("N").Substring(0, 6), channels);
+            device.ID = (long)table.GetMethod("Insert").Invoke(devices, new object[] { context, device, false });
+            device = EngineTests.Device(device.ID, device.Name, channels);
+            table.GetMethod("Update").Invoke(devices, new object[] { context, device });
+            return device;
+        }
+
+        /// <summary>A test row of the kind under the seeded test folder.</summary>
+        internal static long AddTest(ConfigdataEntities context, TestSetting setting, string className = null)
+        {
+            setting.Name = "Test" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            setting.Type = (long)NodeType.TestNode;
+            setting.ParentID = 2;
+            setting.ParentType = (long)NodeType.TestFolder;
+            setting.ClassName = className;
+            long id = 0;
+            Assert.True(DBTest.Add(context, setting, ref id));
+            return id;
+        }
+
+        private TestSetting Row(long id)
+        {
+            TestSetting row;
+            Assert.True(DBTest.GetItem(store, id, out row));
+            return row;
+        }
+
+        private static ErrorCode Execute(Action<TestServiceClient> act)
+        {
+            return TestServiceExecutor.Execute(act);
+        }
+
+        private static TestSetting Open(long id)
+        {
+            TestSetting setting = null;
+            Assert.Equal(ErrorCode.None, Execute(c => c.OpenTest(id, 0, out setting)));
+            return setting;
+        }
+
+        internal static TestRunStatus Status(long id)
+        {
+            TestRunStatus status = TestRunStatus.Unknown;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestStatus(id, out status)));
+            return status;
+        }
+
+        internal static long DataEnd(long id)
+        {
+            long start = -1, end = -1;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestDataRange(id, out start, out end)));
+            return end;
+        }
+
+        private string DataFile(TestSetting setting)
+        {
+            return server.DataFolder + setting.MakeRelativeFilePath() + setting.MakeTrendDataFileName();
+        }
+
+        private static double Value(IDataProvider data, int tag, long no)
+        {
+            double value;
+            ushort status;
+            Assert.True(data.GetData(tag, no, out value, out status));
+            return value;
+        }
+
+        [Fact]
+        public void ATestOnTwoDemoDevicesRecordsIsPausedResumedAndStoppedThroughTheClient()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            // tags: A slope, A manual, B sine
+            long id = AddTest(store, EngineTests.Setting(0, 0.1, new[] { a.Channels[2], a.Channels[5], b.Channels[0] }));
+            TestSetting setting = Open(id);
+            Assert.Equal(id, setting.ID);
+            Assert.Equal(ErrorCode.AlreadyOpen, Execute(c => c.OpenTest(id, 0, out TestSetting again)));
+            Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+            Assert.Equal(TestRunStatus.RUNNING, Status(id));
+            List<TestNode> running = null;
+            ServerInfo info = null;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetRunningTestList(out running)));
+            Assert.Contains(running, n => n.ID == id && n.Status == TestRunStatus.RUNNING);
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetServerInfo(out info)));
+            Assert.Equal(running.Count, info.RunningTestNum);
+
+            // each poll asks from after the end the one before returned
+            long start = 0, end = -1, previousEnd = -1;
+            MemDataProvider data = null;
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= start + 2));
+                Assert.Equal(ErrorCode.None, Execute(c => c.GetTestData(id, ref start, ref end, out data)));
+                Assert.Equal(new[] { previousEnd + 1, start, end + 1 }, new[] { start, data.OriginNo, data.NextNo });
+                Assert.True(end > start);
+                for (long n = start; n <= end; n++)
+                {
+                    Assert.Equal((9 + n) % 100, Value(data, 0, n));
+                }
+                previousEnd = end;
+                start = end + 1;
+                end = -1;
+            }
+            List<DeviceCommStatus> devices = null;
+            Assert.True(TestHelper.WaitFor(() => Execute(c => c.GetTestDevState(id, out devices)) == ErrorCode.None && devices.Count == 2));
+            Assert.All(devices, d => Assert.Equal(DeviceCommStatus.OK, d));
+
+            // marks
+            List<DataMark> marks = null;
+            int first = -1, last = -1;
+            Assert.Equal(ErrorCode.None, Execute(c => c.AppendTestMark(id, new DataMark { dataNo = 5, groupMask = 3, comment = "m5" })));
+            Assert.Equal(ErrorCode.None, Execute(c => c.AppendTestMark(id, new DataMark { dataNo = 7, groupMask = 1, comment = "m7" })));
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestMark(id, ref first, ref last, out marks)));
+            Assert.Equal(new object[] { 0, 1, "m5", "m7" }, new object[] { first, last, marks[0].comment, marks[1].comment });
+            Assert.Equal(ErrorCode.None, Execute(c => c.DeleteTestMark(id, 1, 0, -1)));
+            first = -1;
+            last = -1;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestMark(id, ref first, ref last, out marks)));
+            Assert.Equal(new object[] { 5L, 2L }, new object[] { marks.Single().dataNo, marks.Single().groupMask });
+
+            // the display setting saved and read back
+            byte[] bytes = null;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestDisplaySetting(id, out bytes)));
+            var display = new DisplaySetting(50, DataHelper.NUM_WavePerGroup);
+            Assert.True(display.Parse(bytes, false));
+            display.groups[0].groupName = "Temperatures";
+            display.autoY = true;
+            Assert.Equal(ErrorCode.None, Execute(c => c.UpdateTestDisplaySetting(id, display.GetBytes(false))));
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestDisplaySetting(id, out bytes)));
+            display = new DisplaySetting(50, DataHelper.NUM_WavePerGroup);
+            Assert.True(display.Parse(bytes, false));
+            Assert.Equal(new object[] { "Temperatures", true }, new object[] { display.groups[0].groupName, display.autoY });
+
+            // a value written to the manual channel comes back in the data
+            Assert.Equal(ErrorCode.None, Execute(c => c.WriteTestData(id, 1, 42)));
+            Assert.True(TestHelper.WaitFor(() =>
+            {
+                long from = DataEnd(id), to = -1;
+                return Execute(c => c.GetTestData(id, ref from, ref to, out data)) == ErrorCode.None && data != null && Value(data, 1, to) == 42;
+            }));
+
+            // pause and resume: one recording in one numbering
+            Assert.Equal(ErrorCode.None, Execute(c => c.PauseTest(id)));
+            Assert.Equal(TestRunStatus.FINISHED | TestRunStatus.PAUSING, Status(id));
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetRunningTestList(out running)));
+            Assert.DoesNotContain(running, n => n.ID == id);
+            long paused = DataFileTests.ReadFile(DataFile(setting)).FileDataNum;
+            Assert.Equal(ErrorCode.None, Execute(c => c.ResumeTest(id)));
+            Assert.Equal(TestRunStatus.RUNNING, Status(id));
+            Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= paused + 10));
+
+            Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
+            Assert.Equal(TestRunStatus.FINISHED, Status(id));
+            Assert.Equal(TestRunStatus.FINISHED, Row(id).Status);
+            FileDataProvider file = DataFileTests.ReadFile(DataFile(setting));
+            Assert.InRange(file.FileDataNum, paused + 10, 1000);
+            Assert.Equal(3, file.TagNum);
+            Assert.Empty(Directory.GetFiles(Path.Combine(server.DataFolder, "temp")));
+
+            Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            TestRunStatus status;
+            Assert.Equal(ErrorCode.NotOpen, Execute(c => c.GetTestStatus(id, out status)));
+            Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+        }
+
+        [Fact]
+        public void ATempUpTestStopsItselfAndTheClientsAreTold()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            var tempUp = new TempUpTestSetting() { Setting = EngineTests.Setting(0, 0.05, new[] { a.Channels[2], b.Channels[0] }) };
+            tempUp.GroupJudgeChs[0].TagIndexList.Add(0);
+            tempUp.StopCondition = new ConditionSetting() { Type = ConditionType.TempUpWithoutTime, SampleDataNum = 2, SampleDataInterval = 1, WithoutTempUp = false };
+            long id = AddTest(store, tempUp.GetCompleteSetting(), nameof(TempUpTestSetting));
+            TestSetting setting = Open(id);
+            Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+
+            Assert.True(TestHelper.WaitFor(() => TestRunnerStatusHelper.IsTestFinished(Status(id))));
+            Assert.Equal(TestRunStatus.FINISHED | TestRunStatus.STOP_COND_MATCHED, Status(id));
+            Assert.True(File.Exists(DataFile(setting)));
+            List<InstantMessage> messages = null;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetInstantMessage(0, -1, out messages)));
+            Assert.Contains(messages, m => m.ObjectID == id && m.Code == InstantMessageCode.IMAutoStop);
+            Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+        }
+
+        [Fact]
+        public void ADualIntervalTestServesBothSeries()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            var dual = new DualIntervalTestSetting() { Setting = EngineTests.Setting(0, 0.05, new[] { a.Channels[2] }, new[] { a.Channels[0], b.Channels[2] }), DualInterval = 0.1 };
+            dual.StoreExtData();
+            long id = AddTest(store, dual.Setting, nameof(DualIntervalTestSetting));
+            TestSetting setting = Open(id);
+            Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+            long start = -1, end = -1;
+            Assert.True(TestHelper.WaitFor(() => Execute(c => c.GetDualTestDataRange(id, out start, out end)) == ErrorCode.None && end >= 10));
+
+            MemDataProvider data = null;
+            long from = 2, to = 8;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetDualTestData(id, ref from, ref to, out data)));
+            Assert.Equal(new object[] { 2L, 8L, 2L, 9L, 0.1 }, new object[] { from, to, data.OriginNo, data.NextNo, data.Interval });
+            // the dual channels are numbered after the main one
+            Assert.Equal(new[] { 1, 2 }, data.Tags.Select(t => t.channelInfo.no));
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetDualTestAllData(id, out data)));
+            Assert.InRange(data.NextNo - 1, 10, 1000);
+            byte[] raw = null;
+            from = 0;
+            to = 9;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetDualTestRawData(id, ref from, ref to, out raw)));
+            Assert.Equal(9L, to);
+            Assert.NotNull(raw);
+
+            from = 0;
+            to = 9;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestData(id, ref from, ref to, out data)));
+            Assert.Equal(new object[] { 1, 0.05 }, new object[] { data.TagNum, data.Interval });
+            Assert.Equal(ErrorCode.NotPermit, Execute(c => c.PauseTest(id)));
+
+            Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
+            Assert.True(File.Exists(DataFile(setting)));
+            Assert.True(File.Exists(server.DataFolder + setting.MakeRelativeFilePath() + setting.MakeDualTrendDataFileName()));
+            Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+        }
+
+        [Fact]
+        public void AnInputSpecialityTestEndsItsRecordingOnTriggerTest()
+        {
+            Assert.Equal(ErrorCode.None, server.Login());
+            long id = AddTest(store, EngineTests.Setting(0, 0.05, new[] { a.Channels[2] }), nameof(HighSpeedOfflineManualTestSetting));
+            TestSetting setting = Open(id);
+            Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+            Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= 20));
+            Assert.Equal(ErrorCode.NotPermit, Execute(c => c.GetDualTestDataRange(id, out long s, out long e)));
+
+            Assert.Equal(ErrorCode.None, Execute(c => c.TriggerTest(id, 1, null)));
+            Assert.InRange(DataFileTests.ReadFile(DataFile(setting)).FileDataNum, 10, 1000);
+            Assert.Equal(TestRunStatus.RUNNING, Status(id));
+            Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
+            Assert.Equal(TestRunStatus.FINISHED, Status(id));
+            Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+        }
+
+        [Fact]
+        public void SessionsShareATestAndALogoutClosesWhatItsSessionOpened()
+        {
+            long running = AddTest(store, EngineTests.Setting(0, 0.1, new[] { b.Channels[2] }));
+            long idle = AddTest(store, EngineTests.Setting(0, 0.1, new[] { b.Channels[0] }));
+            Assert.Equal(ErrorCode.None, server.Login());
+            Open(running);
+            Open(idle);
+            Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(running)));
+            Assert.Equal(ErrorCode.NotExist, Execute(c => c.OpenTest(-5, 0, out TestSetting none)));
+
+            using (var other = new TestServiceClient(server.Uri))
+            {
+                Assert.Equal(ErrorCode.None, other.Login(TestService.ServerVersion, DateTime.Now, "admin", ServerFixture.Hash(""), out Version version, out TimeSpan diff));
+                Assert.Equal(ErrorCode.None, other.OpenTest(running, 0, out TestSetting setting));
+                Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+
+                TestRunStatus status;
+                Assert.Equal(ErrorCode.NotOpen, other.GetTestStatus(idle, out status));
+                Assert.Equal(ErrorCode.None, other.GetTestStatus(running, out status));
+                Assert.Equal(TestRunStatus.RUNNING, status);
+                Assert.Equal(ErrorCode.None, other.StopTest(running));
+                Assert.Equal(ErrorCode.None, other.CloseTest(running));
+                Assert.Equal(ErrorCode.NotOpen, other.GetTestStatus(running, out status));
+                Assert.Equal(ErrorCode.None, other.Logout());
+            }
+        }
+
+        private static long RecordsIn(string path)
+        {
+            var file = new FileDataProvider();
+            bool open = file.OpenReader(path);
+            file.CloseReader();
+            return open ? file.FileDataNum : 0;
+        }
+
+        /// <summary>
+        /// DAQTestServer.exe in DemoMode beside ProTESTFileRecovery.exe (copies, with the store and
+        /// data root beside them): a test recording when the server is killed records on in its
+        /// file after the restart; one whose recording is too old stays aborted.
+        /// </summary>
+        [Fact]
+        public void AfterTheServerIsKilledARunningTestIsRecoveredAndRecordsOn()
+        {
+            string folder = TestHelper.NewTempDir();
+            foreach (string file in new[] { "DAQTestServer.exe", "DAQTestServer.exe.config", "ProTESTFileRecovery.exe", "ProTESTFileRecovery.exe.config" })
+            {
+                File.Copy(Path.Combine(TestHelper.BinDir, file), Path.Combine(folder, file));
+            }
+            int port = ServerFixture.FreePort();
+            string exe = Path.Combine(folder, "DAQTestServer.exe");
+            XDocument config = XDocument.Load(exe + ".config");
+            foreach (XElement add in config.Root.Element("appSettings").Elements("add"))
+            {
+                string key = add.Attribute("key").Value;
+                if (key == "ServiceHost") add.SetAttributeValue("value", "127.0.0.1");
+                if (key == "ServicePort") add.SetAttributeValue("value", port.ToString());
+                if (key == "DemoMode") add.SetAttributeValue("value", "true");
+            }
+            config.Save(exe + ".config");
+
+            // the store beside the exe: a test on a demo device, and one a crash left three days ago
+            object dataDirectory = AppDomain.CurrentDomain.GetData("DataDirectory");
+            ConfigdataEntities context = DBAccessTests.OpenStore(folder);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+            DeviceSetting device = AddDevice(context, "Demo", 3);
+            long id = AddTest(context, EngineTests.Setting(0, 0.05, device.Channels.ToArray()));
+            TestSetting old = new TestSetting() { Status = TestRunStatus.RUNNING, Interval = 1 };
+            AddTest(context, old);
+            string data = Path.Combine(folder, "data");
+            Directory.CreateDirectory(Path.Combine(data, "temp"));
+            FileRecoveryTests.WriteCrashedFile(Path.Combine(data, "temp", old.MakeTrendDataFileName()), DateTime.Now.AddDays(-3), 4);
+
+            string temp = Path.Combine(data, "temp", new TestSetting() { ID = id }.MakeTrendDataFileName());
+            long died;
+            using (Process process = StartServer(exe))
+            {
+                try
+                {
+                    Assert.Equal(ErrorCode.None, Login(port));
+                    Open(id);
+                    Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+                    Assert.True(TestHelper.WaitFor(() => RecordsIn(temp) >= 20, 20000));
+                }
+                finally
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                    TestServiceExecutor.Close();
+                }
+            }
+            died = RecordsIn(temp);
+            TestSetting row;
+            Assert.True(DBTest.GetItem(context, id, out row));
+            Assert.Equal(TestRunStatus.RUNNING, row.Status);
+
+            using (Process process = StartServer(exe))
+            {
+                try
+                {
+                    Assert.Equal(ErrorCode.None, Login(port));
+                    Assert.Equal(TestRunStatus.RUNNING, Status(id));
+                    Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= died + 20, 20000));
+                    TestRunStatus status;
+                    Assert.Equal(ErrorCode.NotOpen, Execute(c => c.GetTestStatus(old.ID, out status)));
+                    Open(id);
+                    Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
+                    Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+                    TestServiceExecutor.Close();
+                    process.StandardInput.WriteLine();
+                    Assert.True(process.WaitForExit(20000));
+                }
+                finally
+                {
+                    if (!process.HasExited)
+                    {
+                        process.Kill();
+                    }
+                }
+            }
+
+            Assert.True(DBTest.GetItem(context, id, out row));
+            Assert.Equal(TestRunStatus.FINISHED, row.Status);
+            Assert.True(DBTest.GetItem(context, old.ID, out row));
+            Assert.Equal(TestRunStatus.CANCELED, row.Status);
+            TestSetting named = new TestSetting() { ID = id };
+            FileDataProvider recorded = DataFileTests.ReadFile(data + named.MakeRelativeFilePath() + named.MakeTrendDataFileName());
+            Assert.InRange(recorded.FileDataNum, died + 20, 10000);
+            for (long n = 0; n < died; n++)
+            {
+                Assert.Equal((9 + n) % 100, Value(recorded, 2, n));
+            }
+            Assert.Empty(Directory.GetFiles(Path.Combine(data, "temp")));
+        }
+
+        private static Process StartServer(string exe)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            info.EnvironmentVariables["MONO_PATH"] = TestHelper.BinDir;
+            Process process = Process.Start(info);
+            Assert.StartsWith("DAQTestServer listens", process.StandardOutput.ReadLine());
+            return process;
+        }
+
+        private static ErrorCode Login(int port)
+        {
+            TestServiceExecutor.Open(String.Format("net.tcp://127.0.0.1:{0}/TestService", port));
+            return Execute(c => c.Login(TestService.ServerVersion, DateTime.Now, "admin", ServerFixture.Hash(""), out Version version, out TimeSpan diff));
+        }
+    }
+}
