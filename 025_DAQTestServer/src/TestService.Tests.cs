@@ -165,6 +165,18 @@ namespace DAQTestServer
                     DropUnused(test);
                 }
             }
+            StopDeviceTest(session);
+        }
+
+        /// <summary>
+        /// A test is kept while a session has it open or it runs.
+        /// </summary>
+        partial void IsTestOpen(long testID, ref bool open)
+        {
+            lock (tests)
+            {
+                open = tests.ContainsKey(testID);
+            }
         }
 
         /// <summary>

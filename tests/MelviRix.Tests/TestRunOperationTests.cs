@@ -25,31 +25,26 @@ namespace MelviRix.Tests
     public class TestRunOperationTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture server;
-        private readonly ConfigdataEntities store = new ConfigdataEntities();
         private readonly DeviceSetting a;
         private readonly DeviceSetting b;
 
         public TestRunOperationTests(ServerFixture server)
         {
             this.server = server;
-            a = AddDevice(store, "DemoA", 6);
-            b = AddDevice(store, "DemoB", 3);
+            Assert.Equal(ErrorCode.None, server.Login());
+            a = AddDevice("DemoA", 6);
+            b = AddDevice("DemoB", 3);
         }
 
-        /// <summary>A device row, its channels named by its new ID.</summary>
-        internal static DeviceSetting AddDevice(ConfigdataEntities context, string name, int channels)
+        /// <summary>A demo device as the client adds it, read back with its channels.</summary>
+        private static DeviceSetting AddDevice(string name, int channels)
         {
-            Type table = typeof(DBTest).Assembly.GetType("MelviRix.Test.DBAccess.DBTable");
-            object devices = table.GetField("Device").GetValue(null);
-            DeviceSetting device = EngineTests.Device(0, name + Guid.NewGuid().ToString("N").Substring(0, 6), channels);
-            device.ID = (long)table.GetMethod("Insert").Invoke(devices, new object[] { context, device, false });
-            device = EngineTests.Device(device.ID, device.Name, channels);
-            table.GetMethod("Update").Invoke(devices, new object[] { context, device });
-            return device;
+            DeviceSetting device = DeviceOperationTests.NewDevice(name + Guid.NewGuid().ToString("N").Substring(0, 6), "Ethernet,192.168.1.1,34596,YOKOGAWA-VZ20X,1,1000,10000,,,", channels);
+            return DeviceOperationTests.Get(DeviceOperationTests.Add(device));
         }
 
-        /// <summary>A test row of the kind under the seeded test folder.</summary>
-        internal static long AddTest(ConfigdataEntities context, TestSetting setting, string className = null)
+        /// <summary>A test of the kind as the client adds it under the seeded test folder; it gets its ID.</summary>
+        private static long AddTest(TestSetting setting, string className = null)
         {
             setting.Name = "Test" + Guid.NewGuid().ToString("N").Substring(0, 6);
             setting.Type = (long)NodeType.TestNode;
@@ -57,15 +52,16 @@ namespace MelviRix.Tests
             setting.ParentType = (long)NodeType.TestFolder;
             setting.ClassName = className;
             long id = 0;
-            Assert.True(DBTest.Add(context, setting, ref id));
+            Assert.Equal(ErrorCode.None, Execute(c => c.AddTest(setting, out id)));
+            setting.ID = id;
             return id;
         }
 
-        private TestSetting Row(long id)
+        private static TestNode Node(long id)
         {
-            TestSetting row;
-            Assert.True(DBTest.GetItem(store, id, out row));
-            return row;
+            TestNode node = null;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetTestNode(id, out node)));
+            return node;
         }
 
         private static ErrorCode Execute(Action<TestServiceClient> act)
@@ -80,14 +76,14 @@ namespace MelviRix.Tests
             return setting;
         }
 
-        internal static TestRunStatus Status(long id)
+        private static TestRunStatus Status(long id)
         {
             TestRunStatus status = TestRunStatus.Unknown;
             Assert.Equal(ErrorCode.None, Execute(c => c.GetTestStatus(id, out status)));
             return status;
         }
 
-        internal static long DataEnd(long id)
+        private static long DataEnd(long id)
         {
             long start = -1, end = -1;
             Assert.Equal(ErrorCode.None, Execute(c => c.GetTestDataRange(id, out start, out end)));
@@ -110,9 +106,8 @@ namespace MelviRix.Tests
         [Fact]
         public void ATestOnTwoDemoDevicesRecordsIsPausedResumedAndStoppedThroughTheClient()
         {
-            Assert.Equal(ErrorCode.None, server.Login());
             // tags: A slope, A manual, B sine
-            long id = AddTest(store, EngineTests.Setting(0, 0.1, new[] { a.Channels[2], a.Channels[5], b.Channels[0] }));
+            long id = AddTest(EngineTests.Setting(0, 0.1, new[] { a.Channels[2], a.Channels[5], b.Channels[0] }));
             TestSetting setting = Open(id);
             Assert.Equal(id, setting.ID);
             Assert.Equal(ErrorCode.AlreadyOpen, Execute(c => c.OpenTest(id, 0, out TestSetting again)));
@@ -192,7 +187,7 @@ namespace MelviRix.Tests
 
             Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
             Assert.Equal(TestRunStatus.FINISHED, Status(id));
-            Assert.Equal(TestRunStatus.FINISHED, Row(id).Status);
+            Assert.Equal(TestRunStatus.FINISHED, Node(id).Status);
             FileDataProvider file = DataFileTests.ReadFile(DataFile(setting));
             Assert.InRange(file.FileDataNum, paused + 10, 1000);
             Assert.Equal(3, file.TagNum);
@@ -207,11 +202,10 @@ namespace MelviRix.Tests
         [Fact]
         public void ATempUpTestStopsItselfAndTheClientsAreTold()
         {
-            Assert.Equal(ErrorCode.None, server.Login());
             var tempUp = new TempUpTestSetting() { Setting = EngineTests.Setting(0, 0.05, new[] { a.Channels[2], b.Channels[0] }) };
             tempUp.GroupJudgeChs[0].TagIndexList.Add(0);
             tempUp.StopCondition = new ConditionSetting() { Type = ConditionType.TempUpWithoutTime, SampleDataNum = 2, SampleDataInterval = 1, WithoutTempUp = false };
-            long id = AddTest(store, tempUp.GetCompleteSetting(), nameof(TempUpTestSetting));
+            long id = AddTest(tempUp.GetCompleteSetting(), nameof(TempUpTestSetting));
             TestSetting setting = Open(id);
             Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
 
@@ -228,10 +222,9 @@ namespace MelviRix.Tests
         [Fact]
         public void ADualIntervalTestServesBothSeries()
         {
-            Assert.Equal(ErrorCode.None, server.Login());
             var dual = new DualIntervalTestSetting() { Setting = EngineTests.Setting(0, 0.05, new[] { a.Channels[2] }, new[] { a.Channels[0], b.Channels[2] }), DualInterval = 0.1 };
             dual.StoreExtData();
-            long id = AddTest(store, dual.Setting, nameof(DualIntervalTestSetting));
+            long id = AddTest(dual.Setting, nameof(DualIntervalTestSetting));
             TestSetting setting = Open(id);
             Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
             long start = -1, end = -1;
@@ -268,8 +261,7 @@ namespace MelviRix.Tests
         [Fact]
         public void AnInputSpecialityTestEndsItsRecordingOnTriggerTest()
         {
-            Assert.Equal(ErrorCode.None, server.Login());
-            long id = AddTest(store, EngineTests.Setting(0, 0.05, new[] { a.Channels[2] }), nameof(HighSpeedOfflineManualTestSetting));
+            long id = AddTest(EngineTests.Setting(0, 0.05, new[] { a.Channels[2] }), nameof(HighSpeedOfflineManualTestSetting));
             TestSetting setting = Open(id);
             Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
             Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= 20));
@@ -285,24 +277,30 @@ namespace MelviRix.Tests
         }
 
         [Fact]
-        public void SessionsShareATestAndALogoutClosesWhatItsSessionOpened()
+        public void SessionsShareATestAndALogoutClosesWhatItsSessionOpenedAndItsTrialRun()
         {
-            long running = AddTest(store, EngineTests.Setting(0, 0.1, new[] { b.Channels[2] }));
-            long idle = AddTest(store, EngineTests.Setting(0, 0.1, new[] { b.Channels[0] }));
-            Assert.Equal(ErrorCode.None, server.Login());
+            long running = AddTest(EngineTests.Setting(0, 0.1, new[] { b.Channels[2] }));
+            long idle = AddTest(EngineTests.Setting(0, 0.1, new[] { b.Channels[0] }));
+            DeviceSetting trial = AddDevice("Trial", 3);
             Open(running);
             Open(idle);
             Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(running)));
             Assert.Equal(ErrorCode.NotExist, Execute(c => c.OpenTest(-5, 0, out TestSetting none)));
+            long trialID = 0;
+            Assert.Equal(ErrorCode.None, Execute(c => c.StartTestDevice(EngineTests.Setting(0, 0.1, trial.Channels.ToArray()), out trialID)));
 
             using (var other = new TestServiceClient(server.Uri))
             {
                 Assert.Equal(ErrorCode.None, other.Login(TestService.ServerVersion, DateTime.Now, "admin", ServerFixture.Hash(""), out Version version, out TimeSpan diff));
                 Assert.Equal(ErrorCode.None, other.OpenTest(running, 0, out TestSetting setting));
+                Assert.Equal(ErrorCode.TestIsOpen, other.DeleteTest(idle));
+                Assert.Equal(ErrorCode.DeviceIsInUse, other.DeleteDevice(trial.ID));
                 Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
 
                 TestRunStatus status;
                 Assert.Equal(ErrorCode.NotOpen, other.GetTestStatus(idle, out status));
+                Assert.Equal(ErrorCode.None, other.DeleteTest(idle));
+                Assert.Equal(ErrorCode.None, other.DeleteDevice(trial.ID));
                 Assert.Equal(ErrorCode.None, other.GetTestStatus(running, out status));
                 Assert.Equal(TestRunStatus.RUNNING, status);
                 Assert.Equal(ErrorCode.None, other.StopTest(running));
@@ -345,25 +343,22 @@ namespace MelviRix.Tests
             }
             config.Save(exe + ".config");
 
-            // the store beside the exe: a test on a demo device, and one a crash left three days ago
-            object dataDirectory = AppDomain.CurrentDomain.GetData("DataDirectory");
-            ConfigdataEntities context = DBAccessTests.OpenStore(folder);
-            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
-            DeviceSetting device = AddDevice(context, "Demo", 3);
-            long id = AddTest(context, EngineTests.Setting(0, 0.05, device.Channels.ToArray()));
-            TestSetting old = new TestSetting() { Status = TestRunStatus.RUNNING, Interval = 1 };
-            AddTest(context, old);
             string data = Path.Combine(folder, "data");
-            Directory.CreateDirectory(Path.Combine(data, "temp"));
-            FileRecoveryTests.WriteCrashedFile(Path.Combine(data, "temp", old.MakeTrendDataFileName()), DateTime.Now.AddDays(-3), 4);
-
-            string temp = Path.Combine(data, "temp", new TestSetting() { ID = id }.MakeTrendDataFileName());
+            TestSetting old = new TestSetting() { Status = TestRunStatus.RUNNING, Interval = 1 };
+            long id = 0;
+            string temp = null;
             long died;
             using (Process process = StartServer(exe))
             {
                 try
                 {
                     Assert.Equal(ErrorCode.None, Login(port));
+                    // a test on a demo device, and one a crash left three days ago
+                    DeviceSetting device = AddDevice("Demo", 3);
+                    id = AddTest(EngineTests.Setting(0, 0.05, device.Channels.ToArray()));
+                    AddTest(old);
+                    FileRecoveryTests.WriteCrashedFile(Path.Combine(data, "temp", old.MakeTrendDataFileName()), DateTime.Now.AddDays(-3), 4);
+                    temp = Path.Combine(data, "temp", new TestSetting() { ID = id }.MakeTrendDataFileName());
                     Open(id);
                     Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
                     Assert.True(TestHelper.WaitFor(() => RecordsIn(temp) >= 20, 20000));
@@ -376,9 +371,6 @@ namespace MelviRix.Tests
                 }
             }
             died = RecordsIn(temp);
-            TestSetting row;
-            Assert.True(DBTest.GetItem(context, id, out row));
-            Assert.Equal(TestRunStatus.RUNNING, row.Status);
 
             using (Process process = StartServer(exe))
             {
@@ -386,11 +378,13 @@ namespace MelviRix.Tests
                 {
                     Assert.Equal(ErrorCode.None, Login(port));
                     Assert.Equal(TestRunStatus.RUNNING, Status(id));
+                    Assert.Equal(TestRunStatus.CANCELED, Node(old.ID).Status);
                     Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= died + 20, 20000));
                     TestRunStatus status;
                     Assert.Equal(ErrorCode.NotOpen, Execute(c => c.GetTestStatus(old.ID, out status)));
                     Open(id);
                     Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
+                    Assert.Equal(TestRunStatus.FINISHED, Node(id).Status);
                     Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
                     TestServiceExecutor.Close();
                     process.StandardInput.WriteLine();
@@ -405,10 +399,6 @@ namespace MelviRix.Tests
                 }
             }
 
-            Assert.True(DBTest.GetItem(context, id, out row));
-            Assert.Equal(TestRunStatus.FINISHED, row.Status);
-            Assert.True(DBTest.GetItem(context, old.ID, out row));
-            Assert.Equal(TestRunStatus.CANCELED, row.Status);
             TestSetting named = new TestSetting() { ID = id };
             FileDataProvider recorded = DataFileTests.ReadFile(data + named.MakeRelativeFilePath() + named.MakeTrendDataFileName());
             Assert.InRange(recorded.FileDataNum, died + 20, 10000);
