@@ -10,7 +10,6 @@ using MelviRix.Data.Provider;
 using MelviRix.Message;
 using MelviRix.Test.Base;
 using MelviRix.Test.Condition;
-using MelviRix.Test.DBAccess;
 using MelviRix.Test.Logic;
 using MelviRix.TestServer;
 using Xunit;
@@ -95,14 +94,6 @@ namespace MelviRix.Tests
             return server.DataFolder + setting.MakeRelativeFilePath() + setting.MakeTrendDataFileName();
         }
 
-        private static double Value(IDataProvider data, int tag, long no)
-        {
-            double value;
-            ushort status;
-            Assert.True(data.GetData(tag, no, out value, out status));
-            return value;
-        }
-
         [Fact]
         public void ATestOnTwoDemoDevicesRecordsIsPausedResumedAndStoppedThroughTheClient()
         {
@@ -131,7 +122,7 @@ namespace MelviRix.Tests
                 Assert.True(end > start);
                 for (long n = start; n <= end; n++)
                 {
-                    Assert.Equal((9 + n) % 100, Value(data, 0, n));
+                    Assert.Equal((9 + n) % 100, EngineTests.Value(data, 0, n));
                 }
                 previousEnd = end;
                 start = end + 1;
@@ -172,7 +163,7 @@ namespace MelviRix.Tests
             Assert.True(TestHelper.WaitFor(() =>
             {
                 long from = DataEnd(id), to = -1;
-                return Execute(c => c.GetTestData(id, ref from, ref to, out data)) == ErrorCode.None && data != null && Value(data, 1, to) == 42;
+                return Execute(c => c.GetTestData(id, ref from, ref to, out data)) == ErrorCode.None && data != null && EngineTests.Value(data, 1, to) == 42;
             }));
 
             // pause and resume: one recording in one numbering
@@ -345,7 +336,7 @@ namespace MelviRix.Tests
 
             string data = Path.Combine(folder, "data");
             TestSetting old = new TestSetting() { Status = TestRunStatus.RUNNING, Interval = 1 };
-            long id = 0;
+            long id = 0, dual = 0;
             string temp = null;
             long died;
             using (Process process = StartServer(exe))
@@ -353,14 +344,20 @@ namespace MelviRix.Tests
                 try
                 {
                     Assert.Equal(ErrorCode.None, Login(port));
-                    // a test on a demo device, and one a crash left three days ago
+                    // a test on a demo device, a dual test on another, and one a crash left three days ago
                     DeviceSetting device = AddDevice("Demo", 3);
                     id = AddTest(EngineTests.Setting(0, 0.05, device.Channels.ToArray()));
+                    DeviceSetting other = AddDevice("Demo", 2);
+                    var dualSetting = new DualIntervalTestSetting() { Setting = EngineTests.Setting(0, 0.05, new[] { other.Channels[1] }, new[] { other.Channels[0] }), DualInterval = 0.1 };
+                    dualSetting.StoreExtData();
+                    dual = AddTest(dualSetting.Setting, nameof(DualIntervalTestSetting));
                     AddTest(old);
                     FileRecoveryTests.WriteCrashedFile(Path.Combine(data, "temp", old.MakeTrendDataFileName()), DateTime.Now.AddDays(-3), 4);
                     temp = Path.Combine(data, "temp", new TestSetting() { ID = id }.MakeTrendDataFileName());
                     Open(id);
+                    Open(dual);
                     Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+                    Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(dual)));
                     Assert.True(TestHelper.WaitFor(() => RecordsIn(temp) >= 20, 20000));
                 }
                 finally
@@ -379,12 +376,21 @@ namespace MelviRix.Tests
                     Assert.Equal(ErrorCode.None, Login(port));
                     Assert.Equal(TestRunStatus.RUNNING, Status(id));
                     Assert.Equal(TestRunStatus.CANCELED, Node(old.ID).Status);
+                    // a dual test goes on as a new copy, the old one aborted
+                    Assert.Equal(TestRunStatus.CANCELED, Node(dual).Status);
+                    List<TestNode> running = null;
+                    Assert.Equal(ErrorCode.None, Execute(c => c.GetRunningTestList(out running)));
+                    TestNode copy = running.Single(n => n.ID != id);
+                    Assert.Equal(Node(dual).Name + "_recover", copy.Name);
                     Assert.True(TestHelper.WaitFor(() => DataEnd(id) >= died + 20, 20000));
                     TestRunStatus status;
                     Assert.Equal(ErrorCode.NotOpen, Execute(c => c.GetTestStatus(old.ID, out status)));
                     Open(id);
                     Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(id)));
                     Assert.Equal(TestRunStatus.FINISHED, Node(id).Status);
+                    Open(copy.ID);
+                    Assert.True(TestHelper.WaitFor(() => { long s = -1, e = -1; return Execute(c => c.GetDualTestDataRange(copy.ID, out s, out e)) == ErrorCode.None && e >= 5; }));
+                    Assert.Equal(ErrorCode.None, Execute(c => c.StopTest(copy.ID)));
                     Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
                     TestServiceExecutor.Close();
                     process.StandardInput.WriteLine();
@@ -404,9 +410,9 @@ namespace MelviRix.Tests
             Assert.InRange(recorded.FileDataNum, died + 20, 10000);
             for (long n = 0; n < died; n++)
             {
-                Assert.Equal((9 + n) % 100, Value(recorded, 2, n));
+                Assert.Equal((9 + n) % 100, EngineTests.Value(recorded, 2, n));
             }
-            Assert.Empty(Directory.GetFiles(Path.Combine(data, "temp")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(data, "temp"), "*.ptf"));
         }
 
         private static Process StartServer(string exe)
