@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using MelviRix.Data.Core;
 using MelviRix.Data.Provider;
 using MelviRix.Log;
@@ -129,13 +130,14 @@ namespace DAQTestServer
         }
 
         /// <summary>
-        /// A test stopped itself (its stop condition met, a failed write): the clients are told.
+        /// A test stopped itself (its stop condition met, a failed write): the clients are told. Its
+        /// scan may still hold the test's lock, so it is dropped from another thread.
         /// </summary>
         private void OnTestAutoStopped(object sender, EventArgs e)
         {
             DAQTestBase test = (DAQTestBase)sender;
             MessageManager.Manager.AppendMessage(test.ID, InstantMessageCode.IMAutoStop, test.Name);
-            DropUnused(test);
+            ThreadPool.QueueUserWorkItem(state => DropUnused(test));
         }
 
         /// <summary>
@@ -335,16 +337,16 @@ namespace DAQTestServer
             ErrorCode result = GetSession(sessionID, out session);
             if (result == ErrorCode.None)
             {
-                List<long> running;
+                List<DAQTestBase> opened;
                 lock (tests)
                 {
-                    running = tests.Values.Where(t => TestRunnerStatusHelper.IsTestRunning(t.Status)).Select(t => t.ID).ToList();
+                    opened = tests.Values.ToList();
                 }
                 settingList = new List<TestNode>();
-                foreach (long id in running)
+                foreach (DAQTestBase test in opened.Where(t => TestRunnerStatusHelper.IsTestRunning(t.Status)))
                 {
                     TestNode node;
-                    if (GlobalDBContext.Context.GetTestItem(id, out node))
+                    if (GlobalDBContext.Context.GetTestItem(test.ID, out node))
                     {
                         settingList.Add(node);
                     }

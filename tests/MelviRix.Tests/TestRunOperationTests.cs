@@ -191,7 +191,7 @@ namespace MelviRix.Tests
         }
 
         [Fact]
-        public void ATempUpTestStopsItselfAndTheClientsAreTold()
+        public void ATempUpTestLeftRunningStopsItselfTellsTheClientsAndIsLetGo()
         {
             var tempUp = new TempUpTestSetting() { Setting = EngineTests.Setting(0, 0.05, new[] { a.Channels[2], b.Channels[0] }) };
             tempUp.GroupJudgeChs[0].TagIndexList.Add(0);
@@ -199,14 +199,18 @@ namespace MelviRix.Tests
             long id = AddTest(tempUp.GetCompleteSetting(), nameof(TempUpTestSetting));
             TestSetting setting = Open(id);
             Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
+            Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            Assert.Equal(TestRunStatus.RUNNING, Status(id));
 
-            Assert.True(TestHelper.WaitFor(() => TestRunnerStatusHelper.IsTestFinished(Status(id))));
-            Assert.Equal(TestRunStatus.FINISHED | TestRunStatus.STOP_COND_MATCHED, Status(id));
+            Assert.True(TestHelper.WaitFor(() => TestRunnerStatusHelper.IsTestFinished(Node(id).Status)));
+            Assert.Equal(TestRunStatus.FINISHED | TestRunStatus.STOP_COND_MATCHED, Node(id).Status);
             Assert.True(File.Exists(DataFile(setting)));
             List<InstantMessage> messages = null;
             Assert.Equal(ErrorCode.None, Execute(c => c.GetInstantMessage(0, -1, out messages)));
             Assert.Contains(messages, m => m.ObjectID == id && m.Code == InstantMessageCode.IMAutoStop);
-            Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            TestRunStatus status;
+            Assert.True(TestHelper.WaitFor(() => Execute(c => c.GetTestStatus(id, out status)) == ErrorCode.NotOpen));
+            Assert.Equal(ErrorCode.None, Execute(c => c.DeleteTest(id)));
             Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
         }
 
