@@ -98,8 +98,8 @@ namespace DAQTestServer
         }
 
         /// <summary>
-        /// The session and the opened test of the ID as a T: NotOpen when the test is not open,
-        /// NotPermit when it is of another kind.
+        /// The session and the opened test (or device trial run) of the ID as a T: NotOpen when the
+        /// test is not open, NotPermit when it is of another kind.
         /// </summary>
         private ErrorCode GetTest<T>(Guid sessionID, long testID, out Session session, out T test) where T : DAQTestBase
         {
@@ -111,6 +111,15 @@ namespace DAQTestServer
                 lock (tests)
                 {
                     tests.TryGetValue(testID, out opened);
+                }
+                if (opened == null)
+                {
+                    DeviceTest deviceTest;
+                    lock (deviceTests)
+                    {
+                        deviceTests.TryGetValue(testID, out deviceTest);
+                    }
+                    opened = deviceTest;
                 }
                 test = opened as T;
                 result = opened == null ? ErrorCode.NotOpen : test == null ? ErrorCode.NotPermit : ErrorCode.None;

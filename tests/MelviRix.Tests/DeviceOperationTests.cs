@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using DAQTestServer;
 using MelviRix.Data.Core;
+using MelviRix.Data.Provider;
 using MelviRix.Message;
-using MelviRix.Server.Test;
 using MelviRix.Test.Base;
 using MelviRix.Test.Condition;
 using MelviRix.Test.DBAccess;
@@ -66,22 +64,17 @@ namespace MelviRix.Tests
         }
 
         /// <summary>
-        /// Waits for the trial run's first count numbers and reads them. GetTestData (the test runs'
-        /// operations) is not there yet: they are read from the service's own DeviceTest.
+        /// Waits for the trial run's first count numbers and reads them through GetTestData.
         /// </summary>
-        internal static IDataProvider ReadTrialRun(TestService service, long testID, long count)
+        internal static IDataProvider ReadTrialRun(long testID, long count)
         {
-            var tests = (Dictionary<long, DeviceTest>)typeof(TestService).GetField("deviceTests", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
-            DeviceTest test;
-            lock (tests)
+            MemDataProvider data = null;
+            Assert.True(TestHelper.WaitFor(() =>
             {
-                test = tests[testID];
-            }
-            long start, end, from = 0, to = count - 1;
-            Assert.True(TestHelper.WaitFor(() => { test.GetDataRange(out start, out end); return end >= count - 1; }, 20000));
-            IDataProvider data;
-            test.GetData(ref from, ref to, out data);
-            Assert.Equal(count, data.DataNum);
+                long start = 0, end = count - 1;
+                return TestServiceExecutor.Execute(c => c.GetTestData(testID, ref start, ref end, out data)) == ErrorCode.None
+                    && data != null && data.DataNum == count;
+            }, 20000));
             return data;
         }
 
@@ -145,7 +138,7 @@ namespace MelviRix.Tests
             Assert.True(testID < -1);
 
             // the third channel's wave is a slope: 9 + n
-            IDataProvider data = ReadTrialRun(server.Service, testID, 10);
+            IDataProvider data = ReadTrialRun(testID, 10);
             Assert.Equal(Enumerable.Range(9, 10).Select(v => (double)v), Enumerable.Range(0, 10).Select(n => EngineTests.Value(data, 2, n)));
             Assert.Equal(ErrorCode.DeviceIsInUse, TestServiceExecutor.Execute(c => c.DeleteDevice(id)));
 
@@ -255,7 +248,7 @@ namespace MelviRix.Tests
                 long testID = 0;
                 TestSetting mock = EngineTests.Setting(0, 1, new[] { device.Channels[0], device.Channels[1] });
                 Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.StartTestDevice(mock, out testID)));
-                IDataProvider data = DeviceOperationTests.ReadTrialRun(server.Service, testID, 2);
+                IDataProvider data = DeviceOperationTests.ReadTrialRun(testID, 2);
                 for (long n = 0; n < 2; n++)
                 {
                     DateTime t;
