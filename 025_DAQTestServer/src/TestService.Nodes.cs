@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using MelviRix.Message;
 using MelviRix.Server.Base;
+using MelviRix.Server.Test;
 using MelviRix.Test.Base;
 using MelviRix.Test.DBAccess;
 
@@ -329,11 +330,21 @@ namespace DAQTestServer
             ErrorCode result = GetSession(sessionID, out session);
             if (result == ErrorCode.None)
             {
-                if (!DBTest.Update(session.DBContext, test))
+                // An opened test takes the new setting too; it writes the row itself.
+                DAQTestBase opened;
+                lock (tests)
+                {
+                    tests.TryGetValue(test.ID, out opened);
+                }
+                if (opened != null)
+                {
+                    result = opened.UpdateSetting(session, session.DBContext, test);
+                }
+                else if (!DBTest.Update(session.DBContext, test))
                 {
                     result = ErrorCode.NotExist;
                 }
-                else if (code.HasValue)
+                if (result == ErrorCode.None && code.HasValue)
                 {
                     MessageManager.Manager.AppendMessage(test.ID, code.Value, test.Name);
                 }

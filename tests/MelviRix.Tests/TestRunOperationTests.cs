@@ -102,6 +102,12 @@ namespace MelviRix.Tests
             TestSetting setting = Open(id);
             Assert.Equal(id, setting.ID);
             Assert.Equal(ErrorCode.AlreadyOpen, Execute(c => c.OpenTest(id, 0, out TestSetting again)));
+            // the opened test takes an updated setting
+            setting.Comment = "updated while open";
+            Assert.Equal(ErrorCode.None, Execute(c => c.UpdateTestSilently(setting)));
+            TestSetting opened = null;
+            Assert.Equal(ErrorCode.None, Execute(c => c.GetOpenedTestSetting(id, out opened)));
+            Assert.Equal("updated while open", opened.Comment);
             Assert.Equal(ErrorCode.None, Execute(c => c.StartTest(id)));
             Assert.Equal(TestRunStatus.RUNNING, Status(id));
             List<TestNode> running = null;
