@@ -259,16 +259,17 @@ namespace MelviRix.Driver
                     // every row adds to all eight channels at once.
                     if (dataDictOnce[1].Count > 0)
                     {
-                        if (dataTime == DateTime.MinValue)
-                        {
-                            dataTime = dataTimeOnce;
-                        }
                         // A batch that starts later than the expected time plus the clock offset
                         // means samples went missing. The gap is padded. For example, with a 1000
                         // ms interval and a 3000 ms gap, three fill values go into every channel.
                         if (preDeviceDataTime != DateTime.MinValue && dataTimeOnce > preDeviceDataTime + _deviceTimeDiff)
                         {
                             AppendLackData(dataDict, (int)((dataTimeOnce - preDeviceDataTime - _deviceTimeDiff).TotalMilliseconds / _interval.TotalMilliseconds));
+                        }
+                        if (dataTime == DateTime.MinValue)
+                        {
+                            // the time of the first row handed back: the first fill row when fill rows lead
+                            dataTime = dataTimeOnce.AddMilliseconds(-_interval.TotalMilliseconds * dataDict[1].Count);
                         }
                         for (int chIndex = 0; chIndex < 8; chIndex++)
                         {

@@ -2,8 +2,9 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using MelviRix.Log;
+using Mono.Unix;
+using Mono.Unix.Native;
 
 namespace DAQTestServer
 {
@@ -11,7 +12,7 @@ namespace DAQTestServer
     {
         /// <summary>
         /// Starts the test server from its .config and runs it until Enter, or, with no console
-        /// input, until the process is stopped.
+        /// input, until the process is stopped (SIGTERM).
         /// </summary>
         static void Main(string[] args)
         {
@@ -39,7 +40,7 @@ namespace DAQTestServer
 
             if (Console.ReadLine() == null)
             {
-                Thread.Sleep(Timeout.Infinite);
+                new UnixSignal(Signum.SIGTERM).WaitOne();
             }
 
             service.Close();

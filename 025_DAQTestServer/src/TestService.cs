@@ -96,6 +96,8 @@ namespace DAQTestServer
         public void Close()
         {
             executor.Stop(true);
+            // the messages since the executor's last write
+            MessageManager.Manager.WriteMessageToLogFile();
             host.Close();
         }
 

@@ -203,8 +203,16 @@ namespace MelviRix.Tests
                 Assert.False(device.ExecuteOnDevice("9,0", out reply));
                 Assert.True(device.ExecuteOnDevice("2,0", out reply));
                 Thread.Sleep(1100);
-                ReadRows(device, out count);
-                Assert.Equal(0, count);
+                int none;
+                ReadRows(device, out none);
+                Assert.Equal(0, none);
+
+                // measuring again after the pause: the read leads with fill rows for the gap, from
+                // the row after the last one handed back
+                Assert.True(device.ExecuteOnDevice("1,0", out reply));
+                Thread.Sleep(1300);
+                Assert.Equal(first.AddSeconds(count + count2), ReadRows(device, out count));
+                Assert.NotEqual(0, count);
                 Assert.True(device.Disconnect());
             }
         }
@@ -267,6 +275,11 @@ namespace MelviRix.Tests
             count = data[1].Count;
             for (int row = 0; row < count; row++)
             {
+                if (double.IsNaN(data[1][row]))
+                {
+                    // a fill row of a gap
+                    continue;
+                }
                 DateTime t = time.AddSeconds(row);
                 for (int ch = 1; ch <= 7; ch++)
                 {

@@ -100,10 +100,13 @@ namespace MelviRix.Tests
 
         /// <summary>
         /// DAQTestServer.exe with its own .config (a copy beside a copy of the exe; the libraries
-        /// from bin/): store, data root and log beside it, the service on the port it names, until Enter.
+        /// from bin/): store, data root and log beside it, the service on the port it names, until
+        /// Enter, or with no console input until a kill; either stop writes the messages still held.
         /// </summary>
-        [Fact]
-        public void TheProgramStartsFromItsConfigAndStopsOnEnter()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheProgramStartsFromItsConfigAndStopsOnEnterOrAKill(bool enter)
         {
             string folder = TestHelper.NewTempDir();
             string exe = Path.Combine(folder, "DAQTestServer.exe");
@@ -139,9 +142,20 @@ namespace MelviRix.Tests
                     Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.Logout()));
                     TestServiceExecutor.Close();
 
-                    process.StandardInput.WriteLine();
+                    if (enter)
+                    {
+                        process.StandardInput.WriteLine();
+                    }
+                    else
+                    {
+                        process.StandardInput.Close();
+                        Thread.Sleep(500);
+                        Process.Start("kill", process.Id.ToString()).WaitForExit();
+                    }
                     Assert.True(process.WaitForExit(20000));
                     Assert.Contains("Stop DAQTestServer", File.ReadAllText(Path.Combine(folder, "log", "Log.txt")));
+                    string messages = String.Concat(Directory.GetFiles(Path.Combine(folder, "log"), "DAQTestServer_*_Message.txt").Select(File.ReadAllText));
+                    Assert.Contains(String.Format("({0:000})", (int)InstantMessageCode.IMLogout), messages);
                 }
                 finally
                 {

@@ -318,7 +318,8 @@ namespace MelviRix.Tests
             Assert.True(TestHelper.WaitFor(() => File.Exists(test.FileFullPath) && File.Exists(test.DualFileFullPath)));
             Assert.Equal(ErrorCode.None, test.Cancel(session.DBContext));
 
-            Assert.Empty(Directory.GetFiles(dataRoot, "*.ptf", SearchOption.AllDirectories));
+            // nor its mark files, which the next start's recovery would take for a crashed test
+            Assert.Empty(Directory.GetFiles(dataRoot, "*", SearchOption.AllDirectories));
             TestSetting row = Row(id);
             Assert.Equal(new object[] { TestRunStatus.CREATED, DateTime.MinValue }, new object[] { row.Status, row.StartTime });
         }

@@ -869,9 +869,10 @@ namespace MelviRix.Server.Test
 					engine.Stop(ID);
 					try
 					{
-						// A cancel always discards the temp recording file. Delete errors are only
-						// logged.
+						// A cancel always discards the temp recording file and its mark file. Delete
+						// errors are only logged.
 						File.Delete(FileFullPath);
+						File.Delete(FileDataProvider.MarkFilePath(FileFullPath));
 					}
 					catch (Exception e)
 					{

@@ -734,6 +734,7 @@ namespace MelviRix.Server.Test
                     {
                         File.Delete(this.DualFileFullPath);
                     }
+                    File.Delete(FileDataProvider.MarkFilePath(this.DualFileFullPath));
                 }
                 catch (Exception ex)
                 {

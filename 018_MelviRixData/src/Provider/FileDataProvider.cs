@@ -411,7 +411,7 @@ namespace MelviRix.Data.Provider
             }
         }
 
-        private static string MarkFilePath(string path)
+        public static string MarkFilePath(string path)
         {
             return path + ".mrk";
         }
