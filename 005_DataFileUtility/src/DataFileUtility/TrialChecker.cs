@@ -10,7 +10,7 @@ namespace DataFileUtility
     /// </summary>
     class TrialChecker
     {
-        string trialCheckDir = trialCheckRoot + @"\059ld";
+        string trialCheckDir = Path.Combine(trialCheckRoot, "059ld");
         string fileName = "LAIRT";
 
         bool TrialOverdueStatus = true;
@@ -24,7 +24,7 @@ namespace DataFileUtility
         /// <returns>true-为体验版，false-非体验版</returns>
         public bool CheckTrial()
         {
-            FileInfo fi = new FileInfo(trialCheckDir + "\\"+fileName);
+            FileInfo fi = new FileInfo(Path.Combine(trialCheckDir, fileName));
 
             if (!fi.Exists)
             {
@@ -38,7 +38,7 @@ namespace DataFileUtility
             return TrialOverdueStatus; //是否过期
         }
 
-        private static string trialCheckRoot = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\{2B1EF105-0612-4299-8E32-2D82F12D17F2}";
+        private static string trialCheckRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "{2B1EF105-0612-4299-8E32-2D82F12D17F2}");
 
         /// <summary>
         /// 创建一个新的试用版期限文件

@@ -150,10 +150,10 @@ namespace DataFileUtility
                     {
                         int readMemorySize = 100 * 1000;    // 100K point
 
-                        double totalPoints = (double)CalcTotalBlockSize(deviceInfo) / readMemorySize;
-                        // Ceiling of total points over 100,000. For example, 250,000 points gives
-                        // 3 reads, each adding 30% toward the 90% read phase.
-                        int readCount = totalPoints == (int)totalPoints ? (int)totalPoints : (int)totalPoints + 1;
+                        // One read per 100,000 points of each trace. For example, traces of
+                        // 250,000 and 50,000 points give 3 + 1 reads, each adding 22.5% toward
+                        // the 90% read phase.
+                        int readCount = deviceInfo.tagInfos.Sum(t => (t.blockSize + readMemorySize - 1) / readMemorySize);
 
                         // 0% - 90% for read WDF file operation
                         double percentPerRead = 90.0 / readCount;
@@ -190,7 +190,7 @@ namespace DataFileUtility
                                         {
                                             if (isCalibMode && expandRatio[tagIndex] > 1.0)
                                             {
-                                                for (long i = blockStart; i < blockStart + readLength; i++)
+                                                for (long i = blockStart; i < blockStart + readLen; i++)
                                                 {
                                                     Array.Copy(readDatas, (i - blockStart) * dataSize, tempBytes, 0, dataSize);
 
@@ -441,21 +441,6 @@ namespace DataFileUtility
             }
 
             return maxSize;
-        }
-
-        /// <summary>
-        /// Sums points across all traces, not bytes; this is used only to size the progress steps.
-        /// </summary>
-        private static long CalcTotalBlockSize(WVFDeviceInfo deviceInfo)
-        {
-            long totalSize = 0;
-
-            for (int i = 0; i < deviceInfo.tagInfos.Count; i++)
-            {
-                totalSize += deviceInfo.tagInfos[i].blockSize;
-            }
-
-            return totalSize;
         }
 
         private bool OpenReader(string path)

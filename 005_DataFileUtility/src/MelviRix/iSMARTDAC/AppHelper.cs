@@ -30,7 +30,7 @@ namespace MelviRix.iSMARTDAC
         public static string GetAppDataFolder()
         {
             // 取得程式共用資料夾
-            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + settingFileSubFolder;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), settingFileSubFolder);
         }
 
         /// <summary>
