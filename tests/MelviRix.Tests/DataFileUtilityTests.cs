@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using DataFileUtility;
+using MelviRix.iSMARTDAC;
 using MelviRix.WDFFileAccess;
 using Xunit;
 
@@ -11,7 +14,7 @@ namespace MelviRix.Tests
 {
     /// <summary>
     /// DataFileUtility (005): WDF files (layout in README) through the WDF access stand-in
-    /// (stubs/WDFFileAccess, bin/libWDFFileAccess.so).
+    /// (stubs/WDFFileAccess, bin/libWDFFileAccess.so); the data-file lists, trial and settings.
     /// </summary>
     public class DataFileUtilityTests : IDisposable
     {
@@ -150,6 +153,147 @@ namespace MelviRix.Tests
 
             // ConvertAsync (which gives false here) reads the WPF main window in its body, which Mono cannot load.
             Assert.Equal(ConvertErrorCode.OpenFileFailed, new WDF2WVF().Convert(null, Path.Combine(dir, "none.wdf"), Path.Combine(dir, "none.wvf")));
+        }
+
+        [Fact]
+        public void ListsTheWdfFilesOfAFolderAndDeletesOneWithItsCompanion()
+        {
+            foreach (string name in new[] { "old.wdf", "new.WDF", "notes.txt", "old.pts" })
+            {
+                File.WriteAllText(Path.Combine(dir, name), name);
+            }
+            File.SetLastWriteTime(Path.Combine(dir, "old.wdf"), DateTime.Now.AddHours(-2));
+            File.SetLastWriteTime(Path.Combine(dir, "new.WDF"), DateTime.Now.AddHours(-1));
+
+            var model = new DataFileListDataModel(new List<string> { ".wdf" });
+            model.DataFolder = dir;
+            // oldest first, as RefreshFolder sorts
+            Assert.Equal(new[] { "old.wdf", "new.WDF" }, model.DataFileItemView.Select(i => i.ItemInfo.FileName));
+
+            Assert.True(model.DeleteFile(model.DataFileItemView[0]));
+            Assert.Equal(new[] { "new.WDF", "notes.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "new.WDF" }, model.DataFileItemView.Select(i => i.ItemInfo.FileName));
+        }
+
+        /// <summary>
+        /// The recorder's FTP server is Debian's pyftpdlib on 127.0.0.1 (anonymous, read-only).
+        /// </summary>
+        [Fact]
+        public void ListsTheFoldersAndWdfFilesOfAnFtpServer()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            foreach (string name in new[] { "a.wdf", "B.WDF", "c.txt", "sub/d.wdf" })
+            {
+                File.WriteAllText(Path.Combine(dir, name), name);
+            }
+            int port = ServerFixture.FreePort();
+            using (Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+                String.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -d {1}", port, dir)) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                ftp.ErrorDataReceived += (s, e) => { };
+                ftp.BeginErrorReadLine();
+                try
+                {
+                    Assert.True(TestHelper.WaitFor(() =>
+                    {
+                        try
+                        {
+                            new TcpClient("127.0.0.1", port).Close();
+                            return true;
+                        }
+                        catch (SocketException)
+                        {
+                            return false;
+                        }
+                    }));
+
+                    var model = new DataFileListDataModel(new List<string> { ".wdf" });
+                    var rootDir = new List<bool>();
+                    model.PathChanged += (s, e) => rootDir.Add(e.RootDir);
+                    string errmsg;
+                    Assert.True(model.RefreshFTPFolder("", "127.0.0.1", port.ToString(), "*.*", out errmsg));
+                    Assert.Equal("", errmsg);
+                    DataFileListItem folder = model.FTPDataFileItemView[0];
+                    Assert.Equal("sub", folder.ItemInfo.FileName);
+                    Assert.Equal(FileItemType.Directory, folder.ItemInfo.Type);
+                    Assert.Equal(new[] { "B.WDF", "a.wdf" }, model.FTPDataFileItemView.Skip(1).Select(i => i.ItemInfo.FileName).OrderBy(n => n, StringComparer.Ordinal));
+                    Assert.All(model.FTPDataFileItemView.Skip(1), i => Assert.Equal(FileItemType.File, i.ItemInfo.Type));
+
+                    Assert.True(model.RefreshFTPFolder("/sub", "127.0.0.1", port.ToString(), "*.*", out errmsg));
+                    DataFileListItem file = model.FTPDataFileItemView.Single();
+                    Assert.Equal("d.wdf", file.ItemInfo.FileName);
+                    Assert.Equal("/sub", file.ItemInfo.FolderName);
+                    Assert.Equal(9, file.ItemInfo.FileSize);
+                    Assert.Equal(new[] { true, false }, rootDir);
+
+                    Assert.False(model.RefreshFTPFolder("", "127.0.0.1", "port", "*.*", out errmsg));
+                    Assert.NotEqual("", errmsg);
+                }
+                finally
+                {
+                    ftp.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheTrialStartsAndIsOverdueAfter30DaysOrWhenTheClockWasSetBack()
+        {
+            // the trial file's own place (Mono: /usr/share/{...}/059ld/LAIRT)
+            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "{2B1EF105-0612-4299-8E32-2D82F12D17F2}");
+            string file = Path.Combine(root, "059ld", "LAIRT");
+            Action<DateTime, DateTime> write = (created, lastCheck) =>
+            {
+                using (var w = new BinaryWriter(File.Create(file)))
+                {
+                    w.Write(true);
+                    w.Write(created.ToBinary());
+                    w.Write(lastCheck.ToBinary());
+                }
+            };
+            if (Directory.Exists(root))
+            {
+                Directory.Delete(root, true);
+            }
+            try
+            {
+                Assert.False(new TrialChecker().CheckTrial());
+                Assert.True(File.Exists(file));
+                Assert.False(new TrialChecker().CheckTrial());
+
+                write(DateTime.Now.AddDays(-31), DateTime.Now);
+                Assert.True(new TrialChecker().CheckTrial());
+                // and stays overdue
+                Assert.True(new TrialChecker().CheckTrial());
+                write(DateTime.Now, DateTime.Now.AddHours(2));
+                Assert.True(new TrialChecker().CheckTrial());
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndLoadedBack()
+        {
+            string path = Path.Combine(dir, "DL950Conv", "setting.json");
+            SystemSetting setting;
+            Assert.False(SystemSetting.Load(path, out setting));
+            Assert.Equal("anonymous", setting.userName);
+
+            setting.hostName = "recorder";
+            setting.portNo = 2121;
+            setting.userName = "user";
+            setting.password = "pwd";
+            setting.localDir = dir;
+            setting.remoteDir = "/data";
+            Assert.True(setting.Save(path));
+
+            SystemSetting loaded;
+            Assert.True(SystemSetting.Load(path, out loaded));
+            Assert.Equal(new object[] { "recorder", (ushort)2121, "user", "pwd", dir, "/data" },
+                new object[] { loaded.hostName, loaded.portNo, loaded.userName, loaded.password, loaded.localDir, loaded.remoteDir });
         }
     }
 }

@@ -56,7 +56,7 @@ namespace DataFileUtility
                         }
                         else
                         {
-                            MessageDialog.ShowWarning(Application.Current.MainWindow, WarningCode.W2006);
+                            MessageDialog.ShowWarning(Application.Current.MainWindow, WarningCode.SerialNoNotValid);
                         }
                         return ok;
                     });
@@ -70,13 +70,14 @@ namespace DataFileUtility
                 {
                     if (AuthManager.ChangeAuth(ai.GM10SerialNo, panel.GetSerialNo()))
                     {
-                        MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.M1026);
+                        MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.ChangeAuthOk);
                         // 再安装一次
                         Setup();
+                        OnAuthChanged?.Invoke(this, null);
                     }
                     else
                     {
-                        MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.E3028);
+                        MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.ChangeAuthFailed);
                     }
                 }
             }
@@ -99,11 +100,11 @@ namespace DataFileUtility
                     {
                         if (currentAuth.Expired)
                         {
-                            MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.M1031);
+                            MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.TrialAuthExpired);
                         }
                         else
                         {
-                            MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.M1032);
+                            MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.TrialAuthExist);
                         }
                         shouldAdd = false;
 
@@ -117,16 +118,17 @@ namespace DataFileUtility
                 else if (AuthManager.HasAuth(pendingAuth.DeviceSerialNo))
                 {
                     shouldAdd = false;
-                    if (MessageDialog.ShowMessageWithConfirm(Application.Current.MainWindow, MessageCode.M1028))
+                    if (MessageDialog.ShowMessageWithConfirm(Application.Current.MainWindow, MessageCode.AuthExist))
                     {
                         if (AuthManager.ChangeAuth(pendingAuth.DeviceSerialNo, pendingAuth.SerialNo))
                         {
-                            MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.M1026);
+                            MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.ChangeAuthOk);
                             Setup();
+                            OnAuthChanged?.Invoke(this, null);
                         }
                         else
                         {
-                            MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.E3028);
+                            MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.ChangeAuthFailed);
                         }
                     }
                 }
@@ -139,7 +141,7 @@ namespace DataFileUtility
                     // 添加验证数据
                     if (AuthManager.ImportAuth(pendingAuth))
                     {
-                        MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.M1025);
+                        MessageDialog.ShowMessage(Application.Current.MainWindow, MessageCode.ImportAuthOk);
                         Setup();
 
                         if (OnAuthChanged != null)
@@ -150,14 +152,14 @@ namespace DataFileUtility
                     else
                     {
 
-                        MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.E3027);
+                        MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.ImportAuthFailed);
                     }
                 }
 
             }
             else
             {
-                MessageDialog.ShowWarning(Application.Current.MainWindow, WarningCode.W2006);
+                MessageDialog.ShowWarning(Application.Current.MainWindow, WarningCode.SerialNoNotValid);
             }
         }
     }

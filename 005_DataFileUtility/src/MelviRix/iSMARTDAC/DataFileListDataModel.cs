@@ -72,7 +72,7 @@ namespace MelviRix.iSMARTDAC
             {
                 // The trailing separator makes a bare drive such as "C:" list its root, not the
                 // current folder on that drive.
-                string[] files = Directory.GetFiles(dataFolder + @"\", "*.*").Where(t => IsExtFile(t)).ToArray();
+                string[] files = Directory.GetFiles(dataFolder + "/", "*.*").Where(t => IsExtFile(t)).ToArray();
                 if (files.Length > 0)
                 {
                     List<FileInfo> fileList = new List<FileInfo>();
@@ -119,7 +119,7 @@ namespace MelviRix.iSMARTDAC
                     }
                     catch (Exception)
                     {
-                        MessageDialog.ShowError(Application.Current.MainWindow, "通过FTP访问仪器内文件夹失败。请确认仪表IP地址、用户名和密码是否正确，缺省用户名为anonymous，密码为空。");
+                        ShowConnectError();
                         return false;
                     }
                     // The old FTP list is cleared only after a successful connect, so a failed
@@ -153,7 +153,7 @@ namespace MelviRix.iSMARTDAC
                             StartTime = t.Created,
                             FileName = t.Name,
                             FolderName = Path.GetDirectoryName(t.FullName),
-                            Type = t.Type,
+                            Type = (FileItemType)t.Type,
                             IsRemoteFile = true,
                         })).ToList();
 
@@ -173,7 +173,7 @@ namespace MelviRix.iSMARTDAC
                             StartTime = TimeZoneInfo.ConvertTimeToUtc(t.Created, TimeZoneInfo.Local),
                             FileName = t.Name,
                             FolderName = Path.GetDirectoryName(t.FullName),
-                            Type = t.Type,
+                            Type = (FileItemType)t.Type,
                             FileSize = t.Size,
                             IsRemoteFile = true,
                         })).ToList();
@@ -236,13 +236,13 @@ namespace MelviRix.iSMARTDAC
             {
                 // Local delete only. The companion file is named by swapping the last three
                 // characters for "pts", so "a.gds" also removes "a.pts".
-                fileName = dataFolder + @"\" + item.ItemInfo.FileName;
+                fileName = Path.Combine(dataFolder, item.ItemInfo.FileName);
                 File.Delete(fileName);
 
                 string ptsFileName = item.ItemInfo.FileName.Substring(0, item.ItemInfo.FileName.Length - 3) + "pts";
 
-                if (File.Exists(dataFolder + @"\" + ptsFileName))
-                    File.Delete(dataFolder + @"\" + ptsFileName);
+                if (File.Exists(Path.Combine(dataFolder, ptsFileName)))
+                    File.Delete(Path.Combine(dataFolder, ptsFileName));
 
                 // The item is removed from the view only if every delete succeeded. If the main
                 // delete throws, the item stays in the list.
@@ -279,6 +279,14 @@ namespace MelviRix.iSMARTDAC
         #endregion
 
         #region Private Methods
+        /// <summary>
+        /// Kept out of RefreshFTPFolder, whose listing then runs where WPF cannot be loaded (Mono).
+        /// </summary>
+        private static void ShowConnectError()
+        {
+            MessageDialog.ShowError(Application.Current.MainWindow, "通过FTP访问仪器内文件夹失败。请确认仪表IP地址、用户名和密码是否正确，缺省用户名为anonymous，密码为空。");
+        }
+
         private void UpdateAcitiveItem()
         {
 

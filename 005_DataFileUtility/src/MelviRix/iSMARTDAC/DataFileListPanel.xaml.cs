@@ -211,13 +211,13 @@ namespace MelviRix.iSMARTDAC
             {
                 dataModel.RefreshFTPFolder(
                     path: ftpPath.Text, 
-                    ip: this.hostName, 
+                    host: this.hostName, 
                     port: port, 
                     filter: cmb_ext.SelectionBoxItem?.ToString(), 
-                    errorPath: out errorPath,
-                    userpwd: isFtpPwd,
-                    userName: this.userName,
-                    ftpPwd: this.password);
+                    errmsg: out errorPath,
+                    isFtpPwd: isFtpPwd,
+                    user: this.userName,
+                    pwd: this.password);
             }
         }
 
@@ -642,8 +642,8 @@ namespace MelviRix.iSMARTDAC
                     }
                     catch (Exception)
                     {
-                        // This runs on the worker thread but opens a dialog on the main window.
-                        MelviRix.Message.MessageDialog.ShowError(Application.Current.MainWindow, "通过FTP访问仪器内文件夹失败。");
+                        // This runs on the worker thread: the dialog opens on the main window's thread.
+                        Application.Current.Dispatcher.Invoke(() => MelviRix.Message.MessageDialog.ShowError(Application.Current.MainWindow, "通过FTP访问仪器内文件夹失败。"));
                         return false;
                     }
 
@@ -661,7 +661,7 @@ namespace MelviRix.iSMARTDAC
                     {
                         if (fileNum == 1)
                         {
-                            int progress = (int)(e.Progress * -1 / fileSize);
+                            int progress = (int)e.Progress;
                             work.ReportProgress(progress);
                             Console.WriteLine("progress:{0}", progress);
                         }
