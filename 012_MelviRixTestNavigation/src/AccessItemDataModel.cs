@@ -35,7 +35,7 @@ namespace MelviRix.Test.Navigation
                 client.GetDirectoryList(node.RefID, out dirList, lcid);
             });
 
-            if ((rc == ErrorCode.SUCCESS) && (dirList != null) && (dirList.Count > 0))
+            if ((rc == ErrorCode.None) && (dirList != null) && (dirList.Count > 0))
             {
                 this.childNodes.AddRange(dirList);
 

@@ -66,17 +66,17 @@ namespace MelviRix.Test.Navigation
             // The sub-node list is the full set of children. The typed lists are fetched only when
             // it is non-empty, and their entries are removed from it so that only the remainder is
             // offered to plugin handlers.
-            if ((rc == ErrorCode.SUCCESS) && (nodeList != null) && (nodeList.Count > 0))
+            if ((rc == ErrorCode.None) && (nodeList != null) && (nodeList.Count > 0))
             {
                 // Sub directories
                 List<TestDirectory> dirList = null;
 
                 rc = TestServiceExecutor.Execute(delegate(TestServiceClient client)
                 {
-                    client.GetDirectoryList(node.RefID, out dirList, 2052);
+                    client.GetDirectoryList(node.RefID, out dirList, lcid);
                 });
 
-                if ((rc == ErrorCode.SUCCESS) && (dirList != null) && (dirList.Count > 0))
+                if ((rc == ErrorCode.None) && (dirList != null) && (dirList.Count > 0))
                 {
                     this.childNodes.AddRange(dirList);
 
@@ -91,7 +91,7 @@ namespace MelviRix.Test.Navigation
                         }
                         else
                         {
-                            this.children.Add(new DirectoryItemDataModel(dir, this));
+                            this.children.Add(new DirectoryItemDataModel(dir, this, true, lcid));
                         }
                     }
                 }
@@ -106,7 +106,7 @@ namespace MelviRix.Test.Navigation
 
                 // If the directory fetch failed, projects are not fetched either, and only
                 // plugin-handled entries of the sub-node list get shown.
-                if (rc == ErrorCode.SUCCESS)
+                if (rc == ErrorCode.None)
                 {
                     rc = TestServiceExecutor.Execute(delegate(TestServiceClient client)
                     {
@@ -114,7 +114,7 @@ namespace MelviRix.Test.Navigation
                     });
                 }
 
-                if ((rc == ErrorCode.SUCCESS) && (testList != null) && (testList.Count > 0))
+                if ((rc == ErrorCode.None) && (testList != null) && (testList.Count > 0))
                 {
                     this.childNodes.AddRange(testList);
 

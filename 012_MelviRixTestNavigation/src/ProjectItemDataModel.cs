@@ -60,7 +60,7 @@ namespace MelviRix.Test.Navigation
                 client.GetTestList(node.RefID, out settingList);
             });
 
-            if ((rc == ErrorCode.SUCCESS) && (settingList != null) && (settingList.Count > 0))
+            if ((rc == ErrorCode.None) && (settingList != null) && (settingList.Count > 0))
             {
                 // Ascending by OrderNo, e.g. 3, 1, 2 gives 1, 2, 3. Equal values compare as 0, and
                 // List.Sort is not stable, so ties may come out in any order.

@@ -101,7 +101,7 @@ namespace MelviRix.Test.Navigation
                     client.GetTestNode(node.ID, out test);
                 });
 
-                if ((rc == ErrorCode.SUCCESS) && (test != null))
+                if ((rc == ErrorCode.None) && (test != null))
                 {
                     TestNode n = node as TestNode;
                     n.Status = test.Status;

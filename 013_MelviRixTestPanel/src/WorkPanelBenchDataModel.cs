@@ -19,6 +19,7 @@ namespace MelviRix.Test.Panel
         public WorkPanelBenchDataModel(IServerDataModel serverDataModel, Node node, List<Node> subNodes, WorkPanelMode mode, string ownerName)
             : base(serverDataModel, node, mode)
         {
+            this.benchSetting = node as BenchSetting;
             this.OwnerName = ownerName;
         }
 

@@ -1,6 +1,7 @@
 using CustomWindow;
 using MelviRix.Data.Core;
 using MelviRix.Message;
+using MelviRix.Monitor;
 using MelviRix.Test.Base;
 using MelviRix.Test.Panel.Common;
 using MelviRix.TestServer;
@@ -151,6 +152,14 @@ namespace MelviRix.Test.Panel
         /// </summary>
         public void Open()
         {
+            // Each mode shows the buttons whose handler does its work: Create OK and Cancel, Edit
+            // Update and Cancel, View Close.
+            WorkPanelMode mode = this.dataModel.PanelMode;
+            btnOK.Visibility = (mode == WorkPanelMode.Create) ? Visibility.Visible : Visibility.Collapsed;
+            btnUpdateOK.Visibility = (mode == WorkPanelMode.Edit) ? Visibility.Visible : Visibility.Collapsed;
+            btnCancel.Visibility = (mode != WorkPanelMode.View) ? Visibility.Visible : Visibility.Collapsed;
+            btnClose.Visibility = (mode == WorkPanelMode.View) ? Visibility.Visible : Visibility.Collapsed;
+
             // デバイス取得
             if (this.dataModel.PanelMode == WorkPanelMode.Create)
             {
@@ -1203,8 +1212,8 @@ namespace MelviRix.Test.Panel
                 this.gridGPIB.Visibility = Visibility.Collapsed;
                 // Row 4 of grid1 stacks the login, serial, DAQWORX and GPIB groups. Its height is
                 // set for each case to fit whichever group is shown: 198 for serial, 99 for
-                // DAQWORX, 132 for login, and 0 for Modbus over Ethernet, whose fields are in row
-                // 5.
+                // DAQWORX, 132 for login, 33 for GPIB, and 0 for Modbus over Ethernet, whose
+                // fields are in row 5.
                 this.grid1.RowDefinitions[4].Height = new GridLength(198, GridUnitType.Pixel);
 
                 if (DeviceHelper.IsModbusDevice(devType))
@@ -1282,6 +1291,7 @@ namespace MelviRix.Test.Panel
                 this.lbUsbParam.Visibility = Visibility.Collapsed;
                 this.tbAddress.Visibility = Visibility.Collapsed;
                 this.grid1.RowDefinitions[3].Height = new GridLength(0, GridUnitType.Pixel);
+                this.grid1.RowDefinitions[4].Height = new GridLength(33, GridUnitType.Pixel);
 
                 this.gridLogin.Visibility = Visibility.Collapsed;
                 this.gridModbus.Visibility = Visibility.Collapsed;
@@ -1379,7 +1389,7 @@ namespace MelviRix.Test.Panel
                 // The result is the ErrorCode from TestServiceExecutor.Execute. The cast assumes
                 // DoWork finished without throwing; otherwise reading Result throws here.
                 var err = (ErrorCode)args.Result;
-                if (err == ErrorCode.IDS_NONE)
+                if (err == ErrorCode.None)
                 {
                     // 作成＋編集保存ボタン
                     if (this.panelEvent != null)
@@ -1417,7 +1427,7 @@ namespace MelviRix.Test.Panel
             // あり
             if (hasSameDevice)
             {
-                MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.IDS_DEVICENAME_EXIST);
+                MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.DeviceNameAlreadyExists);
                 return;
             }
 
@@ -1456,7 +1466,7 @@ namespace MelviRix.Test.Panel
             {
                 indicator?.HideBusyIndicator();
                 var err = (ErrorCode)args.Result;
-                if (err == ErrorCode.IDS_NONE)
+                if (err == ErrorCode.None)
                 {
                     if (this.panelEvent != null)
                     {
@@ -1581,7 +1591,7 @@ namespace MelviRix.Test.Panel
             }
             catch (Exception excp)
             {
-                MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.IDS_PANEL_FAILED_START_PROGRAM, "iexplore.exe");
+                MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.FailedToLaunch, "iexplore.exe");
             }
 
         }
@@ -1598,7 +1608,7 @@ namespace MelviRix.Test.Panel
             }
             catch (Exception excp)
             {
-                MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.IDS_PANEL_FAILED_START_PROGRAM, path);
+                MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.FailedToLaunch, path);
             }
 
         }
@@ -1638,7 +1648,7 @@ namespace MelviRix.Test.Panel
                     // collects the results for the same device type name.
                     client.SearchDevices(devTypeName);
                 });
-                if (err == ErrorCode.IDS_NONE)
+                if (err == ErrorCode.None)
                 {
                     worker.ReportProgress(10);
                     // The wait between the calls is fixed: 41 steps from 10 to 90 by 2, 125 ms
@@ -1664,7 +1674,7 @@ namespace MelviRix.Test.Panel
                 // window to implement IBusyIndicator.
                 busyIndicator.HideProgressIndicator();
                 var result = args.Result as Tuple<ErrorCode, List<DeviceBasicInfo>>;
-                if (result.Item1 == ErrorCode.IDS_NONE)
+                if (result.Item1 == ErrorCode.None)
                 {
                     postAction?.Invoke(result.Item2);
                 }
@@ -1749,9 +1759,9 @@ namespace MelviRix.Test.Panel
             {
                 client.CanSearchDevice(devTypeName, out searchd);
             });
-            visible = (err == ErrorCode.IDS_NONE) ? searchd : false;
+            visible = (err == ErrorCode.None) ? searchd : false;
             btnSearch.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
-            if (err != ErrorCode.IDS_NONE)
+            if (err != ErrorCode.None)
             {
                 MessageDialog.ShowError(Application.Current.MainWindow, err);
             }

@@ -31,7 +31,8 @@ namespace MelviRix.Test.Base
     }
 
     /// <summary>
-    /// Node type codes.
+    /// Node type codes. The folders of devices, benches and access (with its users and roles
+    /// folders) lie under the root beside the Test folder.
     /// </summary>
     public enum NodeType
     {
@@ -39,6 +40,12 @@ namespace MelviRix.Test.Base
         TestFolder = 2,
         Project = 4,
         TestNode = 5,
+        Device = 9,
+        UsersFolder = 11,
+        RolesFolder = 13,
+        DevicesFolder = 14,
+        BenchesFolder = 15,
+        AccessFolder = 16,
     }
 
     public class TestDirectory : Node

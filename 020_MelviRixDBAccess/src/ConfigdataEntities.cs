@@ -60,6 +60,12 @@ namespace MelviRix.Test.DBAccess
                     long rootID = DBTable.Node.Insert(this, new Node { Type = (long)NodeType.Root, Name = "Root", DisplayName = "", CreateTime = DateTime.Now, UpdateTime = DateTime.Now }, false);
                     long testID = DBTable.Node.Insert(this, new Node { Type = (long)NodeType.TestFolder, ParentID = rootID, ParentType = (long)NodeType.Root, Name = "Test", DisplayName = "", CreateTime = DateTime.Now, UpdateTime = DateTime.Now }, false);
                     DBTable.Execute(this, "INSERT INTO TBNodeName (ID, LCID, Name) VALUES (@0, 2052, @1)", testID, "测试");
+                    // the folders of the client's navigator beside it
+                    AddFolder(NodeType.DevicesFolder, rootID, NodeType.Root, "Devices");
+                    AddFolder(NodeType.BenchesFolder, rootID, NodeType.Root, "Benches");
+                    long accessID = AddFolder(NodeType.AccessFolder, rootID, NodeType.Root, "Access");
+                    AddFolder(NodeType.UsersFolder, accessID, NodeType.AccessFolder, "Users");
+                    AddFolder(NodeType.RolesFolder, accessID, NodeType.AccessFolder, "Roles");
                 }
 
                 if (DBTable.Select<TBUser>(this, "SELECT ID FROM TBUser").Count == 0)
@@ -74,6 +80,11 @@ namespace MelviRix.Test.DBAccess
 
                 transaction.Commit();
             }
+        }
+
+        private long AddFolder(NodeType type, long parentID, NodeType parentType, string name)
+        {
+            return DBTable.Node.Insert(this, new Node { Type = (long)type, ParentID = parentID, ParentType = (long)parentType, Name = name, DisplayName = "", CreateTime = DateTime.Now, UpdateTime = DateTime.Now }, false);
         }
     }
 }
