@@ -2,38 +2,26 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
-using System.Windows.Controls;
 using System.Diagnostics;
-using System.Management;
 using System.Configuration;
 using System.Collections.Generic;
 using System.Threading;
-using System.ComponentModel;
-using System.Windows.Threading;
-using System.Security.Cryptography;
-using System.Security.AccessControl;
-using System.Security.Principal;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Newtonsoft.Json.Linq;
 using CustomWindow;
-using MelviRix.Reference.Data;
 using MelviRix.Test.Base;
 using MelviRix.Message;
 using MelviRix.Log;
 using MelviRix.Test.Panel;
-using MelviRix.Test.Device;
 using MelviRix.Test.Logic;
 using MelviRix.Test.Navigation;
 using MelviRix.Test.Editor;
-using MelviRix.Test.Advisor;
 using MelviRix.TestServer;
-using MelviRix.Test.Condition;
 using MelviRix.Data.Core;
 using MelviRix.Platform;
-using MelviRix.WPF.Controls.Monitor;
 using MelviRix.Graph.Trend;
 using MelviRix.Graph.Monitor;
-using RW;
+using MelviRix.Monitor;
 
 namespace ProTESTApp
 {
@@ -141,11 +129,11 @@ namespace ProTESTApp
         {
             if (!CreateFolder(workFolder))
             {
-                MessageDialog.ShowError(this, ErrorCode.FailedToMakeWorkFolder);
+                MessageDialog.ShowError(this, ErrorCode.CreateWorkFolderFailed);
             }
             if (!CreateFolder(workFolder + "\\Message"))
             {
-                MessageDialog.ShowError(this, ErrorCode.FailedToMakeWorkFolder);
+                MessageDialog.ShowError(this, ErrorCode.CreateWorkFolderFailed);
             }
             // The work data folder is cleaned at every start, but only when it was created or
             // already exists. Data left there from an earlier session is removed.
@@ -155,11 +143,11 @@ namespace ProTESTApp
             }
             else
             {
-                MessageDialog.ShowError(this, ErrorCode.FailedToMakeWorkFolder);
+                MessageDialog.ShowError(this, ErrorCode.CreateWorkFolderFailed);
             }
             if (!CreateFolder(workFolder + "\\Report"))
             {
-                MessageDialog.ShowError(this, ErrorCode.FailedToMakeWorkFolder);
+                MessageDialog.ShowError(this, ErrorCode.CreateWorkFolderFailed);
             }
         }
 
@@ -258,7 +246,7 @@ namespace ProTESTApp
                 ErrorCode result = TestServerDataModel.DataModel.Login(loginPanel.HostName, loginPanel.UserName, loginPanel.Password, localTime,
                     out serverInfo, out serverVersion, out clientVersion, out timeDiff);
 
-                if (result == ErrorCode.Success)
+                if (result == ErrorCode.None)
                 {
                     InitializeAlarmLight();
                     serverTimeDiff = timeDiff;
@@ -270,28 +258,28 @@ namespace ProTESTApp
                     }
                     TestServerDataModel.DataModel.SvrInfo = serverInfo;
                 }
-                else if (result == ErrorCode.VersionMismatch)
+                else if (result == ErrorCode.VersionNotMatch)
                 {
-                    MessageDialog.ShowError(this, ErrorCode.VersionMismatch,
+                    MessageDialog.ShowError(this, ErrorCode.VersionNotMatch,
                         String.Format("R{0}.{1:00}", serverVersion.Major, serverVersion.Minor),
                         String.Format("R{0}.{1:00}", clientVersion.Major, clientVersion.Minor));
                 }
-                else if (result == ErrorCode.InvalidUserOrPassword)
+                else if (result == ErrorCode.PasswordError)
                 {
-                    MessageDialog.ShowError(this, ErrorCode.InvalidUserOrPassword);
+                    MessageDialog.ShowError(this, ErrorCode.PasswordError);
                 }
-                else if (result == ErrorCode.ClientLicenseExceeded)
+                else if (result == ErrorCode.ClientNumUptoMax)
                 {
-                    MessageDialog.ShowError(this, ErrorCode.ClientLicenseExceeded);
+                    MessageDialog.ShowError(this, ErrorCode.ClientNumUptoMax);
                 }
-                else if (result != ErrorCode.Success)
+                else if (result != ErrorCode.None)
                 {
-                    MessageDialog.ShowError(this, ErrorCode.FailedToLogin);
+                    MessageDialog.ShowError(this, ErrorCode.LoginFailed);
                 }
 
                 // The warnings run inside the OK handler after the error dialogs, so they appear
                 // while the login dialog is still open and only after a successful login.
-                if (result == ErrorCode.Success && serverInfo.ProductInfo != null)
+                if (result == ErrorCode.None && serverInfo.ProductInfo != null)
                 {
                     int maxClientNum = serverInfo.ProductInfo[0];
                     int maxTestNum = serverInfo.ProductInfo[1];
@@ -305,30 +293,30 @@ namespace ProTESTApp
                         // 20 clients is 95% and shows red only.
                         if (serverInfo.OnlineClientNum * 100.0 / maxClientNum >= 95.0)
                         {
-                            MessageDialog.ShowMessage(this, MessageCode.OnlineClientNumWarning, Brushes.Red, serverInfo.OnlineClientNum, maxClientNum);
+                            MessageDialog.ShowMessage(this, MessageCode.LoginToMuch, Brushes.Red, serverInfo.OnlineClientNum, maxClientNum);
                         }
                         else if (serverInfo.OnlineClientNum * 100.0 / maxClientNum >= 90.0)
                         {
-                            MessageDialog.ShowMessage(this, MessageCode.OnlineClientNumWarning, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.OnlineClientNum, maxClientNum);
+                            MessageDialog.ShowMessage(this, MessageCode.LoginToMuch, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.OnlineClientNum, maxClientNum);
                         }
                         else if (serverInfo.OnlineClientNum * 100.0 / maxClientNum >= 80.0)
                         {
-                            MessageDialog.ShowMessage(this, MessageCode.OnlineClientNumWarning, serverInfo.OnlineClientNum, maxClientNum);
+                            MessageDialog.ShowMessage(this, MessageCode.LoginToMuch, serverInfo.OnlineClientNum, maxClientNum);
                         }
                     }
                     if (maxTestNum > 20)
                     {
                         if (serverInfo.RunningTestNum * 100.0 / maxTestNum >= 95.0)
                         {
-                            MessageDialog.ShowMessage(this, MessageCode.RunningTestNumWarning, Brushes.Red, serverInfo.RunningTestNum, maxTestNum);
+                            MessageDialog.ShowMessage(this, MessageCode.RunTestToMuch, Brushes.Red, serverInfo.RunningTestNum, maxTestNum);
                         }
                         else if (serverInfo.RunningTestNum * 100.0 / maxTestNum >= 90.0)
                         {
-                            MessageDialog.ShowMessage(this, MessageCode.RunningTestNumWarning, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.RunningTestNum, maxTestNum);
+                            MessageDialog.ShowMessage(this, MessageCode.RunTestToMuch, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.RunningTestNum, maxTestNum);
                         }
                         else if (serverInfo.RunningTestNum * 100.0 / maxTestNum >= 80.0)
                         {
-                            MessageDialog.ShowMessage(this, MessageCode.RunningTestNumWarning, serverInfo.RunningTestNum, maxTestNum);
+                            MessageDialog.ShowMessage(this, MessageCode.RunTestToMuch, serverInfo.RunningTestNum, maxTestNum);
                         }
                     }
                     if (TestServerDataModel.DataModel.IsLocalAccess)
@@ -338,7 +326,7 @@ namespace ProTESTApp
                 }
                 // Returning false keeps the login dialog open so the user can retry; only a
                 // successful login closes it with a true result.
-                return result == ErrorCode.Success;
+                return result == ErrorCode.None;
             });
             
             dlg.Width = 400;
@@ -384,7 +372,7 @@ namespace ProTESTApp
             ErrorCode result = TestServerDataModel.DataModel.Login("localhost", "admin", "", localTime,
                 out serverInfo, out serverVersion, out clientVersion, out timeDiff);
 
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 InitializeAlarmLight();
                 serverTimeDiff = timeDiff;
@@ -396,26 +384,26 @@ namespace ProTESTApp
                 }
                 TestServerDataModel.DataModel.SvrInfo = serverInfo;
             }
-            else if (result == ErrorCode.VersionMismatch)
+            else if (result == ErrorCode.VersionNotMatch)
             {
-                MessageDialog.ShowError(this, ErrorCode.VersionMismatch,
+                MessageDialog.ShowError(this, ErrorCode.VersionNotMatch,
                     String.Format("R{0}.{1:00}", serverVersion.Major, serverVersion.Minor),
                     String.Format("R{0}.{1:00}", clientVersion.Major, clientVersion.Minor));
             }
-            else if (result == ErrorCode.InvalidUserOrPassword)
+            else if (result == ErrorCode.PasswordError)
             {
-                MessageDialog.ShowError(this, ErrorCode.InvalidUserOrPassword);
+                MessageDialog.ShowError(this, ErrorCode.PasswordError);
             }
-            else if (result == ErrorCode.ClientLicenseExceeded)
+            else if (result == ErrorCode.ClientNumUptoMax)
             {
-                MessageDialog.ShowError(this, ErrorCode.ClientLicenseExceeded);
+                MessageDialog.ShowError(this, ErrorCode.ClientNumUptoMax);
             }
-            else if (result != ErrorCode.Success)
+            else if (result != ErrorCode.None)
             {
-                MessageDialog.ShowError(this, ErrorCode.FailedToLogin);
+                MessageDialog.ShowError(this, ErrorCode.LoginFailed);
             }
 
-            if (result == ErrorCode.Success && serverInfo.ProductInfo != null)
+            if (result == ErrorCode.None && serverInfo.ProductInfo != null)
             {
                 int maxClientNum = serverInfo.ProductInfo[0];
                 int maxTestNum = serverInfo.ProductInfo[1];
@@ -423,30 +411,30 @@ namespace ProTESTApp
                 {
                     if (serverInfo.OnlineClientNum * 100.0 / maxClientNum >= 95.0)
                     {
-                        MessageDialog.ShowMessage(this, MessageCode.OnlineClientNumWarning, Brushes.Red, serverInfo.OnlineClientNum, maxClientNum);
+                        MessageDialog.ShowMessage(this, MessageCode.LoginToMuch, Brushes.Red, serverInfo.OnlineClientNum, maxClientNum);
                     }
                     else if (serverInfo.OnlineClientNum * 100.0 / maxClientNum >= 90.0)
                     {
-                        MessageDialog.ShowMessage(this, MessageCode.OnlineClientNumWarning, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.OnlineClientNum, maxClientNum);
+                        MessageDialog.ShowMessage(this, MessageCode.LoginToMuch, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.OnlineClientNum, maxClientNum);
                     }
                     else if (serverInfo.OnlineClientNum * 100.0 / maxClientNum >= 80.0)
                     {
-                        MessageDialog.ShowMessage(this, MessageCode.OnlineClientNumWarning, serverInfo.OnlineClientNum, maxClientNum);
+                        MessageDialog.ShowMessage(this, MessageCode.LoginToMuch, serverInfo.OnlineClientNum, maxClientNum);
                     }
                 }
                 if (maxTestNum > 20)
                 {
                     if (serverInfo.RunningTestNum * 100.0 / maxTestNum >= 95.0)
                     {
-                        MessageDialog.ShowMessage(this, MessageCode.RunningTestNumWarning, Brushes.Red, serverInfo.RunningTestNum, maxTestNum);
+                        MessageDialog.ShowMessage(this, MessageCode.RunTestToMuch, Brushes.Red, serverInfo.RunningTestNum, maxTestNum);
                     }
                     else if (serverInfo.RunningTestNum * 100.0 / maxTestNum >= 90.0)
                     {
-                        MessageDialog.ShowMessage(this, MessageCode.RunningTestNumWarning, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.RunningTestNum, maxTestNum);
+                        MessageDialog.ShowMessage(this, MessageCode.RunTestToMuch, new SolidColorBrush(Color.FromRgb(255, 127, 39)), serverInfo.RunningTestNum, maxTestNum);
                     }
                     else if (serverInfo.RunningTestNum * 100.0 / maxTestNum >= 80.0)
                     {
-                        MessageDialog.ShowMessage(this, MessageCode.RunningTestNumWarning, serverInfo.RunningTestNum, maxTestNum);
+                        MessageDialog.ShowMessage(this, MessageCode.RunTestToMuch, serverInfo.RunningTestNum, maxTestNum);
                     }
                 }
                 if (TestServerDataModel.DataModel.IsLocalAccess)
@@ -457,7 +445,7 @@ namespace ProTESTApp
 
             // The fatal-error handler and the saved host and user are set only on success, the
             // same rule Login applies.
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 TestServerDataModel.DataModel.TestServerFatalErrorEvent = (object _sender, EventArgs _e) =>
                 {
@@ -467,7 +455,7 @@ namespace ProTESTApp
                 TestServerDataModel.DataModel.AppSetting.LoginUser = "admin";
                 TestServerDataModel.DataModel.AppSetting.Save(workFolder + "\\" + appSettingFile, Encoding.Unicode);
             }
-            return result == ErrorCode.Success;
+            return result == ErrorCode.None;
         }
 
         private void OnLinkClicked(object sender, RoutedEventArgs e)
@@ -513,33 +501,33 @@ namespace ProTESTApp
             {
                 client.GetSubNodes(activeNode.RefID, out nodeList);
             });
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 if (nodeList.Count > 0)
                 {
-                    result = ErrorCode.NotEmptyFolderException;
+                    result = ErrorCode.CannotDeleteNotEmptyFolder;
                 }
                 Int64 parentID = activeNode.ParentID;
                 Int64 parentType = activeNode.ParentType;
-                if (result == ErrorCode.Success)
+                if (result == ErrorCode.None)
                 {
                     result = TestServiceExecutor.Execute((TestServiceClient client) =>
                     {
                         client.DeleteDirectory(activeNode.ID);
                     });
                 }
-                if (result == ErrorCode.Success)
+                if (result == ErrorCode.None)
                 {
                     navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
                 }
-                else if (result == ErrorCode.NodeNotExistException)
+                else if (result == ErrorCode.NotExist)
                 {
                     navigator.UpdateDataModel(activeNode.Type, activeNode.ID, true, "Home");
                 }
             }
             // Every non-success result shows an error with the node name, including a failed
             // sub-node query or the not-empty result, even after a reload for a missing node.
-            if (result != ErrorCode.Success)
+            if (result != ErrorCode.None)
             {
                 MessageDialog.ShowError(this, result, activeNode.Name);
             }
@@ -553,15 +541,15 @@ namespace ProTESTApp
             {
                 client.DeleteProject(activeNode.ID);
             });
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
             }
-            else if (result == ErrorCode.NodeNotExistException)
+            else if (result == ErrorCode.NotExist)
             {
                 navigator.UpdateDataModel(activeNode.Type, activeNode.ID, true, "Home");
             }
-            if (result != ErrorCode.Success)
+            if (result != ErrorCode.None)
             {
                 MessageDialog.ShowError(this, result, activeNode.Name);
             }
@@ -577,7 +565,7 @@ namespace ProTESTApp
             });
             // Unlike folder and project deletion, a missing node is not handled here; it only
             // shows an error and the navigator is not refreshed.
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
             }
@@ -595,7 +583,7 @@ namespace ProTESTApp
             {
                 client.DeleteDevice(activeNode.ID);
             });
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
             }
@@ -613,7 +601,7 @@ namespace ProTESTApp
             {
                 client.DeleteBench(activeNode.ID);
             });
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
             }
@@ -631,7 +619,7 @@ namespace ProTESTApp
             {
                 client.DeleteUser(activeNode.ID);
             });
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
             }
@@ -650,7 +638,7 @@ namespace ProTESTApp
                 client.DeleteRole(activeNode.ID);
             });
             // Failures show no message here; the navigator is refreshed only on success.
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
             }
@@ -670,7 +658,7 @@ namespace ProTESTApp
                 }
                 else
                 {
-                    MessageDialog.ShowError(this, ErrorCode.FailedToDeleteCustomItem);
+                    MessageDialog.ShowError(this, ErrorCode.DeleteNodeFailed);
                 }
             }
         }
@@ -739,7 +727,7 @@ namespace ProTESTApp
             });
             // A call that succeeds but returns no project still reports true while leaving setting
             // null, so callers must check setting as well as the return value.
-            if (result == ErrorCode.Success && pjtSetting != null)
+            if (result == ErrorCode.None && pjtSetting != null)
             {
                 setting = pjtSetting;
             }
@@ -747,7 +735,7 @@ namespace ProTESTApp
             {
                 setting = null;
             }
-            return result == ErrorCode.Success;
+            return result == ErrorCode.None;
         }
         
         bool SaveTestSetting(TestSetting setting, out Int64 addedID)
@@ -760,11 +748,11 @@ namespace ProTESTApp
             {
                 client.AddTest(setting, out id);
             });
-            if (result == ErrorCode.Success)
+            if (result == ErrorCode.None)
             {
                 addedID = id;
             }
-            return result == ErrorCode.Success;
+            return result == ErrorCode.None;
         }
     }
 }
