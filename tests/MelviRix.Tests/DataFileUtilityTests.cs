@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using DataFileUtility;
 using MelviRix.iSMARTDAC;
@@ -194,18 +193,7 @@ namespace MelviRix.Tests
                 ftp.BeginErrorReadLine();
                 try
                 {
-                    Assert.True(TestHelper.WaitFor(() =>
-                    {
-                        try
-                        {
-                            new TcpClient("127.0.0.1", port).Close();
-                            return true;
-                        }
-                        catch (SocketException)
-                        {
-                            return false;
-                        }
-                    }));
+                    Assert.True(TestHelper.WaitForListener(port));
 
                     var model = new DataFileListDataModel(new List<string> { ".wdf" });
                     var rootDir = new List<bool>();

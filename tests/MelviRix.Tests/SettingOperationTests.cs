@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using MelviRix.LibMailSender;
 using MelviRix.Message;
@@ -104,18 +103,7 @@ namespace MelviRix.Tests
             {
                 try
                 {
-                    Assert.True(TestHelper.WaitFor(() =>
-                    {
-                        try
-                        {
-                            new TcpClient("127.0.0.1", port).Close();
-                            return true;
-                        }
-                        catch (SocketException)
-                        {
-                            return false;
-                        }
-                    }));
+                    Assert.True(TestHelper.WaitForListener(port));
 
                     Assert.Equal(ErrorCode.None, server.Login());
                     EmailServer mailServer = new EmailServer { Host = "127.0.0.1", Port = port, MailFrom = "daq@example.com" };

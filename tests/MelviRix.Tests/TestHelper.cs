@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace MelviRix.Tests
@@ -58,6 +59,23 @@ namespace MelviRix.Tests
                 Thread.Sleep(50);
             }
             return true;
+        }
+
+        /// <summary>Waits until a server on 127.0.0.1 accepts connections on the port.</summary>
+        public static bool WaitForListener(int port)
+        {
+            return WaitFor(() =>
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", port).Close();
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
+            });
         }
     }
 }
