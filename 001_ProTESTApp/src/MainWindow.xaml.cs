@@ -56,8 +56,6 @@ namespace ProTESTApp
             LoadAppConfig();
             InitSkin();
             InitLanguage();
-            InitializeWorkFolder();
-            InitializeLogSystem();
 
             messageManager = new MessageManager(navigator);
             navigator.SelectedNodeChanged = OnSelectedNodeChanged;
@@ -70,10 +68,13 @@ namespace ProTESTApp
         #region Start and end
 
         /// <summary>
-        /// Logs in, by itself when the .config's AutoLogin is true, else through the login dialog.
+        /// Sets up the work folders and the log (their errors need a shown owner), then logs in, by
+        /// itself when the .config's AutoLogin is true, else through the login dialog.
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            InitializeWorkFolder();
+            InitializeLogSystem();
             bool autoLogin;
             Boolean.TryParse(ConfigurationManager.AppSettings["AutoLogin"], out autoLogin);
             if (autoLogin ? AutoLoginLite() : Login())
@@ -107,7 +108,8 @@ namespace ProTESTApp
         }
 
         /// <summary>
-        /// The server cannot be reached: the error is shown and the window goes offline.
+        /// The server cannot be reached: the window goes offline, then the error is shown once (the
+        /// repeats queued meanwhile find it offline).
         /// </summary>
         private void OnTestServerFatalError()
         {
@@ -115,8 +117,8 @@ namespace ProTESTApp
             {
                 if (logined)
                 {
-                    MessageDialog.ShowError(this, ErrorCode.CommunicationWithServerError);
                     Logout();
+                    MessageDialog.ShowError(this, ErrorCode.CommunicationWithServerError);
                 }
             }));
         }
@@ -430,7 +432,8 @@ namespace ProTESTApp
 
         /// <summary>
         /// Each button is enabled where its job can be done: new folders and projects in a folder,
-        /// tests in a project, devices in the devices folder.
+        /// tests in a project, devices in the devices folder; edit where a work panel exists (a
+        /// device).
         /// </summary>
         private void UpdateButtons()
         {
@@ -441,7 +444,7 @@ namespace ProTESTApp
             ButtonNewProject.IsEnabled = selected && IsFolder(activeNode);
             ButtonNewTest.IsEnabled = selected && (activeNode.Type == (long)NodeType.Project);
             ButtonNewDevice.IsEnabled = selected && (activeNode.Type == (long)NodeType.DevicesFolder);
-            ButtonEdit.IsEnabled = selected;
+            ButtonEdit.IsEnabled = selected && (activeNode.Type == (long)NodeType.Device);
             ButtonDelete.IsEnabled = selected;
         }
 

@@ -12,7 +12,8 @@ namespace ProTESTApp
     /// <summary>
     /// Reads the server's instant messages from the login on, once a second, and refreshes the
     /// navigator's node each names: a test's status (its node when it was changed), a folder's or
-    /// project's node, a device's node and the device list.
+    /// project's node, a device's node and the device list. A folder, project or test created or
+    /// deleted reloads its parent's children.
     /// </summary>
     public class MessageManager
     {
@@ -75,6 +76,30 @@ namespace ProTESTApp
 
         private void Refresh(InstantMessage message)
         {
+            Node node = null;
+            switch (message.Code)
+            {
+                // the new node is in no tree yet: the server's node tells its parent
+                case InstantMessageCode.IMCreateFolder:
+                case InstantMessageCode.IMCreateProject:
+                case InstantMessageCode.IMCreateTest:
+                    TestServiceExecutor.Execute((TestServiceClient client) => client.GetNode(message.ObjectID, out node));
+                    if (node != null)
+                    {
+                        navigator.UpdateDataModel(node.ParentType, node.ParentID, true, "Home");
+                    }
+                    return;
+                case InstantMessageCode.IMDeleteFolder:
+                    navigator.ReloadParentDataModel((long)NodeType.TestFolder, message.ObjectID, "Home");
+                    return;
+                case InstantMessageCode.IMDeleteProject:
+                    navigator.ReloadParentDataModel((long)NodeType.Project, message.ObjectID, "Home");
+                    return;
+                case InstantMessageCode.IMDeleteTest:
+                    navigator.ReloadParentDataModel((long)NodeType.TestNode, message.ObjectID, "Home");
+                    return;
+            }
+
             switch (message.Type)
             {
                 case InstantMessageType.Test:

@@ -150,6 +150,23 @@ namespace MelviRix.Test.Navigation
             }
         }
 
+        /// <summary>
+        /// A loaded item that holds the node of this type and ID among its children (a deleted
+        /// node) loads them again; the call then goes on to the children.
+        /// </summary>
+        public void ReloadParentDataModel(long nodeType, long nodeID)
+        {
+            if (loaded && children.Any(child => child.IsMatched(nodeType, nodeID)))
+            {
+                Load();
+            }
+
+            foreach (NavigationItemDataModel child in children.ToList())
+            {
+                child.ReloadParentDataModel(nodeType, nodeID);
+            }
+        }
+
         protected virtual void LoadChildren()
         {
         }

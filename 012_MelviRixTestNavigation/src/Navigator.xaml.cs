@@ -57,6 +57,17 @@ namespace MelviRix.Test.Navigation
             }
         }
 
+        /// <summary>
+        /// Reloads the children of the item in the tree that holds the node of this type and ID.
+        /// </summary>
+        public void ReloadParentDataModel(long nodeType, long nodeID, string treeName)
+        {
+            foreach (NavigationItemDataModel item in Items(treeName))
+            {
+                item.ReloadParentDataModel(nodeType, nodeID);
+            }
+        }
+
         private IEnumerable<NavigationItemDataModel> Items(string treeName)
         {
             TreeView tree;

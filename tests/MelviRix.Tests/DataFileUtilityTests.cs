@@ -109,6 +109,10 @@ namespace MelviRix.Tests
             File.WriteAllText(text, "not a wdf file, only text");
             Assert.False(DL950WDF.IsDL950WDFFile(text));
             Assert.False(DL950WDF.ReadWDFFile(text, out version, out serialNo, out modules));
+            // as a failed download leaves it
+            string empty = Path.Combine(dir, "d.wdf");
+            File.WriteAllBytes(empty, new byte[0]);
+            Assert.False(DL950WDF.IsDL950WDFFile(empty));
         }
 
         [Fact]
@@ -130,7 +134,7 @@ namespace MelviRix.Tests
             Assert.Equal(new[] { "IS2", "FS4" }, hdr.Where(l => l.StartsWith("VDataType=")).Select(l => l.Substring(10)));
             Assert.Equal(new[] { "0.01", "1" }, hdr.Where(l => l.StartsWith("VResolution=")).Select(l => l.Substring(12)));
             Assert.Equal(new[] { "2", "0" }, hdr.Where(l => l.StartsWith("VOffset=")).Select(l => l.Substring(8)));
-            Assert.Contains("TriggerTime=2024/05/06 07:08:01.500", hdr);
+            Assert.Contains("TriggerTime=2024/05/06 07:08:10.500", hdr);
         }
 
         [Fact]
@@ -239,9 +243,11 @@ namespace MelviRix.Tests
                     w.Write(lastCheck.ToBinary());
                 }
             };
+            // the machine's own trial is moved aside and put back
+            string aside = root + ".aside";
             if (Directory.Exists(root))
             {
-                Directory.Delete(root, true);
+                Directory.Move(root, aside);
             }
             try
             {
@@ -259,6 +265,10 @@ namespace MelviRix.Tests
             finally
             {
                 Directory.Delete(root, true);
+                if (Directory.Exists(aside))
+                {
+                    Directory.Move(aside, root);
+                }
             }
         }
 

@@ -67,9 +67,12 @@ namespace MelviRix.Tests
             Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.AddUser(new User { Name = "user", Password = ServerFixture.Hash("") }, out id)));
             Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.AddRole(new Role { Name = "role" }, out id)));
 
-            // the Test folder, expanded before, lists its new folder once reloaded by its ID
+            // the Test folder, expanded before, lists its new folder once the parent the server's
+            // node names is reloaded, as the client does on a create message
             Assert.Empty(roots[0].Children);
-            roots.ForEach(r => r.UpdateDataModel((long)NodeType.TestFolder, roots[0].Node.ID, true));
+            Node created = null;
+            Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.GetNode(f.ID, out created)));
+            roots.ForEach(r => r.UpdateDataModel(created.ParentType, created.ParentID, true));
             NavigationItemDataModel folder = Child(roots[0], "F");
             folder.IsExpanded = true;
             Assert.Equal(new[] { "S", "P" }, folder.Children.Select(c => c.Name));
@@ -89,13 +92,14 @@ namespace MelviRix.Tests
             Assert.Equal(new[] { "user" }, usersFolder.Children.Select(c => c.Name));
             Assert.IsType<RoleItemDataModel>(Child(Child(roots[3], "Roles"), "role"));
 
-            // renamed and reloaded by its ID; deleted and its folder reloaded, as the client does
+            // renamed and reloaded by its ID; deleted and the item holding it reloaded, as the client
+            // does on a delete message
             var renamed = new TestDirectory { ID = s, Type = (long)NodeType.TestFolder, ParentID = f.ID, ParentType = f.Type, Name = "S2", DisplayName = "" };
             Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.UpdateDirectory(renamed)));
             roots.ForEach(r => r.UpdateDataModel((long)NodeType.TestFolder, s, true));
             Assert.Equal("S2", sub.Name);
             Assert.Equal(ErrorCode.None, TestServiceExecutor.Execute(c => c.DeleteDirectory(s)));
-            roots.ForEach(r => r.UpdateDataModel(f.Type, f.ID, true));
+            roots.ForEach(r => r.ReloadParentDataModel((long)NodeType.TestFolder, s));
             Assert.Equal(new[] { "P" }, folder.Children.Select(c => c.Name));
         }
     }

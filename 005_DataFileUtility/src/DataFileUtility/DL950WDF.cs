@@ -28,7 +28,7 @@ namespace DataFileUtility
                 using (BinaryReader sr = new BinaryReader(fs))
                 {
                     byte[] bytArr = sr.ReadBytes(4);
-                    isMatch = bytArr[0] == 37 && bytArr[1] == 87 && bytArr[2] == 68 && bytArr[3] == 70;
+                    isMatch = bytArr.Length == 4 && bytArr[0] == 37 && bytArr[1] == 87 && bytArr[2] == 68 && bytArr[3] == 70;
                     if (isMatch)
                     {
                         bytArr = sr.ReadBytes(28);

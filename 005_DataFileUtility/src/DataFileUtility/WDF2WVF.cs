@@ -489,10 +489,10 @@ namespace DataFileUtility
                 if (result == WDFResultKind.WDF_OK) result = (WDFResultKind)DL950WDFFileReader.WdfGetHOffset(handle, 0, blockNo, ref hOffset);
 
                 DateTime triggerTime = DateTime.Now;
-                // If parsing fails, TryParse leaves DateTime.MinValue, not Now. Seconds are
-                // dropped and replaced by hOffset.
+                // If parsing fails, TryParse leaves DateTime.MinValue, not Now. hOffset is added
+                // to the whole seconds.
                 DateTime.TryParse(sbDate.ToString() + " " + sbTime.ToString(), out triggerTime);
-                triggerTime = new DateTime(triggerTime.Year, triggerTime.Month, triggerTime.Day, triggerTime.Hour, triggerTime.Minute, 0).AddSeconds(hOffset);
+                triggerTime = new DateTime(triggerTime.Year, triggerTime.Month, triggerTime.Day, triggerTime.Hour, triggerTime.Minute, triggerTime.Second).AddSeconds(hOffset);
 
                 deviceInfo = new WVFDeviceInfo()
                 {

@@ -655,9 +655,9 @@ namespace MelviRix.iSMARTDAC
                     }
 
 
-                    // FtpLocalExists.Append continues onto an existing local file rather than
-                    // starting it over, and no verification is done.
-                    client.DownloadFile(localFile , remotePath, FtpLocalExists.Append, FtpVerify.None, e => 
+                    // FtpLocalExists.Overwrite replaces an existing local file (the user has
+                    // confirmed it), and no verification is done.
+                    client.DownloadFile(localFile , remotePath, FtpLocalExists.Overwrite, FtpVerify.None, e => 
                     {
                         if (fileNum == 1)
                         {
