@@ -12,8 +12,8 @@ namespace ProTESTApp
     /// <summary>
     /// Reads the server's instant messages from the login on, once a second, and refreshes the
     /// navigator's node each names: a test's status (its node when it was changed), a folder's or
-    /// project's node, a device's node and the device list. A folder, project or test created or
-    /// deleted reloads its parent's children.
+    /// project's node, a device's node and the device list. A folder, project, test or device
+    /// created or deleted reloads its parent's children (a device's: the device list too).
     /// </summary>
     public class MessageManager
     {
@@ -97,6 +97,20 @@ namespace ProTESTApp
                     return;
                 case InstantMessageCode.IMDeleteTest:
                     navigator.ReloadParentDataModel((long)NodeType.TestNode, message.ObjectID, "Home");
+                    return;
+                // a device keeps the folder it was created in
+                case InstantMessageCode.IMCreateDevice:
+                    DeviceSetting device = null;
+                    TestServerDataModel.DataModel.RefreshDeviceList();
+                    TestServiceExecutor.Execute((TestServiceClient client) => client.GetDevice(message.ObjectID, out device));
+                    if (device != null)
+                    {
+                        navigator.UpdateDataModel(device.ParentType, device.ParentID, true, "Home");
+                    }
+                    return;
+                case InstantMessageCode.IMDeleteDevice:
+                    TestServerDataModel.DataModel.RefreshDeviceList();
+                    navigator.ReloadParentDataModel((long)NodeType.Device, message.ObjectID, "Home");
                     return;
             }
 
