@@ -185,11 +185,12 @@ namespace ProTESTApp
             bool demomode = false;
             Boolean.TryParse(ConfigurationManager.AppSettings["DemoMode"], out demomode);
 
-            // When TryParse fails it writes 0 to its out argument, so a missing or invalid
-            // DataBlockSize gives a block size of 0, not 50000. The same applies to the two report
-            // flags below.
-            int blocksize = 50000;
-            Int32.TryParse(ConfigurationManager.AppSettings["DataBlockSize"], out blocksize);
+            // A missing or invalid DataBlockSize keeps the block size of 50000.
+            int blocksize;
+            if (!Int32.TryParse(ConfigurationManager.AppSettings["DataBlockSize"], out blocksize))
+            {
+                blocksize = 50000;
+            }
 
             TestServerDataModel.DataModel.WorkFolder = workFolder;
             TestServerDataModel.DataModel.DataBlockSize = blocksize;
@@ -637,10 +638,13 @@ namespace ProTESTApp
             {
                 client.DeleteRole(activeNode.ID);
             });
-            // Failures show no message here; the navigator is refreshed only on success.
             if (result == ErrorCode.None)
             {
                 navigator.UpdateDataModel(activeNode.ParentType, activeNode.ParentID, true, "Home");
+            }
+            else
+            {
+                MessageDialog.ShowError(this, result);
             }
         }
 
