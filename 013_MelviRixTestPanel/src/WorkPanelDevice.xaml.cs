@@ -90,9 +90,8 @@ namespace MelviRix.Test.Panel
             }
             // シリアル通信種別
             {
-                // Only RS-232C is listed. An RS-422/RS-485 value from a stored address has no
-                // matching item, so the serial address parts of this panel stay hidden for it.
-                var serialCommunicationTypes = new List<string> { "RS-232C" };
+                // RS-422/RS-485 carries a serial address as well.
+                var serialCommunicationTypes = new List<string> { "RS-232C", "RS-422/RS-485" };
                 cbSerialCommunicationType.ItemsSource = serialCommunicationTypes;
             }
             // シリアルボーレート
@@ -1230,9 +1229,12 @@ namespace MelviRix.Test.Panel
                 else
                 {
                     this.cbSerialCommunicationType.IsEnabled = true;
-                    // SelectedItem must be non-null here. The constructor supplies only RS-232C
-                    // and does not preselect it, so no interface is selected until one is
-                    // assigned.
+                    // No interface is selected yet when the address was not a serial one; RS-232C
+                    // is taken then, as in a new serial address.
+                    if (this.cbSerialCommunicationType.SelectedItem == null)
+                    {
+                        this.cbSerialCommunicationType.SelectedItem = "RS-232C";
+                    }
                     if (this.cbSerialCommunicationType.SelectedItem.ToString() == "RS-232C")
                     {
                         this.cbSerialAddress.Visibility = Visibility.Collapsed;
