@@ -12,14 +12,15 @@ namespace MelviRix.TestServer
     public class TestServiceExecutor
     {
         /// <summary>
-        /// Builds a new client only when none exists or the address changed; returns false when
-        /// construction throws, leaving client null so the next Execute reports CannotConnectServer or
-        /// reopens.
+        /// Builds a new client only when none exists or the address changed, closing the client of
+        /// the earlier address; returns false when construction throws, leaving client null so the
+        /// next Execute reports CannotConnectServer or reopens.
         /// </summary>
         public static bool Open(string uri)
         {
             if (client == null || uri != serverUri)
             {
+                Close();
                 try
                 {
                     client = new TestServiceClient(uri);
@@ -119,10 +120,10 @@ namespace MelviRix.TestServer
             }
             catch (Exception e)
             {
-                // Unlike the WCF cases, the channel is not aborted here; it is only dropped.
                 if (client != null)
                 {
                     lastSessionID = client.SessionID;
+                    client.Abort();
                 }
 
                 client = null;
