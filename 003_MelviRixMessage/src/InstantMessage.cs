@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading;
 
 namespace MelviRix.Message
 {
@@ -41,7 +42,7 @@ namespace MelviRix.Message
         public static InstantMessage Alloc(InstantMessageCode code, params object[] args)
         {
             InstantMessage info = new InstantMessage();
-            info.MessageNo = messageNo++;
+            info.MessageNo = Interlocked.Increment(ref messageNo) - 1;
             info.Message = string.Format(ResourceHelper.Helper.GetString(code), args);
             info.Code = code;
             info.Time = DateTime.Now;
@@ -54,7 +55,7 @@ namespace MelviRix.Message
         public static InstantMessage Alloc(long objectID, InstantMessageCode code, params object[] args)
         {
             InstantMessage info = new InstantMessage();
-            info.MessageNo = messageNo++;
+            info.MessageNo = Interlocked.Increment(ref messageNo) - 1;
             info.Message = string.Format(ResourceHelper.Helper.GetString(code), args);
             info.Code = code;
             info.Time = DateTime.Now;

@@ -199,10 +199,9 @@ namespace MelviRix.Message
         {
             bool result = false;
             MessageDialog Content = new MessageDialog(type, message);
-            // The dialog is always owned by the application's main window, not by the owner passed
-            // in. The callback runs only when the user confirms, and it is the only thing that
-            // sets result to true.
-            CustomWindow.CustomDialog MsgDlg = new CustomWindow.CustomDialog(Application.Current.MainWindow, Content.DialogTitle, confirm, Content,
+            // The callback runs only when the user confirms, and it is the only thing that sets
+            // result to true.
+            CustomWindow.CustomDialog MsgDlg = new CustomWindow.CustomDialog(owner, Content.DialogTitle, confirm, Content,
                 delegate(object sender)
                 {
                     result = true;
