@@ -288,16 +288,21 @@ namespace ProTESTFileRecovery
                     FileDataProvider dataProvider = new FileDataProvider();
                     if (dataProvider.OpenReader(filePath))
                     {
-                        dataProvider.ReadMainInfo(false, -1);
+                        try
+                        {
+                            dataProvider.ReadMainInfo(false, -1);
 
-                        DateTime endTime = dataProvider.OriginTime.AddSeconds(dataProvider.FileDataNum * dataProvider.Interval);
+                            DateTime endTime = dataProvider.OriginTime.AddSeconds(dataProvider.FileDataNum * dataProvider.Interval);
 
-                        // Elapsed seconds are divided by the sample interval, so the limit counts
-                        // samples, not seconds. With the default 86400 and a 1 s interval the
-                        // window is one day; with a 0.5 s interval it is half a day.
-                        ret = (DateTime.Now - endTime).TotalSeconds / dataProvider.Interval < recoverInterval;
-
-                        dataProvider.CloseReader();
+                            // Elapsed seconds are divided by the sample interval, so the limit counts
+                            // samples, not seconds. With the default 86400 and a 1 s interval the
+                            // window is one day; with a 0.5 s interval it is half a day.
+                            ret = (DateTime.Now - endTime).TotalSeconds / dataProvider.Interval < recoverInterval;
+                        }
+                        finally
+                        {
+                            dataProvider.CloseReader();
+                        }
                     }
                 }
             }
