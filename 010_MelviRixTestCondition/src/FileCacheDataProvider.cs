@@ -53,6 +53,7 @@ namespace MelviRix.Test.Condition
             }
             catch (System.Exception ex) {
                 LogWriter.Instance.WriteDebugLog(EventLogEntryType.Error, ex.Message);
+                base.CloseReader();
                 result = false;
             }
             return result;
