@@ -138,7 +138,7 @@ namespace MelviRix.Tests
         }
 
         [Fact]
-        public void StretchesShorterTracesToTheLongestAndRefusesAMissingSource()
+        public void StretchesShorterTracesToTheLongestAndRefusesAMissingOrCutSource()
         {
             var fast = Int16Trace("FAST", 1, 2, 3, 4, 5, 6);
             var slow = Int16Trace("SLOW", 10, 20, 30);
@@ -156,6 +156,12 @@ namespace MelviRix.Tests
 
             // ConvertAsync (which gives false here) reads the WPF main window in its body, which Mono cannot load.
             Assert.Equal(ConvertErrorCode.OpenFileFailed, new WDF2WVF().Convert(null, Path.Combine(dir, "none.wdf"), Path.Combine(dir, "none.wvf")));
+            // the last trace cut short (a file copied in part): its samples cannot all be read
+            var cut = Int16Trace("CUT", 7, 8, 9);
+            cut.Count = 6;
+            src = WriteWDF("cut.wdf", "DL950", "1", Int16Trace("CH1", 1, 2, 3, 4, 5, 6), cut);
+            Assert.Equal(ConvertErrorCode.OpenFileFailed, new WDF2WVF().Convert(null, src, Path.Combine(dir, "cut.wvf")));
+            Assert.False(File.Exists(Path.Combine(dir, "cut.hdr")));
         }
 
         [Fact]
@@ -216,6 +222,11 @@ namespace MelviRix.Tests
                     Assert.Equal("d.wdf", file.ItemInfo.FileName);
                     Assert.Equal("/sub", file.ItemInfo.FolderName);
                     Assert.Equal(9, file.ItemInfo.FileSize);
+                    // a remote file being recorded stays remote when its size is updated
+                    file.ActiveDirectoryName = "/sub";
+                    file.ActiveFileNames = new List<string> { "d.wdf" };
+                    file.UpdateInfo(12, 3, DateTime.MinValue);
+                    Assert.True(file.ItemInfo.IsRemoteFile);
                     Assert.Equal(new[] { true, false }, rootDir);
 
                     Assert.False(model.RefreshFTPFolder("", "127.0.0.1", "port", "*.*", out errmsg));

@@ -116,192 +116,197 @@ namespace DataFileUtility
             ConvertErrorCode errorCode = OpenReader(srcFile) ? ConvertErrorCode.None : ConvertErrorCode.OpenFileFailed;
             if (errorCode == ConvertErrorCode.None)
             {
-                double percent = 0.0;
-
-                // 1.) Reader WdfHeaderInfo 
-                WVFDeviceInfo deviceInfo;
-                errorCode = ReadInfo(out deviceInfo) && deviceInfo != null && deviceInfo.tagInfos.Count > 0 ? ConvertErrorCode.None : ConvertErrorCode.OpenFileFailed;
-
-                if (errorCode == ConvertErrorCode.None)
+                try
                 {
-                    // maxBlock becomes the common length: with blocks of 1000 and 250 points, the
-                    // second trace has an expandRatio of 4.0 and each of its samples is written
-                    // four times.
-                    int maxBlock = deviceInfo.tagInfos.Max(t => t.blockSize);
-                    int minBlock = deviceInfo.tagInfos.Min(t => t.blockSize);
+                    double percent = 0.0;
 
-                    // not equal means need calibration
-                    bool isCalibMode = maxBlock != minBlock;
+                    // 1.) Reader WdfHeaderInfo 
+                    WVFDeviceInfo deviceInfo;
+                    errorCode = ReadInfo(out deviceInfo) && deviceInfo != null && deviceInfo.tagInfos.Count > 0 ? ConvertErrorCode.None : ConvertErrorCode.OpenFileFailed;
 
-                    double[] expandRatio = new double[deviceInfo.tagInfos.Count];
-                    for (int i = 0; i < deviceInfo.tagInfos.Count; i++)
+                    if (errorCode == ConvertErrorCode.None)
                     {
-                        expandRatio[i] =(double)maxBlock / deviceInfo.tagInfos[i].blockSize;
-                    }
+                        // maxBlock becomes the common length: with blocks of 1000 and 250 points, the
+                        // second trace has an expandRatio of 4.0 and each of its samples is written
+                        // four times.
+                        int maxBlock = deviceInfo.tagInfos.Max(t => t.blockSize);
+                        int minBlock = deviceInfo.tagInfos.Min(t => t.blockSize);
 
-                    int convertBlockNum = 0;
-                    // 2 GiB; a trace is counted only if the stream position is still below this
-                    // after writing it.
-                    long maxBytes = 2147483648;
-                    LogWriter.Instance.WriteToLog(EventLogEntryType.Information, $"Convert datafile from:{srcFile}, to:{dstFile}, calibMode:{isCalibMode} in WDF2WVF.Convert()");
+                        // not equal means need calibration
+                        bool isCalibMode = maxBlock != minBlock;
 
-                    // 2.) Reader BlockSampleData, then Write to wvf file
-                    try
-                    {
-                        int readMemorySize = 100 * 1000;    // 100K point
-
-                        // One read per 100,000 points of each trace. For example, traces of
-                        // 250,000 and 50,000 points give 3 + 1 reads, each adding 22.5% toward
-                        // the 90% read phase.
-                        int readCount = deviceInfo.tagInfos.Sum(t => (t.blockSize + readMemorySize - 1) / readMemorySize);
-
-                        // 0% - 90% for read WDF file operation
-                        double percentPerRead = 90.0 / readCount;
-
-                        using (var fs = new System.IO.FileStream(wvfFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
+                        double[] expandRatio = new double[deviceInfo.tagInfos.Count];
+                        for (int i = 0; i < deviceInfo.tagInfos.Count; i++)
                         {
-                            using (System.IO.BinaryWriter bw = new System.IO.BinaryWriter(fs))
+                            expandRatio[i] =(double)maxBlock / deviceInfo.tagInfos[i].blockSize;
+                        }
+
+                        int convertBlockNum = 0;
+                        // 2 GiB; a trace is counted only if the stream position is still below this
+                        // after writing it.
+                        long maxBytes = 2147483648;
+                        LogWriter.Instance.WriteToLog(EventLogEntryType.Information, $"Convert datafile from:{srcFile}, to:{dstFile}, calibMode:{isCalibMode} in WDF2WVF.Convert()");
+
+                        // 2.) Reader BlockSampleData, then Write to wvf file
+                        try
+                        {
+                            int readMemorySize = 100 * 1000;    // 100K point
+
+                            // One read per 100,000 points of each trace. For example, traces of
+                            // 250,000 and 50,000 points give 3 + 1 reads, each adding 22.5% toward
+                            // the 90% read phase.
+                            int readCount = deviceInfo.tagInfos.Sum(t => (t.blockSize + readMemorySize - 1) / readMemorySize);
+
+                            // 0% - 90% for read WDF file operation
+                            double percentPerRead = 90.0 / readCount;
+
+                            using (var fs = new System.IO.FileStream(wvfFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
                             {
-                                // trace loop
-                                WDFResultKind resultKind = WDFResultKind.WDF_OK;
-                                for (int tagIndex = 0; tagIndex < deviceInfo.tagInfos.Count && resultKind == WDFResultKind.WDF_OK; tagIndex++)
+                                using (System.IO.BinaryWriter bw = new System.IO.BinaryWriter(fs))
                                 {
-                                    int dataSize = CalcDataSize(((WVFTagInfoEx)deviceInfo.tagInfos[tagIndex]).vDataType);
-                                    int remainBytes = deviceInfo.tagInfos[tagIndex].blockSize;
-                                    long blockStart = 0;
-
-                                    long lastReadCount = 0;
-                                    byte[] tempBytes = new byte[dataSize];
-                                    while (remainBytes > 0 && resultKind == WDFResultKind.WDF_OK)
+                                    // trace loop
+                                    WDFResultKind resultKind = WDFResultKind.WDF_OK;
+                                    for (int tagIndex = 0; tagIndex < deviceInfo.tagInfos.Count && resultKind == WDFResultKind.WDF_OK; tagIndex++)
                                     {
-                                        byte[] readDatas = null;
-                                        long readLen = 0;
-                                        // readLength is a point count, not bytes, even though
-                                        // remainBytes is also compared to it; the native call is
-                                        // given dataSize for the byte width.
-                                        long readLength = readMemorySize;
-                                        if (readLength > remainBytes) readLength = remainBytes;
+                                        int dataSize = CalcDataSize(((WVFTagInfoEx)deviceInfo.tagInfos[tagIndex]).vDataType);
+                                        int remainBytes = deviceInfo.tagInfos[tagIndex].blockSize;
+                                        long blockStart = 0;
 
-                                        // In this loop a failure ends both the while loop and the
-                                        // trace loop, but errorCode is left as None. The header is
-                                        // then still written for the traces counted so far.
-                                        resultKind = (WDFResultKind)DL950WDFFileReader.WdfGetScaleWave64(handle, (uint)tagIndex, blockNo, blockStart, readLength, dataSize, ref readLen, out readDatas);
-                                        if (resultKind == WDFResultKind.WDF_OK)
+                                        long lastReadCount = 0;
+                                        byte[] tempBytes = new byte[dataSize];
+                                        while (remainBytes > 0 && resultKind == WDFResultKind.WDF_OK)
                                         {
-                                            if (isCalibMode && expandRatio[tagIndex] > 1.0)
+                                            byte[] readDatas = null;
+                                            long readLen = 0;
+                                            // readLength is a point count, not bytes, even though
+                                            // remainBytes is also compared to it; the native call is
+                                            // given dataSize for the byte width.
+                                            long readLength = readMemorySize;
+                                            if (readLength > remainBytes) readLength = remainBytes;
+
+                                            // In this loop a failure ends both the while loop and the
+                                            // trace loop and sets errorCode, so no header is written.
+                                            resultKind = (WDFResultKind)DL950WDFFileReader.WdfGetScaleWave64(handle, (uint)tagIndex, blockNo, blockStart, readLength, dataSize, ref readLen, out readDatas);
+                                            if (resultKind == WDFResultKind.WDF_OK)
                                             {
-                                                for (long i = blockStart; i < blockStart + readLen; i++)
+                                                if (isCalibMode && expandRatio[tagIndex] > 1.0)
                                                 {
-                                                    Array.Copy(readDatas, (i - blockStart) * dataSize, tempBytes, 0, dataSize);
-
-                                                    // This is the last output index this input sample
-                                                    // covers. Rounding spreads the repeats evenly: with
-                                                    // a ratio of 2.5, input 0 fills outputs 0 and 1, and
-                                                    // input 1 fills outputs 2, 3 and 4.
-                                                    long rightIndex = (long)Math.Round((i + 1) * expandRatio[tagIndex] - 1);
-                                                    // The j < maxBlock bound keeps rounding from writing
-                                                    // past the common length.
-                                                    for (long j = lastReadCount; j <= rightIndex && j < maxBlock; j++)
+                                                    for (long i = blockStart; i < blockStart + readLen; i++)
                                                     {
-                                                        bw.Write(tempBytes, 0, dataSize);
-                                                    }
+                                                        Array.Copy(readDatas, (i - blockStart) * dataSize, tempBytes, 0, dataSize);
 
-                                                    // The next sample starts right after this one's last
-                                                    // output, so outputs are never written twice or
-                                                    // skipped.
-                                                    lastReadCount = rightIndex + 1;
+                                                        // This is the last output index this input sample
+                                                        // covers. Rounding spreads the repeats evenly: with
+                                                        // a ratio of 2.5, input 0 fills outputs 0 and 1, and
+                                                        // input 1 fills outputs 2, 3 and 4.
+                                                        long rightIndex = (long)Math.Round((i + 1) * expandRatio[tagIndex] - 1);
+                                                        // The j < maxBlock bound keeps rounding from writing
+                                                        // past the common length.
+                                                        for (long j = lastReadCount; j <= rightIndex && j < maxBlock; j++)
+                                                        {
+                                                            bw.Write(tempBytes, 0, dataSize);
+                                                        }
+
+                                                        // The next sample starts right after this one's last
+                                                        // output, so outputs are never written twice or
+                                                        // skipped.
+                                                        lastReadCount = rightIndex + 1;
+                                                    }
                                                 }
+                                                else
+                                                {
+                                                    // With equal block sizes or a ratio of 1, the data
+                                                    // is copied as read, so each trace's length on disk
+                                                    // equals its blockSize times dataSize.
+                                                    bw.Write(readDatas, 0, readDatas.Length);
+                                                }
+
+                                                // Move to next 
+                                                blockStart += readLen;
+
+                                                percent += percentPerRead;
+                                                remainBytes -= (int)readLen;
+                                                work?.ReportProgress((int)percent);
                                             }
                                             else
                                             {
-                                                // With equal block sizes or a ratio of 1, the data
-                                                // is copied as read, so each trace's length on disk
-                                                // equals its blockSize times dataSize.
-                                                bw.Write(readDatas, 0, readDatas.Length);
+                                                LogWriter.Instance.WriteToLog(EventLogEntryType.Error, $"Error occured when read wdf file:{srcFile}, {resultKind.ToString()}");
+                                                errorCode = ConvertErrorCode.OpenFileFailed;
                                             }
+                                        }
 
-                                            // Move to next 
-                                            blockStart += readLen;
+                                        // padding tail if exists
+                                        if (isCalibMode && expandRatio[tagIndex] > 1.0 && lastReadCount < maxBlock)
+                                        {
+                                            for (long j = lastReadCount; j < maxBlock; j++)
+                                            {
+                                                bw.Write(tempBytes, 0, dataSize);
+                                            }
+                                        }
 
-                                            percent += percentPerRead;
-                                            remainBytes -= (int)readLen;
-                                            work?.ReportProgress((int)percent);
+                                        // Checked after writing, so the trace that crosses 2 GiB is
+                                        // already in the file but is left out of the header. Traces
+                                        // after it are not read.
+                                        if (bw.BaseStream.Position < maxBytes)
+                                        {
+                                            convertBlockNum++;
                                         }
                                         else
                                         {
-                                            LogWriter.Instance.WriteToLog(EventLogEntryType.Error, $"Error occured when read wdf file:{srcFile}, {resultKind.ToString()}");
+                                            errorCode = ConvertErrorCode.ConvertPartialChannel;
+                                            LogWriter.Instance.WriteToLog(EventLogEntryType.Error, $"Convert partial channels[{convertBlockNum}], because size[{bw.BaseStream.Position}] exceed 2Gbytes.");
+                                            break;
                                         }
-                                    }
-
-                                    // padding tail if exists
-                                    if (isCalibMode && expandRatio[tagIndex] > 1.0 && lastReadCount < maxBlock)
-                                    {
-                                        for (long j = lastReadCount; j < maxBlock; j++)
-                                        {
-                                            bw.Write(tempBytes, 0, dataSize);
-                                        }
-                                    }
-
-                                    // Checked after writing, so the trace that crosses 2 GiB is
-                                    // already in the file but is left out of the header. Traces
-                                    // after it are not read.
-                                    if (bw.BaseStream.Position < maxBytes)
-                                    {
-                                        convertBlockNum++;
-                                    }
-                                    else
-                                    {
-                                        errorCode = ConvertErrorCode.ConvertPartialChannel;
-                                        LogWriter.Instance.WriteToLog(EventLogEntryType.Error, $"Convert partial channels[{convertBlockNum}], because size[{bw.BaseStream.Position}] exceed 2Gbytes.");
-                                        break;
                                     }
                                 }
                             }
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        LogWriter.Instance.WriteToLog(EventLogEntryType.Error, $"Error occured when write file:{wvfFile}{ex.ToString()}");
-                        errorCode = ConvertErrorCode.SaveFileFailed;
-                    }
-
-                    // 3.) Make wvf header
-                    if (errorCode == ConvertErrorCode.None || errorCode == ConvertErrorCode.ConvertPartialChannel)
-                    {
-                        // The header must list only the traces whose data was fully counted, in
-                        // file order.
-                        if (convertBlockNum < deviceInfo.tagInfos.Count)
+                        catch (Exception ex)
                         {
-                            deviceInfo.tagInfos.RemoveRange(convertBlockNum, deviceInfo.tagInfos.Count - convertBlockNum);
-                        }
-
-                        // Every trace is now maxBlock points long, so each takes the smallest raw
-                        // resolution. That is the interval of the longest trace, assuming
-                        // resolution scales inversely with block size.
-                        if (isCalibMode)
-                        {
-                            // change minimum resolution
-                            deviceInfo.hResolution = deviceInfo.tagInfos.Min(t => ((WVFTagInfoEx)t).hRawResolution);
-                            for (int i = 0; i < deviceInfo.tagInfos.Count; i++)
-                            {
-                                deviceInfo.tagInfos[i].blockSize = maxBlock;
-                                ((WVFTagInfoEx)deviceInfo.tagInfos[i]).hRawResolution = deviceInfo.hResolution;
-                            }
-                        }
-
-                        var result = WriteHeaderFile(hdrFile, deviceInfo);
-                        if (result != ConvertErrorCode.None)
-                        {
+                            LogWriter.Instance.WriteToLog(EventLogEntryType.Error, $"Error occured when write file:{wvfFile}{ex.ToString()}");
                             errorCode = ConvertErrorCode.SaveFileFailed;
                         }
 
-                        // Progress goes to 100 only when a header was attempted; other failures
-                        // leave the last reported value.
-                        work?.ReportProgress(100);
+                        // 3.) Make wvf header
+                        if (errorCode == ConvertErrorCode.None || errorCode == ConvertErrorCode.ConvertPartialChannel)
+                        {
+                            // The header must list only the traces whose data was fully counted, in
+                            // file order.
+                            if (convertBlockNum < deviceInfo.tagInfos.Count)
+                            {
+                                deviceInfo.tagInfos.RemoveRange(convertBlockNum, deviceInfo.tagInfos.Count - convertBlockNum);
+                            }
+
+                            // Every trace is now maxBlock points long, so each takes the smallest raw
+                            // resolution. That is the interval of the longest trace, assuming
+                            // resolution scales inversely with block size.
+                            if (isCalibMode && deviceInfo.tagInfos.Count > 0)
+                            {
+                                // change minimum resolution
+                                deviceInfo.hResolution = deviceInfo.tagInfos.Min(t => ((WVFTagInfoEx)t).hRawResolution);
+                                for (int i = 0; i < deviceInfo.tagInfos.Count; i++)
+                                {
+                                    deviceInfo.tagInfos[i].blockSize = maxBlock;
+                                    ((WVFTagInfoEx)deviceInfo.tagInfos[i]).hRawResolution = deviceInfo.hResolution;
+                                }
+                            }
+
+                            var result = WriteHeaderFile(hdrFile, deviceInfo);
+                            if (result != ConvertErrorCode.None)
+                            {
+                                errorCode = ConvertErrorCode.SaveFileFailed;
+                            }
+
+                            // Progress goes to 100 only when a header was attempted; other failures
+                            // leave the last reported value.
+                            work?.ReportProgress(100);
+                        }
                     }
                 }
-
-                CloseReader();
+                finally
+                {
+                    CloseReader();
+                }
             }
 
             return errorCode;

@@ -308,7 +308,7 @@ namespace DataFileUtility
                 msg = code;
             }
 
-            MessagePanelEx messagePanel = new MessagePanelEx(MessageType.Information, msg);
+            MessagePanelEx messagePanel = new MessagePanelEx(MessageType.Warning, msg);
             messagePanel.IsOptionVisible = true;
             messagePanel.IsOptionChecked = false;
 

@@ -170,7 +170,7 @@ namespace MelviRix.iSMARTDAC
                         new DataFileListItem(new DataFileInfo
                         {
                             EndTime = t.Modified,
-                            StartTime = TimeZoneInfo.ConvertTimeToUtc(t.Created, TimeZoneInfo.Local),
+                            StartTime = t.Created,
                             FileName = t.Name,
                             FolderName = Path.GetDirectoryName(t.FullName),
                             Type = (FileItemType)t.Type,

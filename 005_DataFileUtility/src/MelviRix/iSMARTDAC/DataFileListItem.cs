@@ -66,7 +66,7 @@ namespace MelviRix.iSMARTDAC
 
         /// <summary>
         /// Only active (recording) items are updated. The struct is rebuilt because DataFileInfo is
-        /// a value type. Fields left out, such as Type and IsRemoteFile, fall back to defaults.
+        /// a value type.
         /// </summary>
         public void UpdateInfo(long fileSize, int dataNum, DateTime endTime)
         {
@@ -82,7 +82,9 @@ namespace MelviRix.iSMARTDAC
                     StartTime = oldInfo.StartTime,
                     EndTime = endTime,
                     FileSize = fileSize,
-                    Interval = oldInfo.Interval
+                    Interval = oldInfo.Interval,
+                    IsRemoteFile = oldInfo.IsRemoteFile,
+                    Type = oldInfo.Type
                 };
 
                 // Raised for each bound text so the list row redraws.
