@@ -317,6 +317,11 @@ namespace MelviRix.Test.Logic
                                 double steadyPointTemper;
                                 UInt16 steadyPointStatus;
                                 provider.GetData(chIndex, steadyPointNo, out steadyPointTemper, out steadyPointStatus); // データ取得
+                                // A reading with an error status is no temperature, as in GetFileData.
+                                if ((steadyPointStatus >> 8) != 0)
+                                {
+                                    steadyPointTemper = Double.NaN;
+                                }
 
                                 iSteadyTemps.Add(steadyPointTemper);
                                 // Hours are measured from the time at cursorA, while span above is

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System.Drawing.Imaging;
 using System.Drawing;
 using MelviRix.Log;
@@ -9,10 +12,34 @@ using System.Collections.ObjectModel;
 
 namespace MelviRix.Test.Logic {
 	public static class SerializerHelper {
+		/// <summary>
+		/// Binds the "$type" names of stored data to this assembly's types (items, formulas) and to the
+		/// lists of them, of numbers and of strings only; any other type named is refused.
+		/// </summary>
+		private class OwnTypeBinder : DefaultSerializationBinder {
+			public override Type BindToType(string assemblyName, string typeName) {
+				Type type = base.BindToType(assemblyName, typeName);
+				if (!IsOwnType(type)) {
+					throw new JsonSerializationException(string.Format("Type {0} is not allowed in stored data.", type));
+				}
+				return type;
+			}
+
+			private static bool IsOwnType(Type type) {
+				if (type.IsGenericType) {
+					Type def = type.GetGenericTypeDefinition();
+					return (def == typeof(List<>) || def == typeof(ObservableCollection<>)) && type.GetGenericArguments().All(IsOwnType);
+				}
+				return type.Assembly == typeof(SerializerHelper).Assembly || type.IsPrimitive || type == typeof(string);
+			}
+		}
+
+		internal static readonly ISerializationBinder Binder = new OwnTypeBinder();
 
 		public static ObservableCollection<T> DeserializeParamList<T>(string jsonStr) {
 			var setting = new JsonSerializerSettings();
 			setting.TypeNameHandling = TypeNameHandling.All;
+			setting.SerializationBinder = Binder;
 
 
 			return JsonConvert.DeserializeObject(jsonStr, typeof(ObservableCollection<T>), setting) as ObservableCollection<T>;
@@ -22,11 +49,12 @@ namespace MelviRix.Test.Logic {
 		public static T DeserializeParam<T>(string jsonStr) {
 			var setting = new JsonSerializerSettings();
 			setting.TypeNameHandling = TypeNameHandling.All;
+			setting.SerializationBinder = Binder;
 			return (T)JsonConvert.DeserializeObject(jsonStr, typeof(T), setting);
 		}
 
 		static public void StoreDateTime(BinaryWriter writer, DateTime time) {
-			writer.Write(time.ToString());
+			writer.Write(time.ToString("o"));
 		}
 
 		static public DateTime RestoreDateTime(BinaryReader reader) {
@@ -35,7 +63,7 @@ namespace MelviRix.Test.Logic {
 			DateTime currTime;
 
 			t = reader.ReadString();
-			if (DateTime.TryParse(t, out currTime)) {
+			if (DateTime.TryParse(t, null, DateTimeStyles.RoundtripKind, out currTime)) {
 				time = currTime;
 			}
 

@@ -149,6 +149,7 @@ namespace MelviRix.Test.Logic {
         private ObservableCollection<T> DeserializeParamList<T>(string jsonStr) {
 			var setting = new JsonSerializerSettings();
 			setting.TypeNameHandling = TypeNameHandling.All;
+			setting.SerializationBinder = SerializerHelper.Binder;
 
 
 			return JsonConvert.DeserializeObject(jsonStr, typeof(ObservableCollection<T>), setting) as ObservableCollection<T>;

@@ -312,6 +312,7 @@ namespace MelviRix.Test.Logic
                         groupHeader.Add("-");
                         groupHeader.Add("-");
                     }
+                    groupHeader.Add("-");
 
                     // Channel data
                     for (int ci = 0; ci < group.Channels.Count; ci++)

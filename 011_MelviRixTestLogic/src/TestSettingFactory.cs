@@ -61,8 +61,8 @@ namespace MelviRix.Test.Logic
             // Plug-ins are looked for in the Panels folder beside the running executable, not the
             // working directory.
             string pluginFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Panels");
-            // Any failure while loading or scanning is logged and yields null, so a broken DLL
-            // stops the whole search.
+            // Any failure while loading or scanning is logged and yields null; a DLL that fails
+            // (native, broken) is logged and passed over, and the search goes on.
             try
             {
                 if (Directory.Exists(pluginFolder))
@@ -72,22 +72,29 @@ namespace MelviRix.Test.Logic
                     // match.
                     for (int i = 0; i < dllFiles.Length&&ret==null; i++)
                     {
-                         // LoadFile loads by exact path, so two plug-ins with the same identity
-                         // can both be loaded.
-                         Assembly assembly = System.Reflection.Assembly.LoadFile(dllFiles[i]);
-                        if (assembly != null)
+                        try
                         {
-                            Type[] types = assembly.GetTypes();
-                            for (int j = 0; j < types.Length&& ret == null; j++)
+                            // LoadFile loads by exact path, so two plug-ins with the same identity
+                            // can both be loaded.
+                            Assembly assembly = System.Reflection.Assembly.LoadFile(dllFiles[i]);
+                            if (assembly != null)
                             {
-                                // Only the short type name is compared, so equal names in
-                                // different namespaces are not told apart.
-                                if (types[j].GetInterface("ITestExtendable") != null && types[j].Name == setting.ClassName)
+                                Type[] types = assembly.GetTypes();
+                                for (int j = 0; j < types.Length&& ret == null; j++)
                                 {
-                                    ret = Activator.CreateInstance(types[j], setting) as ITestExtendable;
+                                    // Only the short type name is compared, so equal names in
+                                    // different namespaces are not told apart.
+                                    if (types[j].GetInterface("ITestExtendable") != null && types[j].Name == setting.ClassName)
+                                    {
+                                        ret = Activator.CreateInstance(types[j], setting) as ITestExtendable;
 
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception exp)
+                        {
+                            LogWriter.Instance.WriteToLog(exp);
                         }
                     }
                 }
@@ -109,17 +116,24 @@ namespace MelviRix.Test.Logic
                     string[] dllFiles = Directory.GetFiles(pluginFolder, "*.dll");
                     for (int i = 0; i < dllFiles.Length && ret == null; i++)
                     {
-                        Assembly assembly = System.Reflection.Assembly.LoadFile(dllFiles[i]);
-                        if (assembly != null)
+                        try
                         {
-                            Type[] types = assembly.GetTypes();
-                            for (int j = 0; j < types.Length && ret == null; j++)
+                            Assembly assembly = System.Reflection.Assembly.LoadFile(dllFiles[i]);
+                            if (assembly != null)
                             {
-                                if (types[j].GetInterface("ITestExtendable") != null && types[j].Name == className)
+                                Type[] types = assembly.GetTypes();
+                                for (int j = 0; j < types.Length && ret == null; j++)
                                 {
-                                    ret = Activator.CreateInstance(types[j], initData, ext) as ITestExtendable;
+                                    if (types[j].GetInterface("ITestExtendable") != null && types[j].Name == className)
+                                    {
+                                        ret = Activator.CreateInstance(types[j], initData, ext) as ITestExtendable;
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception exp)
+                        {
+                            LogWriter.Instance.WriteToLog(exp);
                         }
                     }
                 }

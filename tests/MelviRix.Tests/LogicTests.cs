@@ -11,6 +11,7 @@ using MelviRix.Test.Base;
 using MelviRix.Test.Condition;
 using MelviRix.Test.Logic;
 using Microsoft.CSharp;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -105,6 +106,23 @@ namespace MelviRix.Tests
                 Assert.Equal(1, ((StatisticProjectSetting)restored).SampleLevel);
                 Assert.Empty(((StatisticProjectSetting)restored).paramSource);
             }
+        }
+
+        private class OtherParamItem : TestParamItem
+        {
+        }
+
+        [Theory]
+        [InlineData("TrendStatisticTestSetting")]
+        [InlineData("StatisticProjectSetting")]
+        public void StoredExtDataNamingATypeOutside011IsRefused(string kind)
+        {
+            ITestExtendable created = TestSettingFactory.CreateTestSetting(kind, JObject.Parse(TemplateOf(kind)), null);
+            (created is StatisticProjectSetting project ? project.paramSource : ((TrendStatisticTestSetting)created).paramSource).Add(new OtherParamItem { ParamName = "P" });
+            TestSetting setting = created.GetCompleteSetting();
+            setting.ClassName = kind;
+            Exception e = Assert.Throws<TargetInvocationException>(() => TestSettingFactory.CreateTestSetting(setting));
+            Assert.IsType<JsonSerializationException>(e.InnerException);
         }
 
         [Theory]
@@ -441,6 +459,11 @@ public class PanelTestSetting : ITestExtendable
                 var parameters = new CompilerParameters(new[] { "System.dll", "System.Core.dll", Path.Combine(bin, "MelviRix.Test.Base.dll"), Path.Combine(bin, "Newtonsoft.Json.dll") }, dll);
                 CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, PluginSource);
                 Assert.False(results.Errors.HasErrors, string.Join("\n", results.Output.Cast<string>()));
+                // a DLL that is no assembly, listed before the plug-in, is passed over
+                for (int n = 0; Directory.GetFiles(panels, "*.dll")[0] == dll && n < 20; n++)
+                {
+                    File.WriteAllText(Path.Combine(panels, "Broken" + n + ".dll"), "no assembly");
+                }
 
                 ITestExtendable created = TestSettingFactory.CreateTestSetting("PanelTestSetting", JObject.Parse("{'name':'P'}"), null);
                 Assert.Equal(dll, created.GetType().Assembly.Location);
@@ -453,6 +476,7 @@ public class PanelTestSetting : ITestExtendable
             finally
             {
                 File.Delete(dll);
+                Array.ForEach(Directory.GetFiles(panels, "Broken*.dll"), File.Delete);
                 if (!Directory.EnumerateFileSystemEntries(panels).Any())
                 {
                     Directory.Delete(panels);
