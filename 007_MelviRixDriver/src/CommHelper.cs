@@ -108,7 +108,7 @@ namespace MelviRix.Driver
             while (total < size & ret)
             {
                 int read = 0;
-                ret = commObj.Receive(buf, offset + total, size - total, ref read);
+                ret = commObj.Receive(buf, offset + total, size - total, ref read) && read > 0;
                 if (ret)
                 {
                     total += read;
@@ -130,11 +130,11 @@ namespace MelviRix.Driver
         {
             buf = null;
             byte[] tmpBuf = new byte[32];
-            bool ret = Receive(commObj, tmpBuf, 0, 2);
-            if (ret && tmpBuf[0] == '#')
+            bool ret = Receive(commObj, tmpBuf, 0, 2) && tmpBuf[0] == '#';
+            if (ret)
             {
                 int lengthLen = tmpBuf[1] - '0';
-                ret = lengthLen >= 0 && lengthLen <= 9 && Receive(commObj, tmpBuf, 0, lengthLen);
+                ret = lengthLen > 0 && lengthLen <= 9 && Receive(commObj, tmpBuf, 0, lengthLen);
                 if (ret)
                 {
                     int count = 0;
@@ -150,7 +150,7 @@ namespace MelviRix.Driver
                         count = count * 10 + digit;
                     }
 
-                    if (ret && count > 0)
+                    if (ret)
                     {
                         buf = new byte[count];
                         ret = Receive(commObj, buf, 0, count);

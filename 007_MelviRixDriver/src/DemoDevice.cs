@@ -208,7 +208,7 @@ namespace MelviRix.Driver
             else if (waveType == WaveType.Ln)
             {
                 int upperBits = 50 * 1000;
-                value = (max - min) * Math.Log((chNo * 3 + dataNo + 1) % upperBits, Math.E) / Math.Log(upperBits, Math.E) + min;
+                value = (max - min) * Math.Log((chNo * 3 + dataNo) % upperBits + 1, Math.E) / Math.Log(upperBits, Math.E) + min;
             }
 
             return value;

@@ -130,9 +130,9 @@ namespace MelviRix.TMCTL
             if (param.Length > 0 && param[param.Length - 1] == '\n')
                 param = param.Substring(0, param.Length - 1);
             string ret = param;
-            // Quotes are removed only when the text is longer than two characters, so the
-            // two-character string "\"\"" is returned with its quotes.
-            if (param.Length > 2 && param[0] == '"' && param[param.Length - 1] == '"')
+            // Quotes are removed when the text has two characters or more, so "\"\"" gives
+            // an empty string.
+            if (param.Length >= 2 && param[0] == '"' && param[param.Length - 1] == '"')
                 ret = param.Substring(1, param.Length - 2);
             return ret;
         }

@@ -40,7 +40,7 @@ namespace MelviRix.Driver
                     if (!result)
                     {
                         //パラメータエラー
-                        LogWriter.Instance.WriteToLog(EventLogEntryType.Error, string.Format("Login failed in VZ20X.Connect(), param:{0}", _commParam.ExtData));
+                        LogWriter.Instance.WriteToLog(EventLogEntryType.Error, string.Format("Login failed in VZ20X.Connect(), user:{0}", param[1]));
                     }
 
                     //デバイスに時刻を設定する。
@@ -107,7 +107,7 @@ namespace MelviRix.Driver
                 else
                 {
                     result = false;
-                    LogWriter.Instance.WriteToLog(EventLogEntryType.Error, String.Format("Login parameter is wrong in VZ20X.Connect(), param:{0}", _commParam.ExtData));
+                    LogWriter.Instance.WriteToLog(EventLogEntryType.Error, String.Format("Login parameter is wrong in VZ20X.Connect(), param count:{0}", param.Length));
                 }
 
                 // On any failure after Open, the connection is closed so that it is not left half
@@ -365,8 +365,8 @@ namespace MelviRix.Driver
                             }
 
                             // The next expected time is the first row's time plus the interval for
-                            // each row kept, not for each row received.
-                            _nextDataTime = devDataTime_.AddMilliseconds(_interval.TotalMilliseconds * LINecnt);
+                            // each row received, the skipped ones too.
+                            _nextDataTime = devDataTime_.AddMilliseconds(_interval.TotalMilliseconds * dataBlocks.Length);
                         }
                         else
                         {

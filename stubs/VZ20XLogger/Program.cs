@@ -2,7 +2,7 @@
 // VZ20X driver's Modbus/TCP on 127.0.0.1 and, with --search, the search datagram "VZero" on UDP
 // 34595 (run that only inside a network namespace). It prints "ready <port>" once it listens.
 //   mono bin/VZ20XLogger.exe [--port 34596 (0: any free port)] [--user USER1] [--password USER1]
-//       [--interval 10 (recording interval in 100 ms)] [--fifo 1000] [--short] [--search]
+//       [--interval 10 (recording interval in 100 ms)] [--fifo 1000] [--short] [--overlap] [--search]
 // Registers (big-endian): 0 (write) and 4 (read) the clock as year, month, day, hour, minute and
 // second * 1000 + ms; 500 user name and 510 password (18 ASCII bytes each; the password write logs
 // in); 5520 serial number (12 ASCII bytes); 6010 channel info (8 x 13); 6800 interval.
@@ -12,7 +12,8 @@
 // date "yyyy/MM/dd", time "HH:mm:ss.fff", 8 Int32 values, 8 status bytes. Channel n holds
 // n * 1000 + the tenths of a second within the minute of the row; channel 8 reports +OVER. More than
 // --fifo rows not fetched set the data-loss flag and are dropped. --short sends half of each data
-// reply and drops the connection. A refused request is answered with function | 0x80 and a code.
+// reply and drops the connection. --overlap leads each data reply with the last row of the one
+// before (a row fetched already). A refused request is answered with function | 0x80 and a code.
 using System;
 using System.Globalization;
 using System.IO;
@@ -33,6 +34,7 @@ namespace VZ20XLogger
         static int interval = 10;
         static int fifo = 1000;
         static bool shortReply;
+        static bool overlap;
         static TimeSpan clockOffset = TimeSpan.Zero;
         static bool measuring;
         static DateTime firstRow;
@@ -57,6 +59,7 @@ namespace VZ20XLogger
                     case "--interval": interval = int.Parse(args[++i]); break;
                     case "--fifo": fifo = int.Parse(args[++i]); break;
                     case "--short": shortReply = true; break;
+                    case "--overlap": overlap = true; break;
                     case "--search": search = true; break;
                 }
             }
@@ -249,6 +252,10 @@ namespace VZ20XLogger
         static byte[] NewData(DateTime now)
         {
             long available = measuring && now >= firstRow ? (now - firstRow).Ticks / Interval.Ticks + 1 : sentRows;
+            if (overlap && sentRows > 0)
+            {
+                sentRows--;
+            }
             bool loss = available - sentRows > fifo;
             if (loss)
             {

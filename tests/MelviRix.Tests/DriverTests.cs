@@ -6,8 +6,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using MelviRix.Data.Core;
 using MelviRix.Driver;
+using MelviRix.Log;
 using Xunit;
 
 namespace MelviRix.Tests
@@ -28,6 +30,12 @@ namespace MelviRix.Tests
         public void ReadsInfoChannelsAndTimedRowsFromTheLoggerAndRunsACommand()
         {
             RunJob("ReadLogger");
+        }
+
+        [Fact]
+        public void KeepsEachRowOnceFromALoggerThatHandsBackItsLastRowAgain()
+        {
+            RunJob("ReadLogger --overlap");
         }
 
         [Fact]
@@ -166,7 +174,7 @@ namespace MelviRix.Tests
 
         public static void ReadLogger(string[] args)
         {
-            using (LoggerProcess logger = new LoggerProcess("--interval 10"))
+            using (LoggerProcess logger = new LoggerProcess("--interval 10 " + string.Join(" ", args)))
             {
                 DeviceBase device = SetupVZ20X(logger.Port, "USER1");
                 Assert.True(device.Connect(false));
@@ -227,7 +235,11 @@ namespace MelviRix.Tests
 
             using (LoggerProcess logger = new LoggerProcess("--short"))
             {
+                // the refused password is not written to the log
+                List<string> log = new List<string>();
+                LogWriter.LogAppendedEvent += l => log.Add(l.Message);
                 Assert.False(SetupVZ20X(logger.Port, "USER2").Connect(false));
+                Assert.DoesNotContain(log, m => m.Contains("USER2"));
 
                 DeviceBase device = SetupVZ20X(logger.Port, "USER1");
                 Assert.True(device.Connect(false));
@@ -236,6 +248,13 @@ namespace MelviRix.Tests
                 bool configChanged, sessionChanged;
                 Assert.False(device.ReadData(out time, out data, out configChanged, out sessionChanged));
             }
+
+            // a connection that says it received, yet received nothing, fails the login
+            IDeviceComm driver = DriverHelper.CreateDeviceComm("VZ20X");
+            driver.SetConfig(null, new CommParam() { ExtData = ",USER1,,USER1" }, TimeSpan.FromSeconds(1), new List<ChannelInfo>());
+            Task<bool> connect = Task.Run(() => driver.Connect(new EmptyComm(), false));
+            Assert.True(connect.Wait(5000), "Connect did not end");
+            Assert.False(connect.Result);
         }
 
         public static void Search(string[] args)
@@ -289,6 +308,17 @@ namespace MelviRix.Tests
             }
             return time;
         }
+    }
+
+    /// <summary>
+    /// A connection whose every receive succeeds with no byte.
+    /// </summary>
+    class EmptyComm : IComm
+    {
+        public bool Open() { return true; }
+        public bool Close() { return true; }
+        public bool Send(byte[] buf, int offset, int size) { return true; }
+        public bool Receive(byte[] buf, int offset, int size, ref int received) { received = 0; return true; }
     }
 
     public class DemoDeviceTests
