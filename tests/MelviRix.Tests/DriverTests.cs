@@ -237,8 +237,16 @@ namespace MelviRix.Tests
             {
                 // the refused password is not written to the log
                 List<string> log = new List<string>();
-                LogWriter.LogAppendedEvent += l => log.Add(l.Message);
-                Assert.False(SetupVZ20X(logger.Port, "USER2").Connect(false));
+                LogAppendedHandler handler = l => log.Add(l.Message);
+                LogWriter.LogAppendedEvent += handler;
+                try
+                {
+                    Assert.False(SetupVZ20X(logger.Port, "USER2").Connect(false));
+                }
+                finally
+                {
+                    LogWriter.LogAppendedEvent -= handler;
+                }
                 Assert.DoesNotContain(log, m => m.Contains("USER2"));
 
                 DeviceBase device = SetupVZ20X(logger.Port, "USER1");
