@@ -259,6 +259,32 @@ namespace MelviRix.Tests
             Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
         }
 
+        /// <summary>
+        /// A dual test's math tag follows the channels of the last group that has any: after the
+        /// dual channels when the main group is empty, at the start with no channel at all.
+        /// </summary>
+        [Fact]
+        public void ADualIntervalTestsMathWaveFollowsTheChannelsShown()
+        {
+            var empty = new DeviceChannelSetting[0];
+            foreach (var groups in new[] { new[] { empty, new[] { a.Channels[0], b.Channels[2] } }, new[] { empty, empty } })
+            {
+                var dual = new DualIntervalTestSetting() { Setting = EngineTests.Setting(0, 0.05, groups), DualInterval = 0.1 };
+                dual.Setting.Ext01 = "[{\"tagNo\":\"M1\",\"expression\":\"[0] * 2\"}]";
+                dual.StoreExtData();
+                long id = AddTest(dual.Setting, nameof(DualIntervalTestSetting));
+                Open(id);
+                byte[] bytes = null;
+                Assert.Equal(ErrorCode.None, Execute(c => c.GetTestDisplaySetting(id, out bytes)));
+                var display = new DisplaySetting(50, DataHelper.NUM_WavePerGroup);
+                Assert.True(display.Parse(bytes, false));
+                long[] shown = groups[1].Length > 0 ? new long[] { 0, 1, 1073741825 } : new long[] { 1073741825 };
+                Assert.Equal(shown, display.groups[0].waves.Take(shown.Length).Select(w => w.logicalChNo));
+                Assert.Equal(ErrorCode.None, Execute(c => c.CloseTest(id)));
+            }
+            Assert.Equal(ErrorCode.None, Execute(c => c.Logout()));
+        }
+
         [Fact]
         public void AnInputSpecialityTestEndsItsRecordingOnTriggerTest()
         {

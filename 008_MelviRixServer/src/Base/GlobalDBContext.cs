@@ -15,16 +15,19 @@ namespace MelviRix.Server.Base
         private ConfigdataEntities context;
 
         private static GlobalDBContext globalDBContext;
+        private static readonly object creationLock = new object();
         
         public static GlobalDBContext Context
         {
             get
             {
-                // Lazy creation is not thread-safe; two first callers could each build an
-                // instance.
-                if (globalDBContext == null)
+                // Created under a lock, so two first callers share one instance.
+                lock (creationLock)
                 {
-                    globalDBContext = new GlobalDBContext();
+                    if (globalDBContext == null)
+                    {
+                        globalDBContext = new GlobalDBContext();
+                    }
                 }
 
                 return globalDBContext;

@@ -16,13 +16,17 @@ namespace MelviRix.Server.Base
     public class MessageManager : IExecutable
     {
         static MessageManager messageManager;
+        static readonly object creationLock = new object();
         public static MessageManager Manager
         {
             get
             {
-                if (messageManager == null)
+                lock (creationLock)
                 {
-                    messageManager = new MessageManager();
+                    if (messageManager == null)
+                    {
+                        messageManager = new MessageManager();
+                    }
                 }
 
                 return messageManager;

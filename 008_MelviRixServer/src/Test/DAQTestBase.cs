@@ -370,21 +370,24 @@ namespace MelviRix.Server.Test
 
 		public virtual void GetRawData(ref long startNo, ref long endNo, out Byte[] dataBuf)
 		{
-			if (isMathChValid)
+			using (ReaderLockWrapper rw = new ReaderLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
-				dataBuf = null;
-				if (fullDataProvider != null)
+				if (isMathChValid)
 				{
-					// The scan data is capped at 1000 data numbers per call. The range is adjusted
-					// by reference.
-					dataBuf = DataProviderHelper.MakeScanData(fullDataProvider, ref startNo, ref endNo, 1000);
+					dataBuf = null;
+					if (fullDataProvider != null)
+					{
+						// The scan data is capped at 1000 data numbers per call. The range is adjusted
+						// by reference.
+						dataBuf = DataProviderHelper.MakeScanData(fullDataProvider, ref startNo, ref endNo, 1000);
+					}
 				}
-			}
-			else
-			{
-				// cannot return full data now
-				dataBuf = null;
-				engine.GetRawData(ID, ref startNo, ref endNo, ref dataBuf);
+				else
+				{
+					// cannot return full data now
+					dataBuf = null;
+					engine.GetRawData(ID, ref startNo, ref endNo, ref dataBuf);
+				}
 			}
 		}
 
@@ -461,7 +464,8 @@ namespace MelviRix.Server.Test
 
 		public void GetDisplaySetting(out byte[] setting)
 		{
-			using (ReaderLockWrapper rw = new ReaderLockWrapper(rwLock, GlobalSetting.LockTimeout))
+			// The writer lock: the first read may switch the waves on.
+			using (WriterLockWrapper rw = new WriterLockWrapper(rwLock, GlobalSetting.LockTimeout))
 			{
 				// On the first read, if no wave is in use, every wave that has a logical channel
 				// is switched on before serializing.
@@ -1780,6 +1784,7 @@ namespace MelviRix.Server.Test
 
 			int disGroup = 0;
 			int disChannel = 0;
+			int lastDisCount = 0;
 
 			for (int i = 0; i < Setting.Groups.Count; i++)
 			{
@@ -1800,6 +1805,7 @@ namespace MelviRix.Server.Test
 				dg.cursorB = -1;
 				dg.viewStartDataNo = 0;
 				int dc = 0;
+				lastDisCount = Setting.Groups[i].Channels.Count;
 
 				for (int j = 0; j < Setting.Groups[i].Channels.Count; j++)
 				{
@@ -1861,11 +1867,12 @@ namespace MelviRix.Server.Test
 			MathConfig math = GetTestMathConfig();
 			if (math != null && math.TagList != null && math.TagList.Count > 0 && Setting.Groups.Count > 0)
 			{
-				// Math waves continue in the last filled display group after its channels. They
-				// move to the next group each time NUM_WavePerGroup waves are reached.
-				disGroup--;
+				// Math waves continue in the last filled display group after its channels (the
+				// first group when none is filled). They move to the next group each time
+				// NUM_WavePerGroup waves are reached.
+				disGroup = System.Math.Max(disGroup - 1, 0);
 				disChannel = 1073741825;
-				int disCount = Setting.Groups[disGroup].Channels.Count;
+				int disCount = lastDisCount;
 				for (int i = 0; i < math.TagList.Count; ++i)
 				{
 					if (disCount >= DataHelper.NUM_WavePerGroup)

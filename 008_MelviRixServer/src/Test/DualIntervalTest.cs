@@ -367,8 +367,9 @@ namespace MelviRix.Server.Test
         {
             bool ret = base.StopRecord(needFormalize);
 
-            // The dual file is only finalized when the main file stopped cleanly.
-            if (ret && this.dualFileDataProvider != null)
+            // The dual file is closed even when the main file failed to stop; the result stays the
+            // main file's unless the dual file fails.
+            if (this.dualFileDataProvider != null)
             {
                 try
                 {
@@ -414,7 +415,6 @@ namespace MelviRix.Server.Test
                         }                        
                     }
                     this.dualFileDataProvider = null;
-                    ret = true;
                 }
                 catch (Exception ex)
                 {
@@ -503,6 +503,7 @@ namespace MelviRix.Server.Test
             this.displaySetting.showAlarm = this.Setting.IsAlarmSetted();
             int displayGroupNo = 0;
             int displayChannelNo = 0;
+            int lastChannelCount = 0;
 
             for (int g = 0; g < this.Setting.Groups.Count; g++)
             {
@@ -520,6 +521,7 @@ namespace MelviRix.Server.Test
                     groupSetting.cursorB = -1;
                     groupSetting.viewStartDataNo = 0;
                     int waveNo = 0;
+                    lastChannelCount = this.Setting.Groups[g].Channels.Count;
                     for (int c = 0; c < this.Setting.Groups[g].Channels.Count; c++)
                     {
                         DeviceChannelSetting channelSetting = null;
@@ -582,12 +584,11 @@ namespace MelviRix.Server.Test
             if (mc != null && mc.TagList != null && mc.TagList.Count > 0 && this.Setting.Groups.Count > 0)
             {
                 // displayGroupNo points one past the last filled group after the loop, so it is
-                // stepped back here.
-                displayGroupNo--;
+                // stepped back here; with no filled group the tags start the first group.
+                displayGroupNo = System.Math.Max(displayGroupNo - 1, 0);
                 displayChannelNo = 1073741825;
-                // The wave count is taken from the setting group at the display group's index, so
-                // this is only right when no earlier setting group was skipped.
-                int waveNo = this.Setting.Groups[displayGroupNo].Channels.Count;
+                // The wave count is the channel count of the last filled setting group (0 if none).
+                int waveNo = lastChannelCount;
                 for (int t = 0; t < mc.TagList.Count; t++)
                 {
                     if (waveNo >= DataHelper.NUM_WavePerGroup)

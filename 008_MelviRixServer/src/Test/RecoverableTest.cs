@@ -122,8 +122,8 @@ namespace MelviRix.Server.Test
 
                             scanThread.Start();
 
-                            // Condition checking resumes from the last sample already in the file.
-                            OnStart(fileDataProvider.OriginNo - 1);
+                            // Condition checking resumes after the last sample already in the file.
+                            OnStart(fileDataProvider.NextNo - 1);
                         }
                         else
                         {
@@ -210,7 +210,7 @@ namespace MelviRix.Server.Test
 
                             scanThread.Start();
 
-                            OnStart(fileDataProvider.OriginNo - 1);
+                            OnStart(fileDataProvider.NextNo - 1);
                         }
                         else
                         {
