@@ -367,8 +367,9 @@ namespace MelviRix.Server.Test
         {
             bool ret = base.StopRecord(needFormalize);
 
-            // The dual file is closed even when the main file failed to stop; the result stays the
-            // main file's unless the dual file fails.
+            // The dual file is closed even when the main file failed to stop, and then stays in the
+            // temp folder as the main file does; the result stays the main file's unless the dual
+            // file fails.
             if (this.dualFileDataProvider != null)
             {
                 try
@@ -383,7 +384,7 @@ namespace MelviRix.Server.Test
                     });
                     dp.CloseWriter();
                     
-                    if (needFormalize)
+                    if (needFormalize && ret)
                     {                    
                         dp.MergeMarkFile();
                         
@@ -391,8 +392,7 @@ namespace MelviRix.Server.Test
                         FileInfo fileInfo = new FileInfo(this.DualFileFullPath);
                         string newFileFullPath = this.DataFolder + this.Setting.MakeRelativeFilePath() + this.Setting.MakeDualTrendDataFileName();
                         // The move is tried three times, 20 ms apart, in case another reader still
-                        // holds the file. A failed move is only logged, and the method still
-                        // returns true.
+                        // holds the file. A failed move is only logged.
                         int retry = 0;
                         for (; retry < 3; retry++)
                         {
