@@ -34,7 +34,7 @@ namespace MelviRix.Test.Logic {
 			}
 		}
 
-		internal static readonly ISerializationBinder Binder = new OwnTypeBinder();
+		private static readonly ISerializationBinder Binder = new OwnTypeBinder();
 
 		public static ObservableCollection<T> DeserializeParamList<T>(string jsonStr) {
 			var setting = new JsonSerializerSettings();

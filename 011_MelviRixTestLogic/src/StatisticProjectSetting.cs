@@ -66,7 +66,7 @@ namespace MelviRix.Test.Logic {
 				SampleLevel = reader.ReadInt32();
 
 				if (version == 0) {
-					paramSource = DeserializeParamList<TestParamItem>(reader.ReadString());
+					paramSource = SerializerHelper.DeserializeParamList<TestParamItem>(reader.ReadString());
 				}
 
 				reader.Close();
@@ -149,7 +149,6 @@ namespace MelviRix.Test.Logic {
         private ObservableCollection<T> DeserializeParamList<T>(string jsonStr) {
 			var setting = new JsonSerializerSettings();
 			setting.TypeNameHandling = TypeNameHandling.All;
-			setting.SerializationBinder = SerializerHelper.Binder;
 
 
 			return JsonConvert.DeserializeObject(jsonStr, typeof(ObservableCollection<T>), setting) as ObservableCollection<T>;
