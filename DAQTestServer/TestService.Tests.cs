@@ -35,7 +35,7 @@ namespace DAQTestServer
         #region Test objects
 
         /// <summary>
-        /// The test object of the row's kind (TestSetting.ClassName, 011) over the devices its
+        /// The test object of the row's kind (TestSetting.ClassName) over the devices its
         /// channels name; null when there is no such row. A kind of its own run is chosen by its
         /// name (a high-speed capture ends on its trigger); any other kind records from start to
         /// stop as a RecoverableTest, so that it can be paused and goes on after a crash.

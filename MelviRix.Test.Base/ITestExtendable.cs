@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 namespace MelviRix.Test.Base
 {
     /// <summary>
-    /// A kind of test that keeps its own data in TestSetting.ExtSetting (011).
+    /// A kind of test (MelviRix.Test.Logic) that keeps its own data in TestSetting.ExtSetting.
     /// </summary>
     public interface ITestExtendable
     {

@@ -10,8 +10,9 @@ namespace MelviRix.Test.Base
 {
     /// <summary>
     /// The whole setting of a test or project as stored in the database. ExtSetting holds the
-    /// extra data of the test kind (011); Ext01..Ext05 are free texts (Ext01 math setting, Ext02 /
-    /// Ext03 times the stop / start condition matched, Ext05 non-empty keeps the display layout).
+    /// extra data of the test kind (MelviRix.Test.Logic); Ext01..Ext05 are free texts (Ext01 math
+    /// setting, Ext02 / Ext03 times the stop / start condition matched, Ext05 non-empty keeps the
+    /// display layout).
     /// </summary>
     public class TestSetting : TestNode
     {
