@@ -26,11 +26,6 @@ namespace DAQTestServer
     {
         #region Field/Property
 
-        /// <summary>
-        /// The answer of an operation not written yet; one with no result answers a fault.
-        /// </summary>
-        private const ErrorCode NotYet = ErrorCode.UnknownError;
-
         private readonly Dictionary<Guid, Session> sessions = new Dictionary<Guid, Session>();
         private ServiceHost host;
         private ScanThread executor;
