@@ -486,13 +486,13 @@ namespace MelviRix.Test.Logic
         }
         public IFormula Copy()
         {
-            FormulaRange convertor = new FormulaRange();
+            FormulaRange formula = new FormulaRange();
 
             double[] temp = new double[paramList.Count];
             this.paramList.CopyTo(temp);
-            convertor.paramList = temp.ToList();
+            formula.paramList = temp.ToList();
 
-            return convertor;
+            return formula;
         }
     }
 }

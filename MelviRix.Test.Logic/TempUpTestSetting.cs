@@ -171,9 +171,9 @@ namespace MelviRix.Test.Logic
                     int count = breader.ReadInt32();
                     for (int ii = 0; ii < count; ii++)
                     {
-                        string groudAmbientSetting = breader.ReadString();
+                        string groupAmbientSetting = breader.ReadString();
                         GroupAmbientSetting groupAmbient = new GroupAmbientSetting();
-                        groupAmbient.Parse(groudAmbientSetting);
+                        groupAmbient.Parse(groupAmbientSetting);
                         GroupAmbients.Add(groupAmbient);
                     }
 
@@ -190,9 +190,9 @@ namespace MelviRix.Test.Logic
                     int count = breader.ReadInt32();
                     for (int ii = 0; ii < count; ii++)
                     {
-                        string groundAmbientSetting = breader.ReadString();
+                        string groupAmbientSetting = breader.ReadString();
                         GroupAmbientSetting groupAmbient = new GroupAmbientSetting();
-                        groupAmbient.Parse(groundAmbientSetting);
+                        groupAmbient.Parse(groupAmbientSetting);
                         GroupAmbients.Add(groupAmbient);
                     }
 

@@ -83,8 +83,8 @@ namespace MelviRix.Test.Logic
                     if (br.BaseStream.Position<br.BaseStream.Length)
                     {
                         int n=br.ReadInt32();
-                        byte []by = br.ReadBytes(n);
-                        Device.Parse(by);
+                        byte []deviceData = br.ReadBytes(n);
+                        Device.Parse(deviceData);
                     }
                     else
                     {
