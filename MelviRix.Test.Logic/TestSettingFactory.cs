@@ -37,12 +37,11 @@ namespace MelviRix.Test.Logic
         public static ITestExtendable CreateTestSetting(string className, Newtonsoft.Json.Linq.JToken initData, byte [] ext)
         {
             ITestExtendable ret = null;
-            string strClassName = className;
             Assembly assembly = Assembly.GetExecutingAssembly();
             Type[] types = assembly.GetTypes();
             for (int i = 0; i < types.Length; i++)
             {
-                if (types[i].GetInterface("ITestExtendable") != null && types[i].Name == strClassName)
+                if (types[i].GetInterface("ITestExtendable") != null && types[i].Name == className)
                 {
                     ret = Activator.CreateInstance(types[i], initData, ext) as ITestExtendable;
                     break;
