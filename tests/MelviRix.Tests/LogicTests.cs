@@ -18,7 +18,7 @@ using Xunit;
 namespace MelviRix.Tests
 {
     /// <summary>
-    /// 011's jobs as its callers use them: test kinds built by TestSettingFactory from their
+    /// MelviRix.Test.Logic's jobs as its callers use them: test kinds built by TestSettingFactory from their
     /// templates and from stored settings, formulas, statistics, report data and formatting.
     /// </summary>
     public class LogicTests
