@@ -43,13 +43,13 @@ namespace MelviRix.Test.Navigation
                 {
                     // Only types 11 and 13 get a tree item. Any other directory still goes into
                     // childNodes, so the two lists can differ in length.
-                    if (dir.Type == 11)
+                    if (dir.Type == (long)NodeType.UsersFolder)
                     {
                         // The user passed on here decides which users are filtered out of the
                         // users list.
                         this.children.Add(new UsersItemDataModel(dir, this.user, this, true, this.lcid));
                     }
-                    else if (dir.Type == 13)
+                    else if (dir.Type == (long)NodeType.RolesFolder)
                     {
                         this.children.Add(new RolesItemDataModel(dir, this, true, this.lcid));
                     }

@@ -125,7 +125,7 @@ namespace MelviRix.Test.Navigation
                         {
                             this.children.Add(new CustomItemDataModel(test, this));
                         }
-                        else if (test.Type == 4)
+                        else if (test.Type == (long)NodeType.Project)
                         {
                             this.children.Add(new ProjectItemDataModel(test, this));
                         }
