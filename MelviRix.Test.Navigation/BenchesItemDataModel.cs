@@ -39,9 +39,9 @@ namespace MelviRix.Test.Navigation
             {
                 this.childNodes.AddRange(benchList);
 
-                foreach (Node device in benchList)
+                foreach (Node bench in benchList)
                 {
-                    this.children.Add(new BenchItemDataModel(device, this));
+                    this.children.Add(new BenchItemDataModel(bench, this));
                 }
             }
         }

@@ -78,9 +78,9 @@ namespace MelviRix.Test.Navigation
                 // childNodes takes the sorted list, so its order matches children.
                 this.childNodes.AddRange(settingList);
 
-                foreach (Node tss in settingList)
+                foreach (Node test in settingList)
                 {
-                    this.children.Add(new TestItemDataModel(tss, this));
+                    this.children.Add(new TestItemDataModel(test, this));
                 }
             }
         }
