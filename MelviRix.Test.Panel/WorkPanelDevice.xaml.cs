@@ -232,7 +232,7 @@ namespace MelviRix.Test.Panel
         public bool IsSupportedNodeType(long nodeType)
         {
             // Node type 9 is the type CreateDeviceSetting assigns to new devices.
-            return nodeType == 9;
+            return nodeType == (long)NodeType.Device;
         }
 
         /// <summary>
@@ -1000,7 +1000,7 @@ namespace MelviRix.Test.Panel
 
             DeviceSetting setting = new DeviceSetting()
             {
-                Type = 9,
+                Type = (long)NodeType.Device,
                 ParentID = node.ParentID,
                 ParentType = node.ParentType,
                 DisplayName = "",
