@@ -136,11 +136,11 @@ namespace MelviRix.Test.Panel.Common
         }
 
         /// <summary>
-        /// RS-422/RS-485 with the station address racd.
+        /// RS-422/RS-485 with the station address serialAddress.
         /// </summary>
-        public static string MakeAddress(string commType, string host, int portNo, int baudRate, string parity, int stop, int racd)
+        public static string MakeAddress(string commType, string host, int portNo, int baudRate, string parity, int stop, int serialAddress)
         {
-            return Join(commType, host, portNo, baudRate, parity, stop, racd);
+            return Join(commType, host, portNo, baudRate, parity, stop, serialAddress);
         }
 
         public static string MakeDAQWORXAddress(string commType, string host, int port, int system)
@@ -216,14 +216,14 @@ namespace MelviRix.Test.Panel.Common
         }
 
         /// <summary>
-        /// echoBack: the RS-422/RS-485 station address, -1 when the address has none.
+        /// serialAddress: the RS-422/RS-485 station address, -1 when the address has none.
         /// </summary>
         public static void ParseAddress(string address, out string commType, out string host, out int portNo, out int baudRate,
-            out string parity, out int stop, out int echoBack)
+            out string parity, out int stop, out int serialAddress)
         {
             string[] f = address.Split(',');
             ParseSerial(f, out commType, out host, out portNo, out baudRate, out parity, out stop);
-            echoBack = (f.Length > 6) ? Number(f, 6) : -1;
+            serialAddress = (f.Length > 6) ? Number(f, 6) : -1;
         }
 
         public static void ParseDAQWORXAddress(string address, out string commType, out string host, out int portNo, out int systemNo)

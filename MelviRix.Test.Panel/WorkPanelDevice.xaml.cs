@@ -393,7 +393,7 @@ namespace MelviRix.Test.Panel
                 devTypeName = DeviceHelper.GetDeviceTypeName(devType);
                 // -1 means the address held no serial address field. In that case the serial
                 // address combo box keeps its earlier selection below.
-                int echoBack = -1;
+                int serialAddress = -1;
                 string host = "";
                 int portNo = 0;
                 int baudRate = 0;
@@ -460,7 +460,7 @@ namespace MelviRix.Test.Panel
                         out baudRate,
                         out parity,
                         out stop,
-                        out echoBack);
+                        out serialAddress);
 
                     SetDeviceTypeComboBoxBy(devTypeName);
                 }
@@ -474,9 +474,9 @@ namespace MelviRix.Test.Panel
                 cbSerialBaudRate.SelectedValue = baudRate;
                 cbSerialParity.SelectedValue = parity;
                 cbSerialStopPosition.SelectedValue = stop;
-                if (echoBack != -1)
+                if (serialAddress != -1)
                 {
-                    cbSerialAddress.SelectedValue = (echoBack);
+                    cbSerialAddress.SelectedValue = (serialAddress);
                 }
             }
             else if (commType == "GPIB")
@@ -572,8 +572,8 @@ namespace MelviRix.Test.Panel
                 // custom devices, which build their own address formats.
                 if (host == "RS-422/RS-485")
                 {
-                    int racd = (int)cbSerialAddress.SelectedValue;
-                    address = DeviceHelper.MakeAddress(commType, host, portNo, baudRate, parity, stop, racd);
+                    int serialAddress = (int)cbSerialAddress.SelectedValue;
+                    address = DeviceHelper.MakeAddress(commType, host, portNo, baudRate, parity, stop, serialAddress);
                 }
                 else
                 {
@@ -845,7 +845,7 @@ namespace MelviRix.Test.Panel
             else if (commType == "Serial")
             {
                 string devTypeName = DeviceHelper.GetDeviceTypeName(devType);
-                int echoBack = -1;
+                int serialAddress = -1;
                 string host = "";
                 int portNo = 0;
                 int baudRate = 0;
@@ -874,7 +874,7 @@ namespace MelviRix.Test.Panel
                 else
                 {
 
-                    DeviceHelper.ParseAddress(address, out commType, out host, out portNo, out baudRate, out parity, out stop, out echoBack);
+                    DeviceHelper.ParseAddress(address, out commType, out host, out portNo, out baudRate, out parity, out stop, out serialAddress);
                     SetDeviceTypeComboBoxBy(devTypeName);
                 }
 
@@ -885,9 +885,9 @@ namespace MelviRix.Test.Panel
                 cbSerialBaudRate.SelectedValue = baudRate;
                 cbSerialParity.SelectedValue = parity;
                 cbSerialStopPosition.SelectedValue = stop;
-                if (echoBack != -1)
+                if (serialAddress != -1)
                 {
-                    cbSerialAddress.SelectedValue = (echoBack);
+                    cbSerialAddress.SelectedValue = (serialAddress);
                 }
             }
             else if (commType == "GPIB")
@@ -1754,14 +1754,14 @@ namespace MelviRix.Test.Panel
         private void UpdateSearchVisible(string devTypeName)
         {
             bool visible = false;
-            bool searchd = false;
+            bool canSearch = false;
             // This is a synchronous server call on the UI thread, run on every device type change.
             // A failure hides the search button and shows the error each time.
             var err = TestServiceExecutor.Execute((client) =>
             {
-                client.CanSearchDevice(devTypeName, out searchd);
+                client.CanSearchDevice(devTypeName, out canSearch);
             });
-            visible = (err == ErrorCode.None) ? searchd : false;
+            visible = (err == ErrorCode.None) ? canSearch : false;
             btnSearch.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
             if (err != ErrorCode.None)
             {
