@@ -508,8 +508,6 @@ namespace ProTESTApp
                 {
                     result = ErrorCode.CannotDeleteNotEmptyFolder;
                 }
-                Int64 parentID = activeNode.ParentID;
-                Int64 parentType = activeNode.ParentType;
                 if (result == ErrorCode.None)
                 {
                     result = TestServiceExecutor.Execute((TestServiceClient client) =>
@@ -536,8 +534,6 @@ namespace ProTESTApp
 
         void DeleteProject()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
                 client.DeleteProject(activeNode.ID);
@@ -558,8 +554,6 @@ namespace ProTESTApp
 
         void DeleteTest()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
                 client.DeleteTest(activeNode.ID);
@@ -578,8 +572,6 @@ namespace ProTESTApp
 
         void DeleteDevice()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
                 client.DeleteDevice(activeNode.ID);
@@ -596,8 +588,6 @@ namespace ProTESTApp
 
         void DeleteBench()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
                 client.DeleteBench(activeNode.ID);
@@ -614,8 +604,6 @@ namespace ProTESTApp
 
         void DeleteUser()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
                 client.DeleteUser(activeNode.ID);
@@ -632,8 +620,6 @@ namespace ProTESTApp
 
         void DeleteRole()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             ErrorCode result = TestServiceExecutor.Execute((TestServiceClient client) =>
             {
                 client.DeleteRole(activeNode.ID);
@@ -650,8 +636,6 @@ namespace ProTESTApp
 
         void DeleteCustomItem()
         {
-            Int64 parentID = activeNode.ParentID;
-            Int64 parentType = activeNode.ParentType;
             INodeHandler nodeHandler = GetNodeHandler(activeNode.Type);
             // Node types without a handler are ignored silently, with no error shown.
             if (nodeHandler != null)
@@ -717,9 +701,7 @@ namespace ProTESTApp
             TestNode tn = activeNode as TestNode;
 
             StatisticProjectSetting psetting = new StatisticProjectSetting(projectSetting);
-            bool ret = TestConfigFile.CreateTestSetting(TestServerDataModel.DataModel, tn, node, testJObject, 0, psetting.paramSource, ref setting);
-
-            return ret;
+            return TestConfigFile.CreateTestSetting(TestServerDataModel.DataModel, tn, node, testJObject, 0, psetting.paramSource, ref setting);
         }
 
         bool LoadTestSetting(Int64 id, out TestSetting setting)
