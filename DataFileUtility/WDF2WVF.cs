@@ -452,7 +452,7 @@ namespace DataFileUtility
         {
             // A zero return with a null handle still counts as failure, so later calls never get
             // IntPtr.Zero.
-            bool isSuccess = DL950WDFFileReader.WdfOpenFileEx(ref handle, path, 0) == 0 && handle != IntPtr.Zero;
+            bool isSuccess = DL950WDFFileReader.WdfOpenFileEx(ref handle, path, WDFOpenModeKind.wdfOpenModeNormal) == (int)WDFResultKind.WDF_OK && handle != IntPtr.Zero;
             if (!isSuccess)
             {
                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error, "Error happened when opening wdf reader");

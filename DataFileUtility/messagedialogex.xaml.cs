@@ -232,7 +232,7 @@ namespace DataFileUtility
                 Resource.IDS_Cancel, 
                 "", 
                 messagePanel
-                ){ Width = 400, Height = 220};
+                ){ Width = MessageDialogEx.suitableWidth, Height = MessageDialogEx.suitableHeight};
 
             dialog.ShowDialog();
 
