@@ -283,9 +283,7 @@ namespace MelviRix.iSMARTDAC
 
         public static string GetVersion01String()
         {
-            string version = "";
-
-            return version;
+            return "";
         }
     }
 }

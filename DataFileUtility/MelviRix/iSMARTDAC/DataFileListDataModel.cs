@@ -78,8 +78,7 @@ namespace MelviRix.iSMARTDAC
                     List<FileInfo> fileList = new List<FileInfo>();
                     foreach (var file in files)
                     {
-                        FileInfo info = new FileInfo(file);
-                        fileList.Add(info);
+                        fileList.Add(new FileInfo(file));
                     }
 
                     // Oldest last-write first. The shown start time comes from the creation time,

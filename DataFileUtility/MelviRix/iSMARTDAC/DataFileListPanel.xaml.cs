@@ -76,8 +76,7 @@ namespace MelviRix.iSMARTDAC
             var patterns = new List<string>();
             for (int i = 1; i < cmb_ext.Items.Count; i++)
             {
-                string p = ((ComboBoxItem)cmb_ext.Items[i]).Content.ToString();
-                patterns.Add(p);
+                patterns.Add(((ComboBoxItem)cmb_ext.Items[i]).Content.ToString());
             }
             dataModel = new DataFileListDataModel(patterns);
             this.DataContext = dataModel;
