@@ -90,7 +90,7 @@ namespace DataFileUtility
 
         private void OnFTP(object sender, RoutedEventArgs e)
         {
-            dataFileListPanel.OnFTPFile(!dataFileListPanel.ftpPanelCollapse);
+            dataFileListPanel.OnFTPFile(!dataFileListPanel.ftpPanelOpen);
         }
 
         private void OnLicence(object sender, RoutedEventArgs e)

@@ -169,20 +169,20 @@ namespace DataFileUtility
                                     for (int tagIndex = 0; tagIndex < deviceInfo.tagInfos.Count && resultKind == WDFResultKind.WDF_OK; tagIndex++)
                                     {
                                         int dataSize = CalcDataSize(((WVFTagInfoEx)deviceInfo.tagInfos[tagIndex]).vDataType);
-                                        int remainBytes = deviceInfo.tagInfos[tagIndex].blockSize;
+                                        int remainPoints = deviceInfo.tagInfos[tagIndex].blockSize;
                                         long blockStart = 0;
 
                                         long lastReadCount = 0;
                                         byte[] tempBytes = new byte[dataSize];
-                                        while (remainBytes > 0 && resultKind == WDFResultKind.WDF_OK)
+                                        while (remainPoints > 0 && resultKind == WDFResultKind.WDF_OK)
                                         {
                                             byte[] readDatas = null;
                                             long readLen = 0;
-                                            // readLength is a point count, not bytes, even though
-                                            // remainBytes is also compared to it; the native call is
+                                            // readLength is a point count, not bytes, as is
+                                            // remainPoints, which it is compared to; the native call is
                                             // given dataSize for the byte width.
                                             long readLength = readMemorySize;
-                                            if (readLength > remainBytes) readLength = remainBytes;
+                                            if (readLength > remainPoints) readLength = remainPoints;
 
                                             // In this loop a failure ends both the while loop and the
                                             // trace loop and sets errorCode, so no header is written.
@@ -225,7 +225,7 @@ namespace DataFileUtility
                                                 blockStart += readLen;
 
                                                 percent += percentPerRead;
-                                                remainBytes -= (int)readLen;
+                                                remainPoints -= (int)readLen;
                                                 work?.ReportProgress((int)percent);
                                             }
                                             else

@@ -351,11 +351,11 @@ namespace MelviRix.iSMARTDAC
             return compareRet;
         }
 
-        private bool IsExtFile(string t)
+        private bool IsExtFile(string fileName)
         {
             // Matching is by suffix only, so the entries in supportExts are expected to be
             // lower-case and to include the dot.
-            return supportExts.Where(e => t.ToLower().EndsWith(e)).Count() > 0;
+            return supportExts.Where(e => fileName.ToLower().EndsWith(e)).Count() > 0;
         }
         #endregion
 

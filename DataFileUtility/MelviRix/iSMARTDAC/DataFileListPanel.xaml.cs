@@ -26,7 +26,7 @@ namespace MelviRix.iSMARTDAC
     /// Carries the file names to open and whether the "open all" option was set when the request
     /// was made.
     /// </summary>
-    public delegate void DataFileEventHandler(object sender, List<string> fileName, bool openAll);
+    public delegate void DataFileEventHandler(object sender, List<string> fileNames, bool openAll);
 
     /// <summary>
     /// DataFileListPanel.xaml 的交互逻辑
@@ -54,7 +54,7 @@ namespace MelviRix.iSMARTDAC
         /// </summary>
         private bool rootDir = true;
 
-        public bool ftpPanelCollapse;
+        public bool ftpPanelOpen;
         public event EventHandler FtpPanelCollapseChangedEvent;
 
         public bool IsFtpPwd { get; private set; }
@@ -152,8 +152,8 @@ namespace MelviRix.iSMARTDAC
                 // refresh is requested.
                 if (!dataModel.InitLoadFtpData & refresh)
                 {
-                    string errorPath;
-                    ret = dataModel.RefreshFTPFolder(ftpPath.Text, hostName, FtpPort, cmb_ext.SelectionBoxItem?.ToString(), out errorPath, IsFtpPwd, userName, password);
+                    string errorMessage;
+                    ret = dataModel.RefreshFTPFolder(ftpPath.Text, hostName, FtpPort, cmb_ext.SelectionBoxItem?.ToString(), out errorMessage, IsFtpPwd, userName, password);
                 }
                 ftpFileGridList.Visibility = Visibility.Visible;
                 // With the FTP list shown the local list shrinks to one column; hiding it restores
@@ -165,7 +165,7 @@ namespace MelviRix.iSMARTDAC
                 ftpFileGridList.Visibility = Visibility.Hidden;
                 Grid.SetColumnSpan(fileGridList, 2);
             }
-            ftpPanelCollapse = open;
+            ftpPanelOpen = open;
             FtpPanelCollapseChangedEvent?.Invoke(this, null);
 
             return ret;
@@ -199,7 +199,7 @@ namespace MelviRix.iSMARTDAC
             }
 
             ftpPath.Text = dir;
-            string errorPath;
+            string errorMessage;
 
             // Removing before adding keeps a single handler however many times connection info is
             // set.
@@ -213,7 +213,7 @@ namespace MelviRix.iSMARTDAC
                     host: this.hostName, 
                     port: port, 
                     filter: cmb_ext.SelectionBoxItem?.ToString(), 
-                    errmsg: out errorPath,
+                    errmsg: out errorMessage,
                     isFtpPwd: isFtpPwd,
                     user: this.userName,
                     pwd: this.password);
@@ -244,13 +244,13 @@ namespace MelviRix.iSMARTDAC
         private void dataGridDataFile_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var selectedItems = dataGridDataFile.SelectedItems;
-            var selectItem = dataModel.GetActiveItems();
+            var activeItems = dataModel.GetActiveItems();
 
             btnOpen.IsEnabled = selectedItems.Count > 0;
             // Delete stays disabled only when exactly one row is selected and it is one of the
             // model's active items.
             btnDelete.IsEnabled = selectedItems.Count > 0
-                && (selectedItems.Count != 1 || selectItem == null || !selectItem.Contains(selectedItems[0]));
+                && (selectedItems.Count != 1 || activeItems == null || !activeItems.Contains(selectedItems[0]));
         }
 
         private void OnOpenFile(object sender, RoutedEventArgs e)
@@ -349,31 +349,31 @@ namespace MelviRix.iSMARTDAC
 
         private void OnFTPRefresh(object sender, RoutedEventArgs e)
         {
-            string errorPath;
-            dataModel.RefreshFTPFolder(ftpPath.Text, hostName, FtpPort, remoteFileFilterExt, out errorPath, IsFtpPwd, userName, password);
+            string errorMessage;
+            dataModel.RefreshFTPFolder(ftpPath.Text, hostName, FtpPort, remoteFileFilterExt, out errorMessage, IsFtpPwd, userName, password);
         }
 
         private void OnFTPRefreshUp(object sender, RoutedEventArgs e)
         {
-            string errorPath;
+            string errorMessage;
 
             // Remote paths are kept with backslashes; the parent is the text before the last one,
             // and a leading backslash yields the root "".
             int index = ftpPath.Text.LastIndexOf('\\');
             if (index >= 0)
             {
-                string p = ftpPath.Text.Substring(0, index);
+                string parentPath = ftpPath.Text.Substring(0, index);
                 if (index == 0)
                 {
-                    p = "";
+                    parentPath = "";
                 }
 
-                bool ret = dataModel.RefreshFTPFolder(p, hostName, FtpPort, cmb_ext.SelectionBoxItem?.ToString(),
-                    out errorPath, IsFtpPwd, userName, password);
+                bool ret = dataModel.RefreshFTPFolder(parentPath, hostName, FtpPort, cmb_ext.SelectionBoxItem?.ToString(),
+                    out errorMessage, IsFtpPwd, userName, password);
                 // The path box only changes when the parent listing loads.
                 if (ret)
                 {
-                    ftpPath.Text = p.Replace("/", "\\");
+                    ftpPath.Text = parentPath.Replace("/", "\\");
                 }
             }
         }
@@ -416,9 +416,9 @@ namespace MelviRix.iSMARTDAC
                 if (item.ItemInfo.Type == FileItemType.Directory)
                 {
                     ftpPath.Text = Path.Combine(item.ItemInfo.FolderName, item.ItemInfo.FileName).Replace("/", "\\");
-                    string errorPath;
+                    string errorMessage;
                     dataModel.RefreshFTPFolder(ftpPath.Text, hostName, FtpPort, cmb_ext.SelectionBoxItem?.ToString(),                          
-                        out errorPath, IsFtpPwd, userName, password);
+                        out errorMessage, IsFtpPwd, userName, password);
                 }
                 else if (item.ItemInfo.Type == FileItemType.File)
                 {
