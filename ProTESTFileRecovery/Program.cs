@@ -22,11 +22,11 @@ namespace ProTESTFileRecovery
 
             // Files are scanned in the "temp" subfolder, while work folders are built under
             // args[0] itself. A missing args[0] throws before logging starts.
-            string workPath = args[0] + @"/temp";
+            string recoverPath = args[0] + @"/temp";
 
             LogWriter.Instance.WriteToLog(EventLogEntryType.Information, @"Start DAQTestFileRecovery");
 
-            string ids = RecoveryTestFileData(dbContext, args[0], workPath);
+            string ids = RecoveryTestFileData(dbContext, args[0], recoverPath);
             Console.Write(ids);
 
             LogWriter.Instance.WriteToLog(EventLogEntryType.Information, @"Recovered file IDs: " + ids);
@@ -134,12 +134,12 @@ namespace ProTESTFileRecovery
             {
                 //  Check dual data file
                 string dualFilePath = "";
-                bool ret = IsDualDataFileExist(mainFilePath, out dualFilePath);
+                bool dualFileExists = IsDualDataFileExist(mainFilePath, out dualFilePath);
                 string dualMarkTempFilePath = dualFilePath + ".mrk";
 
                 // A test with a dual data file is never treated as recoverable; the dual branch
                 // below decides the result instead.
-                bool isRecoverable = !ret && IsRecoverableTest(mainFilePath);
+                bool isRecoverable = !dualFileExists && IsRecoverableTest(mainFilePath);
 
                 DateTime recoverEndTime = DateTime.Now;
                 if (File.Exists(mainFilePath) && File.Exists(markTempFilePath))
@@ -173,7 +173,7 @@ namespace ProTESTFileRecovery
                 result = isRecoverable;
 
                 //  Recover dual test
-                if (ret && File.Exists(dualFilePath) && File.Exists(dualMarkTempFilePath))
+                if (dualFileExists && File.Exists(dualFilePath) && File.Exists(dualMarkTempFilePath))
                 {
                     FileDataProvider dualDataProvider = new FileDataProvider();
                     dualDataProvider.RecoverFile(dualFilePath, dualMarkTempFilePath);
@@ -270,11 +270,11 @@ namespace ProTESTFileRecovery
         {
             bool ret = false;
 
-            int temp = 0;
+            int recoverableSetting = 0;
             string value = ConfigurationManager.AppSettings["Recoverable"];
             // Setting "Recoverable" to 0 turns recovery off for every test. A missing or
             // non-numeric value leaves it on.
-            if (!String.IsNullOrEmpty(value) && Int32.TryParse(value, out temp) && temp == 0)
+            if (!String.IsNullOrEmpty(value) && Int32.TryParse(value, out recoverableSetting) && recoverableSetting == 0)
             {
                 ret = false; // ignore recover dual data file
             }
