@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using System.Linq;
-
 using CustomWindow;
 
 namespace MelviRix.Message
