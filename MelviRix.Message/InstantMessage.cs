@@ -11,8 +11,8 @@ namespace MelviRix.Message
     public struct InstantMessage
     {
         /// <summary>
-        /// Shared by both Alloc overloads; the post-increment is not atomic, so concurrent callers
-        /// can receive the same number.
+        /// Shared by both Alloc overloads; the increment is atomic, so concurrent callers each
+        /// receive their own number.
         /// </summary>
         private static long messageNo = 0;
 
