@@ -139,7 +139,7 @@ namespace MelviRix.Test.Condition
                     if (spCondition.WithoutObviousChange) {
                         // Passes when the channel changes by less than 1, so WithoutObviousChange
                         // requires stability.
-                        matched = IsObviousChange(listChannelData[ch]);
+                        matched = IsChangeNotObvious(listChannelData[ch]);
                     }
                     else {
                         matched = true;
@@ -147,7 +147,7 @@ namespace MelviRix.Test.Condition
                 }
                 if (matched){
                     if (spCondition.HasValueDiff) {
-                        matched = IsValueDiff(listChannelData[ch]);
+                        matched = IsValueDiffInLimit(listChannelData[ch]);
                     }
                     else {
                         matched = true;
@@ -259,7 +259,7 @@ namespace MelviRix.Test.Condition
             return true;
         }
 
-        private bool IsObviousChange(List<DataValue> list)
+        private bool IsChangeNotObvious(List<DataValue> list)
         {
             if (checkType == CheckAlgorithmType.Dot2Dot) {
                 for (int i = 0; i < list.Count - 1; i++) {
@@ -276,7 +276,7 @@ namespace MelviRix.Test.Condition
             }
         }
 
-        private bool IsValueDiff(List<DataValue> list)
+        private bool IsValueDiffInLimit(List<DataValue> list)
         {
             if (checkType == CheckAlgorithmType.Dot2Dot) {
                 for (int i = 0; i < list.Count - 1; i++) {
