@@ -71,7 +71,7 @@ namespace MelviRix.Test.Condition
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             // Version tag; RestoreData reads nothing further unless it is 0.
-            writer.Write((Int32)0); //version
+            writer.Write(0); //version
             writer.Write(ID);
             writer.Write((Int32)Type);
             if (Type != ConditionType.Manual) {

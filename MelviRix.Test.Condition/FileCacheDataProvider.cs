@@ -123,7 +123,7 @@ namespace MelviRix.Test.Condition
                 }
                 // The low byte of the data type gives the value's size in bytes, so every tag is
                 // skipped past, listed or not.
-                index += (Int32)(dataType & 255);
+                index += dataType & 255;
             }
         }
 
