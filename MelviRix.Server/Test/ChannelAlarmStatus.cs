@@ -32,18 +32,18 @@ namespace MelviRix.Server.Test
         {
             // Only bits 0-3 are checked, one per alarm level; higher status bits never produce a
             // message.
-            for (int indext = 0; indext < 4; indext++)
+            for (int level = 0; level < 4; level++)
             {
-                UInt16 index = (UInt16)(1 << indext);
+                UInt16 mask = (UInt16)(1 << level);
 
-                if ((preStatus & index) > 0 && (status & index) == 0)
+                if ((preStatus & mask) > 0 && (status & mask) == 0)
                 {
-                    GenerateAlarmMessage(indext, false);
+                    GenerateAlarmMessage(level, false);
                 }
 
-                if ((preStatus & index) == 0 && (status & index) > 0)
+                if ((preStatus & mask) == 0 && (status & mask) > 0)
                 {
-                    GenerateAlarmMessage(indext, true);
+                    GenerateAlarmMessage(level, true);
                 }
             }
 

@@ -1650,29 +1650,29 @@ namespace MelviRix.Server.Test
 			// The filter works on a clone, so Setting keeps all its channels. Channels whose DevID
 			// matches none of the given devices are collected first and removed afterwards, so the
 			// list is never changed while it is being iterated.
-			TestSetting ss = s.CloneTest();
+			TestSetting filtered = s.CloneTest();
 
 			// すべてのチャンネルに対して探査。devicesのいずれかにそのチャンネルがある？
-			for (int i = 0; i < ss.Groups.Count; i++)
+			for (int i = 0; i < filtered.Groups.Count; i++)
 			{
-				TestGroupSetting g = ss.Groups[i];
-				List<TestChannelSetting> cc = new List<TestChannelSetting>();
+				TestGroupSetting g = filtered.Groups[i];
+				List<TestChannelSetting> excluded = new List<TestChannelSetting>();
 				for (int j = 0; j < g.Channels.Count; j++)
 				{
 					TestChannelSetting ch = g.Channels[j];
 					if (devices.Where(d => d.ID == ch.DevID).FirstOrDefault() == null)
 					{
 						// ない場合、ここで除外リストに放り込み
-						cc.Add(ch);
+						excluded.Add(ch);
 					}
 				}
-				foreach (TestChannelSetting ch in cc)
+				foreach (TestChannelSetting ch in excluded)
 				{
 					g.Channels.Remove(ch);
 				}
 			}
 
-			return ss;
+			return filtered;
 		}
 
 

@@ -275,7 +275,7 @@ namespace MelviRix.Server.Test
             // which dual data is read and recorded.
             if (((int)this.Status & 0x0F) == 2)
             {
-                bool yield1 = true;
+                bool ret = true;
                 using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
                 {
                     // DualDataProviderが構築されたか
@@ -319,7 +319,7 @@ namespace MelviRix.Server.Test
                         {
                             // The file is opened on the first scan after the provider is built,
                             // and only once, because the flag is cleared right after.
-                            yield1 = this.StartDualRecord();
+                            ret = this.StartDualRecord();
                             this.dualReadyToRecord = false;
                         }
                         if (dataBuf != null)
@@ -334,12 +334,12 @@ namespace MelviRix.Server.Test
                         }
                         // The file is flushed only every dualFileWrittenCounterStep scans;
                         // StartDualRecord sets this step from the sampling interval.
-                        if (this.dualFileDataProvider != null && counter % this.dualFileWrittenCounterStep == 0 && yield1)
+                        if (this.dualFileDataProvider != null && counter % this.dualFileWrittenCounterStep == 0 && ret)
                         {
                             FileDataProvider fdp = this.dualFileDataProvider as FileDataProvider;
                             if (fdp.NewDataOrMarkAdded)
                             {
-                                yield1 = this.WriteDualDataFile();
+                                ret = this.WriteDualDataFile();
                             }
 
                             // The file stops at one billion data points; the test is then stopped
@@ -347,13 +347,13 @@ namespace MelviRix.Server.Test
                             if (fdp.NextNo >= 1000000000L)
                             {
                                 LogWriter.Instance.WriteToLog(EventLogEntryType.Warning, String.Format("Test[{0}] stop automatically because dual dataProvider reached max data num {1}", this.Setting.Name, fdp.NextNo));
-                                yield1 = false;
+                                ret = false;
                             }
                         }
                     }
                 }
                 // Stop runs after the writer lock is released, because it takes the lock again.
-                if (!yield1)
+                if (!ret)
                 {
                     this.Stop(null, TestRunStatus.CANCELED);
                     this.NotifyTBTestChanged();

@@ -374,11 +374,11 @@ namespace MelviRix.Server.Test
             if (!this.IsRecovering())
             {
                 base.GetDataRange(out startNo, out endNo);
-                long c = this.GetRecoveredDataNo();
-                if (c > 0)
+                long offset = this.GetRecoveredDataNo();
+                if (offset > 0)
                 {
-                    startNo = startNo + c;
-                    endNo = endNo + c;
+                    startNo = startNo + offset;
+                    endNo = endNo + offset;
                 }
                 return;
             }
@@ -396,11 +396,11 @@ namespace MelviRix.Server.Test
 
             // Caller numbers are in file numbering; the base reads in engine numbering. An endNo
             // of -1 is passed through unchanged.
-            long c = this.IsRecovering() ? 0 : this.GetRecoveredDataNo();
-            startNo = startNo - c;
+            long offset = this.IsRecovering() ? 0 : this.GetRecoveredDataNo();
+            startNo = startNo - offset;
             if (endNo != -1)
             {
-                endNo = endNo - c;
+                endNo = endNo - offset;
             }
             base.GetData(ref startNo, ref endNo, out temp);
 
@@ -483,23 +483,23 @@ namespace MelviRix.Server.Test
             }
             if (!this.IsRecovering())
             {
-                long c = this.GetRecoveredDataNo();
-                if (c > 0)
+                long offset = this.GetRecoveredDataNo();
+                if (offset > 0)
                 {
 
-                    startNo = startNo - c;
+                    startNo = startNo - offset;
                     if (endNo != -1)
                     {
-                        endNo = endNo - c;
+                        endNo = endNo - offset;
                     }
                 }
 
                 base.GetRawData(ref startNo, ref endNo, out dataBuf);
 
-                if (c > 0)
+                if (offset > 0)
                 {
-                    startNo = startNo + c;
-                    endNo = endNo + c;
+                    startNo = startNo + offset;
+                    endNo = endNo + offset;
                 }
                 return;
             }
@@ -516,12 +516,12 @@ namespace MelviRix.Server.Test
         /// </summary>
         protected override void AppendFileData(long startNo, long endNo, byte[] buffer)
         {
-            long c = this.GetRecoveredDataNo();
-            if (c > 0)
+            long offset = this.GetRecoveredDataNo();
+            if (offset > 0)
             {
 
-                startNo += c;
-                endNo += c;
+                startNo += offset;
+                endNo += offset;
             }
             base.AppendFileData(startNo, endNo, buffer);
         }
