@@ -1431,7 +1431,7 @@ namespace MelviRix.Server.Test
 			provider.FileGuid = Guid.NewGuid();	// Generate new guid every time make file data
 			// The provider is seeded with all data already available.
 			provider.FileHeaderStr = Setting.Name;
-			((IDataProvider)provider).AppendData(data);
+			provider.AppendData(data);
 
 			return provider;
 		}

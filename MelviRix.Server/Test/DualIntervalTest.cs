@@ -537,10 +537,10 @@ namespace MelviRix.Server.Test
                         }
 
                         WaveSetting waveSetting = groupSetting.waves[waveNo++];
-                        waveSetting.logicalChNo = (long)displayChannelNo++;
+                        waveSetting.logicalChNo = displayChannelNo++;
                         waveSetting.use = true;
-                        waveSetting.scaleMin = (double)channelSetting.Channel.min;
-                        waveSetting.scaleMax = (double)channelSetting.Channel.max;
+                        waveSetting.scaleMin = channelSetting.Channel.min;
+                        waveSetting.scaleMax = channelSetting.Channel.max;
                         waveSetting.zoneMin = 0;
                         waveSetting.zoneMax = 100;
                         waveSetting.format = DigitFormat.NORMAL;
@@ -553,16 +553,16 @@ namespace MelviRix.Server.Test
                         // Trip lines 0 and 1 show the channel max and min; lines 2 and 3 hold the
                         // same values but stay hidden.
                         waveSetting.yAxis.tripUse[0] = true;
-                        waveSetting.yAxis.tripValue[0] = (double)channelSetting.Channel.max;
+                        waveSetting.yAxis.tripValue[0] = channelSetting.Channel.max;
                         waveSetting.yAxis.tripColor[0] = GroupSetting.GetColor(0);
                         waveSetting.yAxis.tripUse[1] = true;
-                        waveSetting.yAxis.tripValue[1] = (double)channelSetting.Channel.min;
+                        waveSetting.yAxis.tripValue[1] = channelSetting.Channel.min;
                         waveSetting.yAxis.tripColor[1] = GroupSetting.GetColor(1);
                         waveSetting.yAxis.tripUse[2] = false;
-                        waveSetting.yAxis.tripValue[2] = (double)channelSetting.Channel.max;
+                        waveSetting.yAxis.tripValue[2] = channelSetting.Channel.max;
                         waveSetting.yAxis.tripColor[2] = GroupSetting.GetColor(2);
                         waveSetting.yAxis.tripUse[3] = false;
-                        waveSetting.yAxis.tripValue[3] = (double)channelSetting.Channel.min;
+                        waveSetting.yAxis.tripValue[3] = channelSetting.Channel.min;
                         waveSetting.yAxis.tripColor[3] = GroupSetting.GetColor(3);
                         waveSetting.yAxis.frontChNo = -1;
                         waveSetting.yAxis.gridUse = false;
@@ -597,10 +597,10 @@ namespace MelviRix.Server.Test
                         displayGroupNo++;
                     }
                     WaveSetting waveSetting = this.displaySetting.groups[displayGroupNo].waves[waveNo++];
-                    waveSetting.logicalChNo = (long)displayChannelNo++;
+                    waveSetting.logicalChNo = displayChannelNo++;
                     waveSetting.use = true;
-                    waveSetting.scaleMin = (double)mc.TagList[t].tagInfo.channelInfo.min;
-                    waveSetting.scaleMax = (double)mc.TagList[t].tagInfo.channelInfo.max;
+                    waveSetting.scaleMin = mc.TagList[t].tagInfo.channelInfo.min;
+                    waveSetting.scaleMax = mc.TagList[t].tagInfo.channelInfo.max;
                     waveSetting.zoneMin = 0;
                     waveSetting.zoneMax = 100;
                     waveSetting.format = DigitFormat.NORMAL;
@@ -611,16 +611,16 @@ namespace MelviRix.Server.Test
                     waveSetting.yAxis.titleMode = TitleMode.AUTO;
                     waveSetting.yAxis.title = "";
                     waveSetting.yAxis.tripUse[0] = true;
-                    waveSetting.yAxis.tripValue[0] = (double)mc.TagList[t].tagInfo.channelInfo.max;
+                    waveSetting.yAxis.tripValue[0] = mc.TagList[t].tagInfo.channelInfo.max;
                     waveSetting.yAxis.tripColor[0] = GroupSetting.GetColor(0);
                     waveSetting.yAxis.tripUse[1] = true;
-                    waveSetting.yAxis.tripValue[1] = (double)mc.TagList[t].tagInfo.channelInfo.min;
+                    waveSetting.yAxis.tripValue[1] = mc.TagList[t].tagInfo.channelInfo.min;
                     waveSetting.yAxis.tripColor[1] = GroupSetting.GetColor(1);
                     waveSetting.yAxis.tripUse[2] = false;
-                    waveSetting.yAxis.tripValue[2] = (double)mc.TagList[t].tagInfo.channelInfo.max;
+                    waveSetting.yAxis.tripValue[2] = mc.TagList[t].tagInfo.channelInfo.max;
                     waveSetting.yAxis.tripColor[2] = GroupSetting.GetColor(2);
                     waveSetting.yAxis.tripUse[3] = false;
-                    waveSetting.yAxis.tripValue[3] = (double)mc.TagList[t].tagInfo.channelInfo.min;
+                    waveSetting.yAxis.tripValue[3] = mc.TagList[t].tagInfo.channelInfo.min;
                     waveSetting.yAxis.tripColor[3] = GroupSetting.GetColor(3);
                     waveSetting.yAxis.frontChNo = -1;
                     waveSetting.yAxis.gridUse = false;
