@@ -160,8 +160,7 @@ namespace MelviRix.Server.Base
                     {
                         using (StreamWriter sw = new StreamWriter(fs))
                         {
-                            string tmpStr = MakeLogMessageString(msg);
-                            sw.WriteLine(tmpStr);
+                            sw.WriteLine(MakeLogMessageString(msg));
                         }
                     }
                 }

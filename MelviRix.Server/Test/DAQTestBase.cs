@@ -1449,9 +1449,7 @@ namespace MelviRix.Server.Test
 
 			// Create task
 			TestSetting testSetting = FilterGA10Channels(Setting, devices);
-			long taskID = engine.CreateTask(TaskType.DAQTask, testSetting, devices);
-
-			return taskID;
+			return engine.CreateTask(TaskType.DAQTask, testSetting, devices);
 		}
 
 		/// <summary>
