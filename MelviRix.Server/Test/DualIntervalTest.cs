@@ -273,7 +273,7 @@ namespace MelviRix.Server.Test
             base.UpdateData(counter);
             // The low four bits of the status select the running state; value 2 is the one in
             // which dual data is read and recorded.
-            if (((int)this.Status & 0x0F) == 2)
+            if (((int)this.Status & (int)TestRunStatus.MASK_BASEMODE) == (int)TestRunStatus.RUNNING)
             {
                 bool ret = true;
                 using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
@@ -344,7 +344,7 @@ namespace MelviRix.Server.Test
 
                             // The file stops at one billion data points; the test is then stopped
                             // as if recording had failed.
-                            if (fdp.NextNo >= 1000000000L)
+                            if (fdp.NextNo >= maxDataNum)
                             {
                                 LogWriter.Instance.WriteToLog(EventLogEntryType.Warning, String.Format("Test[{0}] stop automatically because dual dataProvider reached max data num {1}", this.Setting.Name, fdp.NextNo));
                                 ret = false;

@@ -48,7 +48,7 @@ namespace MelviRix.Server.Test
             {
                 // A start is ignored when the status low bits already show 2, and OK is still
                 // returned.
-                if (this.Setting != null && ((int)this.Status & 0x0F) != 2)
+                if (this.Setting != null && ((int)this.Status & (int)TestRunStatus.MASK_BASEMODE) != (int)TestRunStatus.RUNNING)
                 {
                     LogWriter.Instance.WriteToLog(EventLogEntryType.Information, "Start to test.");
                     ret = ErrorCode.None;

@@ -341,7 +341,7 @@ namespace MelviRix.Server.Test
 
                                     // Reaching 1,000,000,000 data numbers, or a failed write,
                                     // stops the test as Abnormal.
-                                    if (dp.NextNo >= 1000000000L)
+                                    if (dp.NextNo >= maxDataNum)
                                     {
                                         LogWriter.Instance.WriteToLog(EventLogEntryType.Warning, string.Format("Test[{0}] stop automatically because dataProvider reached max data num {1} in RecoverableTest", Setting.Name, dp.NextNo));
                                         finishResult = false;
