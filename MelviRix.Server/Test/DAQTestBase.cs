@@ -1129,7 +1129,7 @@ namespace MelviRix.Server.Test
 							}
 
 							// check max data number limit or not
-							if ((fileDataProvider as MemDataProvider).NextNo >= maxDataNum)
+							if (fileDataProvider.NextNo >= maxDataNum)
 							{
 								LogWriter.Instance.WriteToLog(EventLogEntryType.Warning, string.Format("Test[{0}] stop automatically because dataProvider reached max data num {1} in DAQTestBase", Setting.Name, dataProvider.NextNo));
 								ret = false;
