@@ -273,9 +273,9 @@ namespace MelviRix.Server.Test
             base.UpdateData(counter);
             // The low four bits of the status select the running state; value 2 is the one in
             // which dual data is read and recorded.
-            if (((int)this.Status & 0x0F) == 2)
+            if (((int)this.Status & (int)TestRunStatus.MASK_BASEMODE) == (int)TestRunStatus.RUNNING)
             {
-                bool yield1 = true;
+                bool ret = true;
                 using (WriterLockWrapper rlock = new WriterLockWrapper(this.rwLock, GlobalSetting.LockTimeout))
                 {
                     // DualDataProviderが構築されたか
@@ -319,7 +319,7 @@ namespace MelviRix.Server.Test
                         {
                             // The file is opened on the first scan after the provider is built,
                             // and only once, because the flag is cleared right after.
-                            yield1 = this.StartDualRecord();
+                            ret = this.StartDualRecord();
                             this.dualReadyToRecord = false;
                         }
                         if (dataBuf != null)
@@ -334,26 +334,26 @@ namespace MelviRix.Server.Test
                         }
                         // The file is flushed only every dualFileWrittenCounterStep scans;
                         // StartDualRecord sets this step from the sampling interval.
-                        if (this.dualFileDataProvider != null && counter % this.dualFileWrittenCounterStep == 0 && yield1)
+                        if (this.dualFileDataProvider != null && counter % this.dualFileWrittenCounterStep == 0 && ret)
                         {
                             FileDataProvider fdp = this.dualFileDataProvider as FileDataProvider;
                             if (fdp.NewDataOrMarkAdded)
                             {
-                                yield1 = this.WriteDualDataFile();
+                                ret = this.WriteDualDataFile();
                             }
 
                             // The file stops at one billion data points; the test is then stopped
                             // as if recording had failed.
-                            if (fdp.NextNo >= 1000000000L)
+                            if (fdp.NextNo >= maxDataNum)
                             {
                                 LogWriter.Instance.WriteToLog(EventLogEntryType.Warning, String.Format("Test[{0}] stop automatically because dual dataProvider reached max data num {1}", this.Setting.Name, fdp.NextNo));
-                                yield1 = false;
+                                ret = false;
                             }
                         }
                     }
                 }
                 // Stop runs after the writer lock is released, because it takes the lock again.
-                if (!yield1)
+                if (!ret)
                 {
                     this.Stop(null, TestRunStatus.CANCELED);
                     this.NotifyTBTestChanged();
@@ -537,10 +537,10 @@ namespace MelviRix.Server.Test
                         }
 
                         WaveSetting waveSetting = groupSetting.waves[waveNo++];
-                        waveSetting.logicalChNo = (long)displayChannelNo++;
+                        waveSetting.logicalChNo = displayChannelNo++;
                         waveSetting.use = true;
-                        waveSetting.scaleMin = (double)channelSetting.Channel.min;
-                        waveSetting.scaleMax = (double)channelSetting.Channel.max;
+                        waveSetting.scaleMin = channelSetting.Channel.min;
+                        waveSetting.scaleMax = channelSetting.Channel.max;
                         waveSetting.zoneMin = 0;
                         waveSetting.zoneMax = 100;
                         waveSetting.format = DigitFormat.NORMAL;
@@ -553,16 +553,16 @@ namespace MelviRix.Server.Test
                         // Trip lines 0 and 1 show the channel max and min; lines 2 and 3 hold the
                         // same values but stay hidden.
                         waveSetting.yAxis.tripUse[0] = true;
-                        waveSetting.yAxis.tripValue[0] = (double)channelSetting.Channel.max;
+                        waveSetting.yAxis.tripValue[0] = channelSetting.Channel.max;
                         waveSetting.yAxis.tripColor[0] = GroupSetting.GetColor(0);
                         waveSetting.yAxis.tripUse[1] = true;
-                        waveSetting.yAxis.tripValue[1] = (double)channelSetting.Channel.min;
+                        waveSetting.yAxis.tripValue[1] = channelSetting.Channel.min;
                         waveSetting.yAxis.tripColor[1] = GroupSetting.GetColor(1);
                         waveSetting.yAxis.tripUse[2] = false;
-                        waveSetting.yAxis.tripValue[2] = (double)channelSetting.Channel.max;
+                        waveSetting.yAxis.tripValue[2] = channelSetting.Channel.max;
                         waveSetting.yAxis.tripColor[2] = GroupSetting.GetColor(2);
                         waveSetting.yAxis.tripUse[3] = false;
-                        waveSetting.yAxis.tripValue[3] = (double)channelSetting.Channel.min;
+                        waveSetting.yAxis.tripValue[3] = channelSetting.Channel.min;
                         waveSetting.yAxis.tripColor[3] = GroupSetting.GetColor(3);
                         waveSetting.yAxis.frontChNo = -1;
                         waveSetting.yAxis.gridUse = false;
@@ -597,10 +597,10 @@ namespace MelviRix.Server.Test
                         displayGroupNo++;
                     }
                     WaveSetting waveSetting = this.displaySetting.groups[displayGroupNo].waves[waveNo++];
-                    waveSetting.logicalChNo = (long)displayChannelNo++;
+                    waveSetting.logicalChNo = displayChannelNo++;
                     waveSetting.use = true;
-                    waveSetting.scaleMin = (double)mc.TagList[t].tagInfo.channelInfo.min;
-                    waveSetting.scaleMax = (double)mc.TagList[t].tagInfo.channelInfo.max;
+                    waveSetting.scaleMin = mc.TagList[t].tagInfo.channelInfo.min;
+                    waveSetting.scaleMax = mc.TagList[t].tagInfo.channelInfo.max;
                     waveSetting.zoneMin = 0;
                     waveSetting.zoneMax = 100;
                     waveSetting.format = DigitFormat.NORMAL;
@@ -611,16 +611,16 @@ namespace MelviRix.Server.Test
                     waveSetting.yAxis.titleMode = TitleMode.AUTO;
                     waveSetting.yAxis.title = "";
                     waveSetting.yAxis.tripUse[0] = true;
-                    waveSetting.yAxis.tripValue[0] = (double)mc.TagList[t].tagInfo.channelInfo.max;
+                    waveSetting.yAxis.tripValue[0] = mc.TagList[t].tagInfo.channelInfo.max;
                     waveSetting.yAxis.tripColor[0] = GroupSetting.GetColor(0);
                     waveSetting.yAxis.tripUse[1] = true;
-                    waveSetting.yAxis.tripValue[1] = (double)mc.TagList[t].tagInfo.channelInfo.min;
+                    waveSetting.yAxis.tripValue[1] = mc.TagList[t].tagInfo.channelInfo.min;
                     waveSetting.yAxis.tripColor[1] = GroupSetting.GetColor(1);
                     waveSetting.yAxis.tripUse[2] = false;
-                    waveSetting.yAxis.tripValue[2] = (double)mc.TagList[t].tagInfo.channelInfo.max;
+                    waveSetting.yAxis.tripValue[2] = mc.TagList[t].tagInfo.channelInfo.max;
                     waveSetting.yAxis.tripColor[2] = GroupSetting.GetColor(2);
                     waveSetting.yAxis.tripUse[3] = false;
-                    waveSetting.yAxis.tripValue[3] = (double)mc.TagList[t].tagInfo.channelInfo.min;
+                    waveSetting.yAxis.tripValue[3] = mc.TagList[t].tagInfo.channelInfo.min;
                     waveSetting.yAxis.tripColor[3] = GroupSetting.GetColor(3);
                     waveSetting.yAxis.frontChNo = -1;
                     waveSetting.yAxis.gridUse = false;
