@@ -197,7 +197,7 @@ namespace MelviRix.Driver
                 result = _modbus.ReadChInfos(out blocks);
 
                 // At most 8 channels are used, matching the fixed 8-channel layout of DataBlock.
-                for (int chIndex = 0; chIndex < 8 && chIndex < blocks.Count; ++chIndex)
+                for (int chIndex = 0; chIndex < Const.NUM_VZChannel && chIndex < blocks.Count; ++chIndex)
                 {
                     ChannelInfo chinfo = new ChannelInfo()
                     {
@@ -232,7 +232,7 @@ namespace MelviRix.Driver
         {
             dataTime = DateTime.MinValue; // datetimeはデバイスの公式時間が取れるとは限らないので、MinValueとしてます
             dataDict = new Dictionary<int, List<double>>();
-            for (int i = 0; i < 8; ++i) 
+            for (int i = 0; i < Const.NUM_VZChannel; ++i) 
             { 
                 dataDict.Add(i + 1, new List<double>()); 
             }
@@ -271,7 +271,7 @@ namespace MelviRix.Driver
                             // the time of the first row handed back: the first fill row when fill rows lead
                             dataTime = dataTimeOnce.AddMilliseconds(-_interval.TotalMilliseconds * dataDict[1].Count);
                         }
-                        for (int chIndex = 0; chIndex < 8; chIndex++)
+                        for (int chIndex = 0; chIndex < Const.NUM_VZChannel; chIndex++)
                         {
                             dataDict[chIndex + 1].AddRange(dataDictOnce[chIndex + 1]);
                         }
@@ -293,7 +293,7 @@ namespace MelviRix.Driver
 
             dataTime = DateTime.MinValue; // datetimeはデバイスの公式時間が取れるとは限らないので、MinValueとしてます
             dataDict = new Dictionary<int, List<double>>();
-            for (int i = 0; i < 8; ++i) 
+            for (int i = 0; i < Const.NUM_VZChannel; ++i) 
             { 
                 dataDict.Add(i + 1, new List<double>()); 
             }
@@ -542,7 +542,7 @@ namespace MelviRix.Driver
         /// </summary>
         void AppendLackData(Dictionary<int, List<double>> dataDict, int dataNum)
         {
-            for (int chIndex = 0; chIndex < 8; chIndex++)
+            for (int chIndex = 0; chIndex < Const.NUM_VZChannel; chIndex++)
             {
                 List<double> preChData = dataDict[chIndex + 1];
                 double preValue = preChData.Count > 0 ? preChData[preChData.Count - 1] : double.NaN;
