@@ -332,7 +332,6 @@ namespace MelviRix.Driver
                                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error, string.Format("ReadData data lack happened. Diff time:{0} msec", (devDataTime_ - _nextDataTime).TotalMilliseconds));
                             }
 
-                            int LINecnt = 0;
                             for (int num = 0; num < dataBlocks.Length; num++)
                             {
                                 // Each row's time is the first row's time plus the interval times
@@ -360,7 +359,6 @@ namespace MelviRix.Driver
                                     dataDict[6].Add(ModbusProtocol.ConvertData(block_.data06, block_.status06, GetDeciPos(6)));
                                     dataDict[7].Add(ModbusProtocol.ConvertData(block_.data07, block_.status07, GetDeciPos(7)));
                                     dataDict[8].Add(ModbusProtocol.ConvertData(block_.data08, block_.status08, GetDeciPos(8)));
-                                    LINecnt++;
                                 }
                             }
 
