@@ -34,7 +34,7 @@ namespace MelviRix.Driver.VZ
                 // Replies are received on the same port the probe is sent to. The sender binds the
                 // other port as its source.
                 int sendPort = 34595;
-                int recvPort = 34594;
+                int sourcePort = 34594;
                 try
                 {
                     //udp受信
@@ -46,7 +46,7 @@ namespace MelviRix.Driver.VZ
                     udpClient.BeginReceive(UDPCallBack, null);
 
                     //ブロードキャスト
-                    using (UdpClient send = new UdpClient(new IPEndPoint(IPAddress.Any, recvPort)))
+                    using (UdpClient send = new UdpClient(new IPEndPoint(IPAddress.Any, sourcePort)))
                     {
                         // a subnet broadcast address is refused without this
                         send.EnableBroadcast = true;
