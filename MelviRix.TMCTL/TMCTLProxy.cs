@@ -76,11 +76,11 @@ namespace MelviRix.TMCTL
             {
                 // The builder may hold more than rlen characters after the call; they are cut so
                 // only the rlen received characters remain.
-                int blen2 = buff.Length;
-                blen2 -= rlen;
-                if (blen2 > 0)
+                int extraLen = buff.Length;
+                extraLen -= rlen;
+                if (extraLen > 0)
                 {
-                    buff.Remove(rlen, blen2);
+                    buff.Remove(rlen, extraLen);
                 }
             }
             return ret;
