@@ -72,7 +72,7 @@ namespace MelviRix.TMCTL
 		public int Receive(int id, [Out]System.Text.StringBuilder buff, int blen, ref int rlen)
 		{
 			int ret =TmcReceive(id, buff, blen, ref rlen);
-            if (ret == 0)
+            if (ret == TMCTL_SUCCESS_CODE)
             {
                 // The builder may hold more than rlen characters after the call; they are cut so
                 // only the rlen received characters remain.
@@ -112,7 +112,7 @@ namespace MelviRix.TMCTL
                         int reqLen = Math.Min(bufferLength, dataLength + trimTailSize - hasGetDataLength);
                         // A native error ends the loop early; the check after the loop then
                         // reports failure, and buff stays partly filled.
-                        if (TmcReceiveBlockData(id, buffer, reqLen, ref readLen, ref end) != 0 )
+                        if (TmcReceiveBlockData(id, buffer, reqLen, ref readLen, ref end) != TMCTL_SUCCESS_CODE )
                             break;
 
                         // Tail bytes past dataLength are read but not copied, so buff holds
