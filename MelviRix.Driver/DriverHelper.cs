@@ -110,20 +110,20 @@ namespace MelviRix.Driver
                     List<string> files = Directory.GetFiles(driversFolder, "*.dll").ToList();
                     files.Sort((a, b) =>
                     {
-                        string a1 = Path.GetFileNameWithoutExtension(a);
-                        string b1 = Path.GetFileNameWithoutExtension(b);
+                        string aName = Path.GetFileNameWithoutExtension(a);
+                        string bName = Path.GetFileNameWithoutExtension(b);
                         int r = 0;
-                        if (a1 == "MODBUS")
+                        if (aName == "MODBUS")
                         {
                             r = 1;
                         }
-                        else if (b1 == "MODBUS")
+                        else if (bName == "MODBUS")
                         {
                             r = -1;
                         }
                         else
                         {
-                            r = a1.CompareTo(b1);
+                            r = aName.CompareTo(bName);
                         }
                         return r;
                     });
