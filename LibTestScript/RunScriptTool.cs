@@ -21,8 +21,6 @@ namespace MelviRix.Test.Script
             cp.GenerateExecutable = false;
             cp.GenerateInMemory = true;
 
-            string executingAssemblyDir = Path.GetDirectoryName(
-                Assembly.GetExecutingAssembly().Location);
             //将当前Assembly所依存的Assembly也添加到编译器中
             foreach (string refAsm in GetReferencedAssemblies())
             {
