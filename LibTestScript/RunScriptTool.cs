@@ -90,8 +90,7 @@ namespace MelviRix.Test.Script
             ///进行类型遍历
             foreach (Type t in script.GetExportedTypes())
             {
-                var ints = t.GetInterfaces();
-                foreach (Type i in ints)
+                foreach (Type i in t.GetInterfaces())
                 {
                     ///判断接口类型
                     if (i == typeof(ITestScript))
