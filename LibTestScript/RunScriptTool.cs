@@ -21,8 +21,6 @@ namespace MelviRix.Test.Script
             cp.GenerateExecutable = false;
             cp.GenerateInMemory = true;
 
-            string executingAssemblyDir = Path.GetDirectoryName(
-                Assembly.GetExecutingAssembly().Location);
             //将当前Assembly所依存的Assembly也添加到编译器中
             foreach (string refAsm in GetReferencedAssemblies())
             {
@@ -92,8 +90,7 @@ namespace MelviRix.Test.Script
             ///进行类型遍历
             foreach (Type t in script.GetExportedTypes())
             {
-                var ints = t.GetInterfaces();
-                foreach (Type i in ints)
+                foreach (Type i in t.GetInterfaces())
                 {
                     ///判断接口类型
                     if (i == typeof(ITestScript))
