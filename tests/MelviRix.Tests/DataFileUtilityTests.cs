@@ -12,7 +12,7 @@ using Xunit;
 namespace MelviRix.Tests
 {
     /// <summary>
-    /// DataFileUtility (005): WDF files (layout in README) through the WDF access stand-in
+    /// DataFileUtility: WDF files (layout in README) through the WDF access stand-in
     /// (stubs/WDFFileAccess, bin/libWDFFileAccess.so); the data-file lists, trial and settings.
     /// </summary>
     public class DataFileUtilityTests : IDisposable

@@ -4,7 +4,7 @@ using Xunit;
 namespace MelviRix.Tests
 {
     /// <summary>
-    /// The client's device addresses (013 DeviceHelper): each family's address made and parsed back.
+    /// The client's device addresses (DeviceHelper): each family's address made and parsed back.
     /// </summary>
     public class DeviceHelperTests
     {

@@ -21,7 +21,7 @@ using Xunit;
 namespace MelviRix.Tests
 {
     /// <summary>
-    /// The test objects of the server (008) as its operations run them, in-process: a session from
+    /// The test objects of the server as its operations run them, in-process: a session from
     /// a login, a test opened from its row, demo devices (DemoMode), a data root with its temp
     /// folder. GlobalDBContext is one per process, so these tests share one store.
     /// </summary>
