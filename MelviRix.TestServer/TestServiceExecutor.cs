@@ -120,10 +120,10 @@ namespace MelviRix.TestServer
             }
             catch (Exception e)
             {
+                // Unlike the WCF cases, the channel is not aborted here; it is only dropped.
                 if (client != null)
                 {
                     lastSessionID = client.SessionID;
-                    client.Abort();
                 }
 
                 client = null;

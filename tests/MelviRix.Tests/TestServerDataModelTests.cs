@@ -56,6 +56,13 @@ namespace MelviRix.Tests
                 model.Logout();
             }
             Assert.Equal(ErrorCode.NotLogin, TestServiceExecutor.Execute(c => c.GetServerInfo(out info)));
+
+            // a server that is not running answers an error on each try, not an exception
+            TestServiceExecutor.Open(String.Format("net.tcp://127.0.0.1:{0}/TestService", ServerFixture.FreePort()));
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(ErrorCode.CommunicationWithServerError, TestServiceExecutor.Execute(c => c.Login(clientVersion, DateTime.Now, "admin", ServerFixture.Hash(""), out serverVersion, out diff)));
+            }
         }
     }
 }
